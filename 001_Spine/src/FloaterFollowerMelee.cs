@@ -1,0 +1,8 @@
+using UnityEngine;
+using Rewired;
+
+public class FloaterFollowerMelee: FloaterFollower{
+	protected override void updateAttacking(){
+
+	}
+}

@@ -1,0 +1,52 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Asset holding every enemy row of one worksheet, along with the sheet and worksheet names it was
+/// read from.
+/// </summary>
+[Serializable]
+public class SpreadsheetEnemies : ScriptableObject
+{
+    [HideInInspector, SerializeField] public string sheetName = string.Empty;
+    [SerializeField, HideInInspector] public string worksheetName = string.Empty;
+    public SpreadsheetEnemiesData[] dataArray;
+
+    [ExposeProperty]
+    public string SheetName
+    {
+        get
+        {
+            return this.sheetName;
+        }
+        set
+        {
+            this.sheetName = value;
+        }
+    }
+
+    [ExposeProperty]
+    public string WorksheetName
+    {
+        get
+        {
+            return this.worksheetName;
+        }
+        set
+        {
+            this.worksheetName = value;
+        }
+    }
+
+    /// <summary>
+    /// Replaces a null array with an empty one on load, so callers can iterate dataArray without a
+    /// null check.
+    /// </summary>
+    void OnEnable()
+    {
+        if( dataArray == null )
+        {
+            dataArray = new SpreadsheetEnemiesData[0];
+        }
+    }
+}
