@@ -1,4 +1,5 @@
 using UnityEngine;
+using Selbevio.Core;
 using System.Collections.Generic;
 using Spine;
 

@@ -128,7 +128,7 @@ public class BossMotherRollBubble : EnemySkeleton
     {
         // Damage passes through while asleep only when the bubble is not alive. Otherwise it is
         // dropped.
-        if (mLifeState != LifeState.Alive || isVulnerable())
+        if (mLifeState != LifeState.Living || isVulnerable())
         {
             base.dealDamage(damage);
         }
@@ -136,7 +136,7 @@ public class BossMotherRollBubble : EnemySkeleton
 
     public override void onBulletHit(GameObject bulletOwner, Vector3 bulletPosition, int damage, Collider2D collider)
     {
-        if (mLifeState != LifeState.Alive || isVulnerable())
+        if (mLifeState != LifeState.Living || isVulnerable())
         {
             base.onBulletHit(bulletOwner, bulletPosition, damage, collider);
             return;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Selbevio.Core;
 using System.Collections.Generic;
 using Spine;
 
@@ -445,7 +446,7 @@ public class BossMotherRollBulletWave : BossMotherRollBase {
 		// sequence do not destroy bars that are still fading.
 		mCinematicBars.OnBarDisappeared += onWakeUpBarDisappeared;
 		mCinematicBars = null;
-		MusicManager.getInstance().playMusic(_bossMusic, true, true);
+		MusicManager.getInstance().playMusic(_bossMusic, true, true, 0);
 	}
 
 	private void enrage() {
@@ -829,7 +830,7 @@ public class BossMotherRollBulletWave : BossMotherRollBase {
 		_angryEyeObject.SetActive(false);
 		PlayerManager.getInstance().setPlayersMovement(false, true);
 		LogManager.getInstance().onBossKilled(this);
-		MusicManager.getInstance().playMusic(_afterBossMusic, true, true);
+		MusicManager.getInstance().playMusic(_afterBossMusic, true, true, 0);
 	}
 
 	private void onDeathCinematicBarsAppeared() {				
@@ -877,7 +878,7 @@ public class BossMotherRollBulletWave : BossMotherRollBase {
 		WalkerRoll[] enemies = FindObjectsOfType<WalkerRoll>();
 		foreach (WalkerRoll enemy in enemies) {
 			enemy.stopRolling();
-			enemy.kill();
+			enemy.kill(DamageReceiver.KillReason.Normal);
 		}
 		
 		Bullet[] bullets = FindObjectsOfType<Bullet>();

@@ -367,9 +367,8 @@ public class BossSwampKing : EnemySkeleton
                 }
                 else
                 {
-                    // The counter is refilled with the phase 3 range, so the phase 1 cycle after
-                    // the first dash runs on phase 3 counts and not the phase 1 ones.
-                    mAttackCountLeft = UnityEngine.Random.Range(_phase3MinArcAttackCount, _phase3MaxArcAttackCount);
+                    // The counter is refilled with the phase 1 range for the next cycle after the dash.
+                    mAttackCountLeft = UnityEngine.Random.Range(_phase1MinArcAttackCount, _phase1MaxArcAttackCount);
                     startAttack(AttackType.Dash);
                 }
                 break;
@@ -1044,7 +1043,7 @@ public class BossSwampKing : EnemySkeleton
     {
         base.dealDamage(damage);
 
-        if (mLifeState != eLifeState.Alive)
+        if (mLifeState != LifeState.Living)
         {
             return;
         }

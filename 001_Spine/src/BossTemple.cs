@@ -648,10 +648,10 @@ public class BossTemple : EnemySkeleton {
 		// most of the path instead of stopping after a short distance.
 		if (Mathf.Abs(eyePos.y - downPos.y) < Mathf.Abs(eyePos.y - upPos.y)) {
 			_bossEye.slideToPercentage(1.0f, Random.Range(parameters.minEyeMoveSpeed, parameters.maxEyeMoveSpeed));
-			mSineAttackState = SineAttackState.MovingDown;
+			mSineAttackState = SineAttackState.MovingUp;
 		} else {
 			_bossEye.slideToPercentage(0.0f, Random.Range(parameters.minEyeMoveSpeed, parameters.maxEyeMoveSpeed));
-			mSineAttackState = SineAttackState.MovingUp;
+			mSineAttackState = SineAttackState.MovingDown;
 		} 
 	}
 

@@ -90,7 +90,7 @@ public class BossText : UpdatableObject {
       names[i] = names[i].ToLower();
     }
 
-    SpineUtils.fillAnimations(names, out this.mAnimations, this._animation.state.Data.SkeletonData);
+    SpineUtils.fillAnimations(names, ref this.mAnimations, this._animation.state.Data.SkeletonData);
 
     this._animation.state.Complete += this.onAnimationComplete;
     this._animation.UpdateWorld += this.onSkeletonUpdate;

@@ -120,7 +120,7 @@ public class DemoSprite : MonoBehaviour {
 
     LogManager.getInstance().onGameLeft();
     this.resetSave();
-    SceneFadeTransition.transitionTo("mainmenu");
+    SceneFadeTransition.transitionTo("mainmenu", false);
   }
 
   private void onFadeOutDone() {

@@ -111,7 +111,7 @@ public class EnemySpear : EnemySprite
 	public void onBodyCollisionEnter(Collision2D collision)
 	{
 		// Collisions during waiting, attaching or after death are ignored.
-		if (mLifeState != EnemyLifeState.Living || mSpearState != SpearState.Flying || collision.collider == null)
+		if (mLifeState != LifeState.Living || mSpearState != SpearState.Flying || collision.collider == null)
 		{
 			return;
 		}

@@ -170,7 +170,7 @@ public abstract class EnemyTurret : EnemySkeleton
 	
 	protected virtual void onEvent(Spine.AnimationState state, int trackIndex, Spine.Event e)
 	{
-		if (mLifeState != EnemyLifeState.Living)
+		if (mLifeState != LifeState.Living)
 		{
 			return;
 		}
@@ -192,7 +192,7 @@ public abstract class EnemyTurret : EnemySkeleton
 	{
 		base.onUpdateSkeleton(skeletonRenderer);
 
-		if (mLifeState != EnemyLifeState.Living)
+		if (mLifeState != LifeState.Living)
 		{
 			return;
 		}
@@ -257,7 +257,8 @@ public abstract class EnemyTurret : EnemySkeleton
 		Shoot,
 		Die,
 		Hide,
-		Open
+		Open,
+		Idle2
 	}
 
 	protected enum TurretState

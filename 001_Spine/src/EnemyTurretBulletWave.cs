@@ -259,7 +259,7 @@ public class EnemyTurretBulletWave : EnemyTurret
 
 	public override void onBulletHit(GameObject bulletOwner, Vector3 bulletPosition, int damage, Collider2D collider)
 	{
-		if (mLifeState != EnemyLifeState.Living || mShouldDestroy || !mInitialized)
+		if (mLifeState != LifeState.Living || mShouldDestroy || !mInitialized)
 		{
 			return;
 		}
@@ -281,7 +281,7 @@ public class EnemyTurretBulletWave : EnemyTurret
 		
 		PlayerController player = bulletOwner.GetComponent<PlayerController>();
 		// The base call may have killed the turret, so life state is checked again.
-		if (ShotsAmount <= 0 || player == null || mLifeState != EnemyLifeState.Living)
+		if (ShotsAmount <= 0 || player == null || mLifeState != LifeState.Living)
 		{
 			return;
 		}
@@ -302,7 +302,7 @@ public class EnemyTurretBulletWave : EnemyTurret
 
 	protected override void onAnimationComplete(Spine.AnimationState state, int trackIndex, int loopCount)
 	{
-		if (mLifeState != EnemyLifeState.Living || mShouldDestroy || !mInitialized)
+		if (mLifeState != LifeState.Living || mShouldDestroy || !mInitialized)
 		{
 			return;
 		}

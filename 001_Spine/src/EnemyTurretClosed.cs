@@ -76,7 +76,7 @@ public class EnemyTurretClosed: EnemyTurret{
 			return;
 		}
 
-		if( mLifeState != LifeState.Alive ){
+		if( mLifeState != LifeState.Living ){
 			return;
 		}
 
@@ -96,7 +96,7 @@ public class EnemyTurretClosed: EnemyTurret{
 	}
 
 	protected override void onAnimationComplete(AnimationState state, int trackIndex, int loopCount){
-		if( mLifeState != LifeState.Alive ){
+		if( mLifeState != LifeState.Living ){
 			return;
 		}
 

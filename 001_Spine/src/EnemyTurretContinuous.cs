@@ -84,7 +84,7 @@ public class EnemyTurretContinuous: EnemyTurret{
 	}
 
 	protected override void onAnimationComplete(AnimationState state, int trackIndex, int loopCount){
-		if( mLifeState != LifeState.Alive ){
+		if( mLifeState != LifeState.Living ){
 			return;
 		}
 

@@ -77,7 +77,7 @@ public class EnemyTurretOpen: EnemyTurret{
 
 	public override void onBulletHit(GameObject bulletOwner, Vector3 bulletPosition, int damage, Collider2D collider){
 		// Dead, destroyed or uninitialized turrets ignore bullets entirely, including damage.
-		if( mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized ){
+		if( mLifeState != LifeState.Living || mShouldDestroy || !mInitialized ){
 			return;
 		}
 
@@ -91,7 +91,7 @@ public class EnemyTurretOpen: EnemyTurret{
 		
 		// Base damage may have killed the turret, so the life state is checked again before
 		// reacting.
-		if( ShotsAmount <= 0 || player == null || mLifeState != LifeState.Alive ){
+		if( ShotsAmount <= 0 || player == null || mLifeState != LifeState.Living ){
 			return;
 		}
 
@@ -118,13 +118,13 @@ public class EnemyTurretOpen: EnemyTurret{
 			return;
 		}
 
-		if( mLifeState != LifeState.Alive ){
+		if( mLifeState != LifeState.Living ){
 			return;
 		}
 	}
 
 	protected override void onAnimationComplete(AnimationState state, int trackIndex, int loopCount){
-		if( mLifeState != LifeState.Alive ){
+		if( mLifeState != LifeState.Living ){
 			return;
 		}
 
@@ -148,9 +148,9 @@ public class EnemyTurretOpen: EnemyTurret{
 		switch( mTurretState ){
 			case TurretState.ScreamReaction:
 			case TurretState.Stopped:{
-				// During a scream reaction, retarget only while the Fire animation plays, so the
+				// During a scream reaction, retarget only while the Shoot animation plays, so the
 				// Alert wind-up keeps the aim it started with.
-				if( mTurretState == TurretState.ScreamReaction && !isPlayingAnimation((int)AnimationType.Fire) ){
+				if( mTurretState == TurretState.ScreamReaction && !isPlayingAnimation((int)AnimationType.Shoot) ){
 					break;
 				}
 

@@ -76,7 +76,7 @@ public abstract class FloaterFollower: EnemySkeleton{
 		float minDist = float.MaxValue;
 		PlayerController target = null;
 
-		PlayerController[] players = PlayerManager.getInstance().getPlayerList();
+		PlayerController[] players = PlayerManager.getInstance().getPlayerList().ToArray();
 		foreach( PlayerController player in players ){
 			if( player.isDead() ){
 				continue;

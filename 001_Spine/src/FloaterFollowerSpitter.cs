@@ -157,7 +157,7 @@ public class FloaterFollowerSpitter: FloaterFollower{
 	protected override void onUpdateSkeleton(SkeletonRenderer skeletonRenderer){
 		base.onUpdateSkeleton(skeletonRenderer);
 
-		if( mLifeState != LifeState.Alive ){
+		if( mLifeState != LifeState.Living ){
 			return;
 		}
 

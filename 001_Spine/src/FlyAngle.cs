@@ -281,7 +281,7 @@ public class FlyAngle : Fly
 	{
 		// Only ground contacts count; OnCollisionStay2D calls this every physics step, hence the
 		// cooldown below.
-		if (!mInitialized || mLifeState != ELifeState.ALIVE || collision.collider == null || collision.collider.gameObject.layer != Utils.GroundLayer)
+		if (!mInitialized || mLifeState != LifeState.Living || collision.collider == null || collision.collider.gameObject.layer != Utils.GroundLayer)
 		{
 			return;
 		}
@@ -344,7 +344,7 @@ public class FlyAngle : Fly
 
 	public override void onScreamReached(PlayerController sender)
 	{
-		if (!IgnorePlayerScream && mLifeState == ELifeState.ALIVE && mInitialized)
+		if (!IgnorePlayerScream && mLifeState == LifeState.Living && mInitialized)
 		{
 			retreat(sender, UnityEngine.Random.Range(MinRetreatDistance, MaxRetreatDistance));
 		}

@@ -31,7 +31,7 @@ public class FlyBomb : FlyAngle
 
 	public override void onScreamReached(PlayerController sender)
 	{
-		if (!IgnorePlayerScream && mLifeState == ELifeState.ALIVE && mInitialized)
+		if (!IgnorePlayerScream && mLifeState == LifeState.Living && mInitialized)
 		{
 			explode();
 		}

@@ -60,7 +60,7 @@ public class FlyDart : Fly
 
 	public override void onScreamReached(PlayerController sender)
 	{
-		if (IgnorePlayerScream || mLifeState != ELifeState.ALIVE || !mInitialized)
+		if (IgnorePlayerScream || mLifeState != LifeState.Living || !mInitialized)
 		{
 			return;
 		}
@@ -85,7 +85,7 @@ public class FlyDart : Fly
 
 	private void OnCollisionEnter2D(Collision2D collision)
 	{
-		if (mLifeState == ELifeState.ALIVE && collision != null && collision.collider != null && collision.collider.gameObject.layer == UnityEngine.LayerMask.NameToLayer("Ground"))
+		if (mLifeState == LifeState.Living && collision != null && collision.collider != null && collision.collider.gameObject.layer == UnityEngine.LayerMask.NameToLayer("Ground"))
 		{
 			die();
 		}

@@ -209,7 +209,7 @@ public class FlySpawner : EnemySkeleton
 
 	public override void onScreamReached(PlayerController sender)
 	{
-		if (IgnorePlayerScream || mLifeState != ELifeState.ALIVE || mShouldDestroy || !mInitialized)
+		if (IgnorePlayerScream || mLifeState != LifeState.Living || mShouldDestroy || !mInitialized)
 		{
 			return;
 		}
@@ -233,7 +233,7 @@ public class FlySpawner : EnemySkeleton
 	public override void onPlayerCallReached(PlayerController sender, bool shake)
 	{
 		// A shaking call is ignored; only a plain call while opening or open releases the heart.
-		if (mLifeState != ELifeState.ALIVE || mShouldDestroy || !mInitialized || shake)
+		if (mLifeState != LifeState.Living || mShouldDestroy || !mInitialized || shake)
 		{
 			return;
 		}
@@ -286,7 +286,7 @@ public class FlySpawner : EnemySkeleton
 	/// </summary>
 	protected override void onAnimationComplete(Spine.AnimationState state, int trackIndex, int loopCount)
 	{
-		if (mLifeState != ELifeState.ALIVE)
+		if (mLifeState != LifeState.Living)
 		{
 			return;
 		}

@@ -193,12 +193,12 @@ public abstract class FrogJumper : EnemySkeleton
 
 	public override void onBulletHit(GameObject bulletOwner, Vector3 bulletPosition, int damage, Collider2D collider)
 	{
-		if (mLifeState == ELifeState.ALIVE && !mShouldDestroy && mInitialized)
+		if (mLifeState == LifeState.Living && !mShouldDestroy && mInitialized)
 		{
 			base.onBulletHit(bulletOwner, bulletPosition, damage, collider);
 			// Reacts only if the hit did not kill it and it was idle, turning to face the bullet
 			// side.
-			if (mLifeState == ELifeState.ALIVE && mJumperState == JumperState.Idle)
+			if (mLifeState == LifeState.Living && mJumperState == JumperState.Idle)
 			{
 				mSide = ((!(bulletPosition.x - getCenter().x < 0f)) ? 1f : (-1f));
 				updateRenderObjectDirection();
@@ -210,7 +210,7 @@ public abstract class FrogJumper : EnemySkeleton
 
 	public override void onScreamReached(PlayerController sender)
 	{
-		if (!IgnorePlayerScream && mJumperState == JumperState.Idle && mLifeState == ELifeState.ALIVE && !mShouldDestroy && mInitialized)
+		if (!IgnorePlayerScream && mJumperState == JumperState.Idle && mLifeState == LifeState.Living && !mShouldDestroy && mInitialized)
 		{
 			// Sign of zero is 1 in Unity, so a sender directly above counts as to the right.
 			mSide = UnityEngine.Mathf.Sign(sender.getCenterPos().x - base.transform.position.x);

@@ -52,7 +52,7 @@ public class FrogJumperCoward : FrogJumper {
 
 	public override void onScreamReached(PlayerController sender) {
 		// Dead, destroyed or uninitialised frogs and ones set to ignore screams do not react.
-		if(IgnorePlayerScream || mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized) {
+		if(IgnorePlayerScream || mLifeState != LifeState.Living || mShouldDestroy || !mInitialized) {
 			return;
 		}
 

@@ -39,13 +39,13 @@ public class Gib : UpdatableObject {
             case GibState.Normal:
                 Vector2 currentPos = transform.position;
                 float currentRot = transform.localRotation.eulerAngles.z;
-                // When the piece has not moved, the countdown is reset. It only counts down while
-                // the position or rotation still changes, so the piece also stops after
-                // TimeForSleepDetection of motion, or as soon as the rigidbody sleeps.
+                // The countdown runs while the piece keeps still and is reset whenever its
+                // position or rotation changes, so it stops after TimeForSleepDetection at rest,
+                // or as soon as the rigidbody sleeps.
                 if(Utils.approximately(currentPos.x, mLastPos.x, 0.00001f) && Utils.approximately(currentPos.y, mLastPos.y, 0.00001f) && Utils.approximately(currentRot, mLastRot, 0.00001f)) {
-                    mTimeLeft = TimeForSleepDetection;
-                } else {
                     mTimeLeft -= Time.deltaTime;
+                } else {
+                    mTimeLeft = TimeForSleepDetection;
                 }
 
                 mLastPos = currentPos;

@@ -599,7 +599,7 @@ public class Guardian : GuardianBase
 
 		// Reactions to damage only happen while alive and attacking, after the base has applied
 		// the damage.
-		if(mLifeState != LifeState.Alive || mGuardianState != GuardianState.Attacking) {
+		if(mLifeState != LifeState.Living || mGuardianState != GuardianState.Attacking) {
 			return;
 		}
 

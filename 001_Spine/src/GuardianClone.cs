@@ -19,7 +19,7 @@ public class GuardianClone : GuardianBase
 	protected override void Start ()
     {
         base.Start();
-        setAnimation(eAnimations.Idle);
+        setAnimation((int)AnimationType.Idle);
         setAlpha(0.0f);
 	}
 
@@ -83,7 +83,7 @@ public class GuardianClone : GuardianBase
         }
         else
         {
-            setAnimation(eAnimations.Death);
+            setAnimation((int)AnimationType.Death);
         }
     }
 

@@ -222,8 +222,7 @@ public class HealthTokenDisplay : MonoBehaviour
 
     void onLeft()
     {
-        // This destroys the ColorMesh component, not the fade-layer GameObject.
-        Destroy(mFadeLayer);
+        Destroy(mFadeLayer.gameObject);
         Destroy(gameObject);
     }
 

@@ -66,13 +66,13 @@ public class IngameHealthPedestal : Enemy
 
     public override void onBulletHit(GameObject bulletOwner, Vector3 bulletPosition, int damage, Collider2D collider)
     {
-        if (mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized) return;
+        if (mLifeState != LifeState.Living || mShouldDestroy || !mInitialized) return;
 
         //Everything happens in here
         dealDamage(damage);
 
 
-        if (mLifeState == LifeState.Alive)
+        if (mLifeState == LifeState.Living)
         {
             Vector2 lToBullet = bulletPosition - getCenter();
             // Y is zeroed, so the angle is only 0 or 180 degrees: particles face left or right

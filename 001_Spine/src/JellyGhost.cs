@@ -130,12 +130,12 @@ public class JellyGhost : EnemySkeleton, PushableEyeOwner
         }
         Vector2 position = transform.position;
         var closestPlayerController = playerList[0];
-        float closestPlayerSqDist = (closestPlayerController.getCenterPos() - position).sqrMagnitude;
+        float closestPlayerSqDist = ((Vector2)closestPlayerController.getCenterPos() - position).sqrMagnitude;
         // Index 0 is the initial candidate, so the loop stops before it.
         for (int i = playerList.Count - 1; i > 0; --i)
         {
             var playerController = playerList[i];
-            float sqDist = (playerController.getCenterPos() - position).sqrMagnitude;
+            float sqDist = ((Vector2)playerController.getCenterPos() - position).sqrMagnitude;
             if (sqDist < closestPlayerSqDist)
             {
                 closestPlayerController = playerController;
@@ -216,7 +216,7 @@ public class JellyGhost : EnemySkeleton, PushableEyeOwner
 
     public override void onPlayerCallReached(PlayerController sender, bool shake)
     {
-        if (mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized)
+        if (mLifeState != LifeState.Living || mShouldDestroy || !mInitialized)
         {
             return;
         }

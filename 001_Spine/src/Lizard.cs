@@ -190,13 +190,13 @@ public class Lizard : EnemySkeleton
 
     public override void onBulletHit(GameObject bulletOwner, Vector3 bulletPosition, int damage, Collider2D collider)
     {
-        if (mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized)
+        if (mLifeState != LifeState.Living || mShouldDestroy || !mInitialized)
         {
             return;
         }
         base.onBulletHit(bulletOwner, bulletPosition, damage, collider);
         // Reacts only if it survived the hit and is standing on the ground.
-        if (mLifeState != LifeState.Alive || !Utils.isTouchingGround((BoxCollider2D)mMainCollider))
+        if (mLifeState != LifeState.Living || !Utils.isTouchingGround((BoxCollider2D)mMainCollider))
         {
             return;
         }
@@ -215,7 +215,7 @@ public class Lizard : EnemySkeleton
 
     public override void onScreamReached(PlayerController sender)
     {
-        if (IgnorePlayerScream || mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized)
+        if (IgnorePlayerScream || mLifeState != LifeState.Living || mShouldDestroy || !mInitialized)
         {
             return;
         }

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Selbevio.Core;
 
 /// <summary>
 /// Drives the main menu: picks the start item from the saved level, opens the character picker,

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Selbevio.Core;
 
 /// <summary>
 /// Starts its music once, on the first main player or non-player collider inside.

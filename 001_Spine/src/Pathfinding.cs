@@ -378,9 +378,9 @@ public class Pathfinding
         int extraCost = 0;
         if (closestObstacle > 0)
         {
-            // The larger signed offset is used, e.g. with radius 2, ProximityCost 2 and a wall at
-            // (1,0), cost is (3-1)*2 = 4.
-            extraCost = (maxSearchRadius + 1 - Mathf.Max(closestXDif, closestYDif)) * ProximityCost;
+            // The larger absolute offset is used, e.g. with radius 2, ProximityCost 2 and a wall at
+            // (1,0) or (-1,0), cost is (3-1)*2 = 4.
+            extraCost = (maxSearchRadius + 1 - Mathf.Max(Mathf.Abs(closestXDif), Mathf.Abs(closestYDif))) * ProximityCost;
         }
 
         return extraCost;

@@ -118,7 +118,7 @@ public class PlatformEnemy : EnemySkeleton
 
     public override void onScreamReached(PlayerController sender)
     {
-        if (IgnorePlayerScream || mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized || mRigidbody == null)
+        if (IgnorePlayerScream || mLifeState != LifeState.Living || mShouldDestroy || !mInitialized || mRigidbody == null)
         {
             return;
         }

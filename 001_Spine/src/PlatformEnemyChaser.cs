@@ -58,7 +58,7 @@ public class PlatformEnemyChaser : PlatformEnemy
             {
                 Vector2 dir = (mFollowedPlayer.getHeadPos() - getCenter());
                 float directionSide = Mathf.Sign(dir.x);
-                float angle1, angle2;
+                float angle1, angle2 = 0.0f;
                 float projAngle = 0.0f;
                 bool validAngle = false;
                 // Same scaling for speed: JumpVelocity times 1 to 1+variance.
@@ -122,7 +122,7 @@ public class PlatformEnemyChaser : PlatformEnemy
 
     public override void onScreamReached(PlayerController sender)
     {
-        if (IgnorePlayerScream || mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized)
+        if (IgnorePlayerScream || mLifeState != LifeState.Living || mShouldDestroy || !mInitialized)
         {
             return;
         }

@@ -81,7 +81,7 @@ public class PlatformEnemyStatic : PlatformEnemy
 
     public override void onScreamReached(PlayerController sender)
     {
-        if (IgnorePlayerScream || mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized)
+        if (IgnorePlayerScream || mLifeState != LifeState.Living || mShouldDestroy || !mInitialized)
         {
             return;
         }

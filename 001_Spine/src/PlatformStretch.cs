@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Spine;
-using Spine.Unity;
 using UnityEngine;
 
 /// <summary>
@@ -427,7 +426,7 @@ public class PlatformStretch : EnemySkeleton
 	/// </summary>
 	protected override void onAnimationComplete (Spine.AnimationState state, int trackIndex, int loopCount)
 	{
-		if(mLifeState != LifeState.ALIVE)
+		if(mLifeState != LifeState.Living)
 		{
 			return;
 		}
@@ -575,14 +574,14 @@ public class PlatformStretch : EnemySkeleton
 	
 	public void onBulletHitVulnerable(Vector3 bulletPosition, int damage, Vector2 dir)
 	{
-		if(mLifeState != LifeState.ALIVE || mShouldDestroy || !mInitialized)
+		if(mLifeState != LifeState.Living || mShouldDestroy || !mInitialized)
 		{
 			return;
 		}
 		
 		base.dealDamage(damage);
 		
-		if(mLifeState == LifeState.ALIVE)
+		if(mLifeState == LifeState.Living)
 		{
 			// The -90 degrees turns the hit effect so it points along the direction from the heart
 			// to the bullet.

@@ -49,8 +49,7 @@ public class PlatformWalkerChaser : PlatformWalker
 		mNormalWalkAnimationVelocityScale = WalkAnimationVelocityScale;
 		mNormalMoveForce = MoveForce;
 		mNormalXVelocity = XVelocity;
-		// The normal ground-check flag is taken from ChaseIgnoreGroundCheck.
-		mNormalIgnoreGroundCheck = ChaseIgnoreGroundCheck;
+		mNormalIgnoreGroundCheck = IgnoreGroundCheck;
 		mChaserState = ChaserState.Normal;
 	}
 	
@@ -224,7 +223,7 @@ public class PlatformWalkerChaser : PlatformWalker
 	{
 		base.onBulletHit(bulletOwner, bulletPosition, damage, collider);
 		
-		if(mLifeState != LifeState.ALIVE || mShouldDestroy || !mInitialized)
+		if(mLifeState != LifeState.Living || mShouldDestroy || !mInitialized)
 		{
 			return;
 		}

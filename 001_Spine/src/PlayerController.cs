@@ -344,7 +344,7 @@ public class PlayerController : DamageReceiver {
     int len = mWeapons.Length;
     for (int i = 0; i < len; ++i) {
       if (mPowerWeapons[i] != null) {
-        Destroy(mPowerWeapons[i]);
+        Destroy(mPowerWeapons[i].gameObject);
         mPowerWeapons[i] = null;
       }
 
@@ -919,13 +919,13 @@ public class PlayerController : DamageReceiver {
   }
 
   private void onAnimationEvent(Spine.AnimationState state, int trackIndex, Spine.Event e) {
-    switch (e.Data.String) {
+    switch (e.Data.Name) {
       case "unlock_animation":
         mEnterAnimationUnlocked = true;
         break;
       case "step_sound":
         // The event's integer picks the walk sound index and must be within walkSound.
-        AudioManager.playOneShot(mPlayerDetails.walkSound[e.Data.Int]);
+        AudioManager.playOneShot(mPlayerDetails.walkSound[e.Int]);
         break;
       case "catch_key":
         mShouldGrabObject = true;

@@ -139,6 +139,23 @@ public class PlayerDetect : MonoBehaviour
 		return true;
 	}
 
+	/// <summary>
+	/// Any kind of collider: boxes and circles sweep their shape, others cast a line from their
+	/// position.
+	/// </summary>
+	public bool isPlayerVisible(Collider2D collider, PlayerController player, int checkLayer)
+	{
+		if(collider is BoxCollider2D)
+			return isPlayerVisible((BoxCollider2D)collider, player, checkLayer);
+		if(collider is CircleCollider2D)
+			return isPlayerVisible((CircleCollider2D)collider, player, checkLayer);
+		if(_blockView)
+			return false;
+
+		RaycastHit2D hit = Physics2D.Linecast(collider.transform.position, player.getCenterPos(), checkLayer);
+		return !(hit && hit.collider.GetComponent<PlayerController>() == null);
+	}
+
 	public PlayerController getClosestVisiblePlayer(Vector3 pos, int checkLayer)
 	{
 		if(_blockView)

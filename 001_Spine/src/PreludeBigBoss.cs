@@ -279,7 +279,7 @@ public class PreludeBigBoss : EnemySkeleton
 	{
 		mBossState = BossState.Gone;
 		if (_finishTrigger != null) { _finishTrigger.trigger(); }
-		if (mLifeState == LifeState.Alive) { mLifeState = LifeState.Dead; }
+		if (mLifeState == LifeState.Living) { mLifeState = LifeState.Dead; }
 	}
 
 	public Vector3 getFirePos() { return getCenter(); }

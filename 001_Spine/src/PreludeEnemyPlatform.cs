@@ -305,11 +305,11 @@ public class PreludeEnemyPlatform : Enemy
         {
             case PlatformState.Done:
             {
-                if (mLifeState == LifeState.Alive && !mShouldDestroy && mInitialized)
+                if (mLifeState == LifeState.Living && !mShouldDestroy && mInitialized)
                 {
                     dealDamage(damage);
 
-                    if (mLifeState == LifeState.Alive)
+                    if (mLifeState == LifeState.Living)
                     {
                         Vector2 unitVector   = bulletPosition - getCenter();
                         // Minus 90 degrees turns the particles so their up axis points from the

@@ -14,6 +14,14 @@ public class PreludeSpitterArc : SpitterPlatformArc
 
     #region Animations
 
+    // Indexes of _animationNames: PlatformEnemy's Idle and Attacking, then one of its own.
+    private enum Anims
+    {
+        IDLE = 1,
+        SHOOTING = 3,
+        ARC_SURPRISE = 5
+    }
+
     public void playSurpriseAnimation()
     {
         setAnimation((int)Anims.ARC_SURPRISE);
@@ -61,7 +69,7 @@ public class PreludeSpitterArc : SpitterPlatformArc
     public override bool shouldDestroy()
     {
         // Removed only after death launched it and it has left the screen.
-        return mRigidbody != null && mLifeState != LifeState.Alive && !isVisible();
+        return mRigidbody != null && mLifeState != LifeState.Living && !isVisible();
     }
 
     #region Health
@@ -97,7 +105,7 @@ public class PreludeSpitterArc : SpitterPlatformArc
     public override void kill(KillReason reason)
     {
         // Skips if already dead or not set up, so a second kill from the platform does nothing.
-        if (mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized)
+        if (mLifeState != LifeState.Living || mShouldDestroy || !mInitialized)
         {
             return;
         }

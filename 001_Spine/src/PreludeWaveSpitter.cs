@@ -110,7 +110,7 @@ public class PreludeWaveSpitter : EnemySkeleton
     {
         base.onUpdateSkeleton(skeletonRenderer);
 
-        if (mLifeState != LifeState.Alive)
+        if (mLifeState != LifeState.Living)
         {
             return;
         }
@@ -151,7 +151,7 @@ public class PreludeWaveSpitter : EnemySkeleton
 
     protected override void onAnimationComplete(Spine.AnimationState state, int trackIndex, int loopCount)
     {
-        if (mLifeState != LifeState.Alive)
+        if (mLifeState != LifeState.Living)
         {
             return;
         }

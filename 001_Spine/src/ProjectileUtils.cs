@@ -29,6 +29,24 @@ public static class ProjectileUtils
     }
 
     /// <summary>
+    /// Same arc choice as above, but returns false (and a zero direction) when no angle reaches
+    /// target.
+    /// </summary>
+    public static bool getDirectionForProjectile(Vector2 target, float velocity, float g, out Vector2 direction)
+    {
+        float angle1, angle2;
+        direction = Vector2.zero;
+        if (!getAngleForProjectile(target, velocity, g, out angle1, out angle2))
+        {
+            return false;
+        }
+
+        float angleToUse = angle1 > 0 ? angle1 : angle2;
+        direction = new Vector2(Mathf.Cos(angleToUse) * Mathf.Sign(target.x), Mathf.Sin(angleToUse));
+        return true;
+    }
+
+    /// <summary>
     /// Solves tan(a) = (v^2 +/- sqrt(v^4 - g(g x^2 + 2 y v^2))) / (g x) for the two launch angles.
     /// Example: v=10, g=10, x=10, y=0 gives a zero root, so both angles would be 45 degrees.
     /// </summary>

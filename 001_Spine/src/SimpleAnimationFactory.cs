@@ -152,6 +152,6 @@ public class SimpleAnimationFactory
 
         SkeletonAnimation sa = go.GetComponent<SkeletonAnimation>();
         Spine.Animation walkAnimation = sa.state.Data.skeletonData.FindAnimation(animationName);
-        SpineUtils.setAnimation(sa, 0, walkAnimation);
+        SpineUtils.setAnimation(sa, 0, walkAnimation, false);
     }
 }

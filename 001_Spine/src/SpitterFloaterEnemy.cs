@@ -9,6 +9,11 @@ public class SpitterFloaterEnemy : EnemySkeleton {
         Alert
     }
 
+    protected enum TrackIndex {
+        Skeleton = 0,
+        Base
+    }
+
     protected enum SpitterState {
         Floating,
         Stopped,
@@ -407,7 +412,7 @@ public class SpitterFloaterEnemy : EnemySkeleton {
     }
 
     public override void onBulletHit(GameObject bulletOwner, Vector3 bulletPosition, int damage, Collider2D collider) {
-        if(mLifeState != LifeState.Alive ||
+        if(mLifeState != LifeState.Living ||
             mShouldDestroy ||
             !mInitialized) {
             return;
@@ -421,7 +426,7 @@ public class SpitterFloaterEnemy : EnemySkeleton {
 
         PlayerController player = bulletOwner.GetComponent<PlayerController>();
         // Only hits from players make the enemy turn on them, and only if it can shoot.
-        if(ShotsAmount <= 0 || player == null || mLifeState != LifeState.Alive) {
+        if(ShotsAmount <= 0 || player == null || mLifeState != LifeState.Living) {
             return;
         }
         
@@ -439,7 +444,7 @@ public class SpitterFloaterEnemy : EnemySkeleton {
     public override void onScreamReached(PlayerController sender) {
         if(IgnorePlayerScream ||
             ShotsAmount <= 0 ||
-            mLifeState != LifeState.Alive ||
+            mLifeState != LifeState.Living ||
             mShouldDestroy ||
             !mInitialized) {
             return;
@@ -453,7 +458,7 @@ public class SpitterFloaterEnemy : EnemySkeleton {
     protected override void onUpdateSkeleton(SkeletonRenderer skeletonRenderer) {
         base.onUpdateSkeleton(skeletonRenderer);
 
-        if(mLifeState != LifeState.Alive) {
+        if(mLifeState != LifeState.Living) {
             return;
         }
 
@@ -503,7 +508,7 @@ public class SpitterFloaterEnemy : EnemySkeleton {
     }
 
     protected override void onAnimationComplete(Spine.AnimationState state, int trackIndex, int loopCount) {
-        if(mLifeState != LifeState.Alive ||
+        if(mLifeState != LifeState.Living ||
             trackIndex != (int)TrackIndex.Skeleton) {
             return;
         }

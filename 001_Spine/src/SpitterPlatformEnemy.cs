@@ -75,7 +75,7 @@ public class SpitterPlatformEnemy : PlatformWalker
 		// Random.Range with equal min and max returns that value, so equal bounds give a fixed
 		// pause.
 		mTimeLeft = UnityEngine.Random.Range(MinStopTimeBeforeFire, MaxStopTimeBeforeFire);
-		setAnimation((int)Anim.Idle);
+		setAnimation((int)AnimationType.Idle);
 	}
 
 	private void reactToPlayer(PlayerController player) {
@@ -88,7 +88,7 @@ public class SpitterPlatformEnemy : PlatformWalker
 			mRigidbody.velocity = vel;
 		}
 		mTimeLeft = UnityEngine.Random.Range(MinReactionTime, MaxReactionTime);
-		setAnimation((int)Anim.Idle);
+		setAnimation((int)AnimationType.Idle);
 	}
 
 	protected virtual void setFireTarget(PlayerController player) {
@@ -198,11 +198,11 @@ public class SpitterPlatformEnemy : PlatformWalker
 	protected void startFireAnimation() {
 		mSpitterState = SpitterState.Firing;
 		mCanFire = false;
-		setAnimation((int)Anim.Fire);
+		setAnimation((int)AnimationType.Attacking);
 	}
 
 	public override void onBulletHit(GameObject bulletOwner, Vector3 bulletPosition, int damage, Collider2D collider) {
-		if(mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized) {
+		if(mLifeState != LifeState.Living || mShouldDestroy || !mInitialized) {
 			return;
 		}
 		base.onBulletHit(bulletOwner, bulletPosition, damage, collider);
@@ -212,7 +212,7 @@ public class SpitterPlatformEnemy : PlatformWalker
 		}
 		PlayerController player = bulletOwner.GetComponent<PlayerController>();
 		// mLifeState is checked again because the base hit handler may have killed the enemy.
-		if(ShotsAmount <= 0 || player == null || mLifeState != LifeState.Alive) {
+		if(ShotsAmount <= 0 || player == null || mLifeState != LifeState.Living) {
 			return;
 		}
 
@@ -234,7 +234,7 @@ public class SpitterPlatformEnemy : PlatformWalker
 
 	/// Called if a player screams and the enemy hears it.
 	public override void onScreamReached(PlayerController sender) {
-		if(IgnorePlayerScream || mLifeState != LifeState.Alive || mShouldDestroy || !mInitialized) {
+		if(IgnorePlayerScream || mLifeState != LifeState.Living || mShouldDestroy || !mInitialized) {
 			return;
 		}
 	}
@@ -245,7 +245,7 @@ public class SpitterPlatformEnemy : PlatformWalker
 
 	protected override void onUpdateSkeleton(SkeletonRenderer skeletonRenderer) {
 		base.onUpdateSkeleton(skeletonRenderer);
-		if(mLifeState != LifeState.Alive) {
+		if(mLifeState != LifeState.Living) {
 			return;
 		}
 
@@ -300,14 +300,14 @@ public class SpitterPlatformEnemy : PlatformWalker
 
 	protected override void onAnimationComplete(Spine.AnimationState state, int trackIndex, int loopCount) {
 		base.onAnimationComplete(state, trackIndex, loopCount);
-		if(mLifeState != LifeState.Alive) {
+		if(mLifeState != LifeState.Living) {
 			return;
 		}
 		switch(mSpitterState) {
 			case SpitterState.Firing:
 				// After the fire animation ends the enemy idles, but the state stays Firing until
 				// the burst is done.
-				setAnimation((int)Anim.Idle);
+				setAnimation((int)AnimationType.Idle);
 				break;
 			default:
 				break;

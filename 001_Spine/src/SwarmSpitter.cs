@@ -219,7 +219,7 @@ public class SwarmSpitter : EnemySkeleton, PushableEyeOwner {
 
 	public override void onPlayerCallReached( PlayerController sender, bool shake ) {
 		// Ignores calls while dying, being destroyed or not yet initialized.
-		if ( mLifeState != LifeState.Live || mShouldDestroy || !mInitialized ) {
+		if ( mLifeState != LifeState.Living || mShouldDestroy || !mInitialized ) {
 			return;
 		}
 

@@ -39,8 +39,7 @@ public class Wave : WaveSpawnerWave
 		foreach (UpdatableObject enemy in mAliveEnemies)
 		{
 			enemy.onDestroyNotification -= onEnemyDestroyed;
-			// An exact type check, so subclasses of Enemy keep their onKilled handler here.
-			if (typeof(Enemy) == enemy.GetType())
+			if (enemy is Enemy)
 			{
 				(enemy as Enemy).onKilled -= onEnemyKilled;
 			}

@@ -42,9 +42,7 @@ public class WaveStatic : WaveSpawnerWave
 		foreach(UpdatableObject enemy in mAliveEnemies)
 		{
 			enemy.onDestroyNotification -= onEnemyDestroyed;
-			// The exact type is compared, so onKilled is only unsubscribed for objects whose
-			// runtime type is Enemy itself; subclasses keep their onKilled subscription.
-			if(typeof(Enemy) == enemy.GetType())
+			if(enemy is Enemy)
 				((Enemy)enemy).onKilled -= onEnemyKilled;
 		}
 		mAliveEnemies.Clear();

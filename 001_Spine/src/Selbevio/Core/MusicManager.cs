@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
-using Selbevio.Managers.UI;
-using Selbevio.Managers;
 
 namespace Selbevio.Core
 {

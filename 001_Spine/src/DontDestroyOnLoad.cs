@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker added by StandardUtils to objects kept across level loads.
+/// </summary>
+public class DontDestroyOnLoad : MonoBehaviour {
+}

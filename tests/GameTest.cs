@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Base of every test: a fresh save folder, the engine stand-in reset and the game's static
+/// singletons cleared, as a new run of the game would have them.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly string mSaveFolder;
+
+    protected GameTest()
+    {
+        mSaveFolder = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(mSaveFolder);
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", mSaveFolder);
+        Engine.Reset();
+        resetSingletons();
+    }
+
+    /// <summary>Clears every static `mInstance` of the game, as a restart of the process would.</summary>
+    protected static void resetSingletons()
+    {
+        foreach (Type type in typeof(UpdateManager).Assembly.GetTypes())
+        {
+            FieldInfo field = type.GetField("mInstance", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            if (field != null && !type.ContainsGenericParameters)
+            {
+                field.SetValue(null, null);
+            }
+        }
+    }
+
+    protected static void step(int frames = 1)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            Engine.Step();
+        }
+    }
+
+    public virtual void Dispose()
+    {
+        Engine.Reset();
+        resetSingletons();
+    }
+}
