@@ -19,6 +19,7 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(mSaveFolder);
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", mSaveFolder);
         Engine.Reset();
+        Rewired.ReInput.Reset();
         resetSingletons();
     }
 

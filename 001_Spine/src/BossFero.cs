@@ -199,7 +199,7 @@ public class BossFero : EnemySkeleton
 		// of the UI camera.
 		anchorObj.transform.localPosition = new UnityEngine.Vector3(0, 0, -uiCam.transform.position.z);
 		tk2dCameraAnchor anchor = anchorObj.AddComponent<tk2dCameraAnchor>();
-		anchor.AnchorPoint = tk2dBaseSprite.Anchor.BottomRight;
+		anchor.AnchorPoint = tk2dBaseSprite.Anchor.LowerRight;
 		// The bar sits 30 pixels in from the bottom-right corner.
 		anchor.AnchorOffsetPixels = new UnityEngine.Vector2(-30, -30);
 		anchor.AnchorCamera = uiCam.GetComponent<UnityEngine.Camera>();

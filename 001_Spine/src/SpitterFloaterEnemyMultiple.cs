@@ -56,7 +56,7 @@ public class SpitterFloaterEnemyMultiple : SpitterFloaterEnemy {
         GameObject bulletPrefab = getBulletPrefab();
         // Damage is worked out once from the prefab and shared by all waves.
         int damage = Mathf.FloorToInt(bulletPrefab.GetComponent<Bullet>().Damage * mModifiersAttributes.damageDoneMultiplier * mBulletScale);
-        Vector2 direction = _facePlayerToFire ? (getFireTarget() - _firePosition.position).normalized : _fireDirection;
+        Vector2 direction = _facePlayerToFire ? (Vector2)(getFireTarget() - _firePosition.position).normalized : _fireDirection;
         foreach(BulletWave bw in _bulletWave) {
             bw.setMainDirection(direction);
             bw.setFirePos(_firePosition.position + new Vector3(0, 0, -1));

@@ -81,7 +81,7 @@ public class SpitterPlatformBulletWave : SpitterPlatformEnemy {
 
         GameObject bulletPrefab = getBulletPrefab();
         Vector3 firePos = _firePosition.position + new Vector3(0, 0, -1);
-        Vector2 direction = _facePlayerToFire ? (getFireTarget() - firePos).normalized : _fireDirection;
+        Vector2 direction = _facePlayerToFire ? (Vector2)(getFireTarget() - firePos).normalized : _fireDirection;
         // When the enemy faces the negative side, wave angles are mirrored.
         bool invert = mSide < 0;
         // Damage is rounded down once and shared by all waves: 5 × 1.0 × 1.5 = 7.5 gives 7.

@@ -6,7 +6,7 @@ namespace Spine {
 	public class Animation {
 		internal string name;
 		internal float duration;
-		internal List<Timeline> timelines = new List<Timeline>();
+		internal List<Timeline> timelines;
 
 		public Animation (string name, List<Timeline> timelines, float duration) {
 			this.name = name;
@@ -38,7 +38,7 @@ namespace Spine {
 		internal TrackEntry next;
 		internal Animation animation;
 		internal bool loop;
-		internal float delay, time, lastTime = -1, endTime, timeScale = 1;
+		internal float delay, time, lastTime = -1, endTime;
 
 		public Animation Animation { get { return animation; } }
 		public bool Loop { get { return loop; } }
@@ -90,8 +90,7 @@ namespace Spine {
 				TrackEntry current = tracks[i];
 				if (current == null) continue;
 
-				float trackDelta = delta * current.timeScale;
-				float time = current.time + trackDelta;
+				float time = current.time + delta;
 				float endTime = current.endTime;
 				current.time = time;
 
@@ -100,7 +99,7 @@ namespace Spine {
 				bool completed;
 				if (!current.loop) completed = current.lastTime < endTime && time >= endTime;
 				else if (endTime > 0) completed = current.lastTime % endTime > time % endTime;
-				else completed = trackDelta > 0;
+				else completed = delta > 0;
 				if (completed && Complete != null) Complete(this, i, endTime > 0 ? (int)(time / endTime) : 1);
 
 				TrackEntry next = current.next;

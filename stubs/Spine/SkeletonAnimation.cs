@@ -1,4 +1,4 @@
-// Replaces the Spine runtime's Unity components (spine-unity): SkeletonRenderer and SkeletonAnimation.
+// Replaces the Spine runtime: its Unity components (spine-unity), SkeletonRenderer and SkeletonAnimation.
 using System;
 using UnityEngine;
 using Spine;

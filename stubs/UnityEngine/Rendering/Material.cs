@@ -21,8 +21,6 @@ namespace UnityEngine
             if (source.mValues != null) mValues = new Dictionary<string, object>(source.mValues);
         }
 
-        public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
-
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
@@ -31,9 +29,8 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { Values[name] = value; }
         public float GetFloat(string name) { return Get(name, 0f); }
         public void SetInt(string name, int value) { Values[name] = (float)value; }
-        public int GetInt(string name) { return (int)Get(name, 0f); }
-        // Unity's default for an unset colour is white (e.g. _Color).
         public void SetColor(string name, Color value) { Values[name] = value; }
+        // An unset colour reads white, as _Color does in Unity's shaders.
         public Color GetColor(string name)
         {
             object v; Values.TryGetValue(name, out v);
@@ -41,12 +38,6 @@ namespace UnityEngine
             return v is Color ? (Color)v : Color.white;
         }
         public void SetVector(string name, Vector4 value) { Values[name] = value; }
-        public Vector4 GetVector(string name)
-        {
-            object v; Values.TryGetValue(name, out v);
-            if (v is Color) { var c = (Color)v; return new Vector4(c.r, c.g, c.b, c.a); }
-            return v is Vector4 ? (Vector4)v : new Vector4(0, 0, 0, 0);
-        }
         public void SetTexture(string name, Texture value) { Values[name] = value; }
         public void SetTexture(int nameID, Texture value) { SetTexture("#" + nameID, value); }
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }

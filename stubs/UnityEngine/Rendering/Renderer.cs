@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Renderer, MeshRenderer, MeshFilter (state only, nothing is drawn).
+// Stand-in for the Unity engine (UnityEngine): Renderer, MeshRenderer, ParticleSystemRenderer, MeshFilter (state only, nothing is drawn).
 namespace UnityEngine
 {
     public class Renderer : Component

@@ -1,9 +1,9 @@
 // Stand-in for the Unity engine (UnityEngine): Texture, Texture2D, RenderTexture, Sprite (sizes and settings only, no pixels).
 namespace UnityEngine
 {
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2 }
+    public enum FilterMode { Point = 0, Bilinear = 1 }
+    public enum TextureFormat { RGB24 = 3 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
 
     public class Texture : Object
     {
@@ -19,13 +19,8 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        [SerializeField] TextureFormat m_Format = TextureFormat.RGBA32;
-
         Texture2D() { }
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap) { m_Width = width; m_Height = height; m_Format = format; }
-
-        public TextureFormat format { get { return m_Format; } }
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap) { m_Width = width; m_Height = height; }
 
         // No pixels are kept: reading the screen and uploading are accepted and do nothing.
         public void ReadPixels(Rect source, int destX, int destY) { }
