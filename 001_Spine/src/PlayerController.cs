@@ -1922,8 +1922,8 @@ public class PlayerController : DamageReceiver {
     bool animationChanged = (currentAnimation == null || currentAnimation != setAnimation) && !blockAnimationChange(animation);
     if (mRefreshAnimation || animationChanged) {
       float animTime = entry != null && mRefreshAnimation && !animationChanged ? entry.time : 0;
-      SpineUtils.setAnimation(_skeletonAnimation, AnimationTrack_Normal, setAnimation, isLoopedAnimation(animation), animTime);
       mRefreshAnimation = false;
+      SpineUtils.setAnimation(_skeletonAnimation, AnimationTrack_Normal, setAnimation, isLoopedAnimation(animation), animTime);
     }
   }
 

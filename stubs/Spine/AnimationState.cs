@@ -94,10 +94,10 @@ namespace Spine {
 				float endTime = current.endTime;
 				current.time = time;
 
-				// Completed the animation or a loop iteration. A looping entry of duration 0 completes
-				// once on each update that advances it.
+				// Completed the animation or a loop iteration. An entry of duration 0 completes on an
+				// update that advances it (once, when it does not loop), not on an Update(0).
 				bool completed;
-				if (!current.loop) completed = current.lastTime < endTime && time >= endTime;
+				if (!current.loop) completed = endTime > 0 ? current.lastTime < endTime && time >= endTime : current.lastTime <= 0 && time > 0;
 				else if (endTime > 0) completed = current.lastTime % endTime > time % endTime;
 				else completed = delta > 0;
 				if (completed && Complete != null) Complete(this, i, endTime > 0 ? (int)(time / endTime) : 1);
@@ -106,7 +106,7 @@ namespace Spine {
 				if (next != null) {
 					next.time = current.lastTime - next.delay;
 					if (next.time >= 0) SetCurrent(i, next);
-				} else if (!current.loop && current.lastTime >= current.endTime) {
+				} else if (!current.loop && (endTime > 0 ? current.lastTime >= endTime : current.lastTime > 0)) {
 					// A non-looping entry ends once it has been applied at its end time.
 					ClearTrack(i);
 				}

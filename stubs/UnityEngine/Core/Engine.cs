@@ -71,6 +71,7 @@ namespace UnityEngine
             Application.loadedLevelName = "";
             Resources.ClearCache();
             PlayerPrefs.ClearCache();
+            Network.ResetAll(); GUI.ResetAll();
         }
 
         internal static void LoadLevel(string name, bool additive)

@@ -12,16 +12,17 @@ namespace UnityEngine
         public Material sharedMaterial { get { return m_Material; } set { m_Material = value; mOwnsMaterial = false; } }
 
         // As in Unity: reading gives this renderer its own copy of the shared material
-        // (stand-in: a blank one when none is set, as art is absent here).
+        // (stand-in: a blank one when none is set, as the art is absent here).
         public Material material
         {
             get
             {
                 if (m_Material == null) { m_Material = new Material((Shader)null) { name = "Default-Material" }; mOwnsMaterial = true; }
-                if (!mOwnsMaterial) { m_Material = new Material(m_Material); mOwnsMaterial = true; }
+                if (!mOwnsMaterial) { m_Material = new Material(m_Material) { name = m_Material.name + " (Instance)" }; mOwnsMaterial = true; }
                 return m_Material;
             }
-            set { m_Material = value; mOwnsMaterial = true; }
+            // A material handed in (e.g. an asset shared by others) is copied again on the next read.
+            set { mOwnsMaterial = mOwnsMaterial && ReferenceEquals(value, m_Material); m_Material = value; }
         }
 
         // World box of the mesh on this object (a point at the position when there is none).

@@ -1,0 +1,358 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Enemies as a level holds them (jobs 22-25): registered with UpdateManager by their Start, a
+/// player spawned by the level, frames stepped through GameController.
+/// </summary>
+public class EnemyTests : GameTest
+{
+    readonly List<string> mLog = new List<string>();
+    PlayerController mPlayer;
+
+    // The level: cameras, a spawn point and the GameController that spawns the player and drives UpdateManager.
+    void level()
+    {
+        Engine.Log = s => mLog.Add(s);
+        GameObject cam = new GameObject("GameCamera");
+        cam.AddComponent<Camera>();
+        cam.AddComponent<tk2dCamera>();
+        GameObject parallax = new GameObject("ParallaxCamera");
+        parallax.AddComponent<Camera>();
+        cam.AddComponent<CameraFollow>()._parallaxCamera = parallax.AddComponent<tk2dCamera>();
+        GameObject ui = new GameObject("UICamera");
+        ui.AddComponent<Camera>();
+        ui.AddComponent<tk2dCamera>();
+        new GameObject("spawn").AddComponent<PlayerSpawn>()._spawnId = "start";
+        GameObject effects = new GameObject("SimpleAnimationController");
+        effects.SetActive(false);
+        effects.AddComponent<SimpleAnimationController>()._animationPrefabs = new[] { "scream_fx", "player_jump", "enemy_muzzle" }
+            .Select(n => { GameObject fx = child(effects, n); fx.AddComponent<SkeletonAnimation>(); return fx; }).ToArray();
+        effects.SetActive(true);
+        GameController c = new GameObject("GameController").AddComponent<GameController>();
+        c._gameCamera = cam.GetComponent<Camera>();
+        c._UICamera = ui.GetComponent<Camera>();
+        step(2);
+        mPlayer = PlayerManager.getInstance().getMainPlayer();
+    }
+
+    // An enemy object as the scene holds it: built inactive, wired, then activated (Awake).
+    static T enemy<T>(string id, Vector3 pos, Action<T, GameObject> wire) where T : Enemy
+    {
+        GameObject go = new GameObject(id);
+        go.SetActive(false);
+        go.transform.position = pos;
+        go.AddComponent<Rigidbody2D>();
+        BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+        box.size = new Vector2(1, 1);
+        box.offset = new Vector2(0, 0.5f);
+        T e = go.AddComponent<T>();
+        e.EnemyId = id;
+        e._modifierParticlesHeadPosition = new Transform[0];
+        e._modifierParticlesFeetPosition = new Transform[0];
+        GameObject render = child(go, "Render");
+        EnemySkeleton skel = e as EnemySkeleton;
+        if (skel != null)
+        {
+            render.AddComponent<SkeletonAnimation>();
+            skel._animationNames = new[] { "walk", "idle", "death", "attack", "attack_strong" };
+        }
+        else
+        {
+            render.AddComponent<MeshRenderer>();
+            render.AddComponent<tk2dSprite>();
+        }
+        e._renderObject = render;
+        wire(e, go);
+        go.SetActive(true);
+        return e;
+    }
+
+    // The level's tile map: a "Collisions" layer with a floor under the spawn (rows 0-1, world y -2..0).
+    static tk2dTileMap tileMap(params (int x, int y)[] walls)
+    {
+        GameObject go = new GameObject("TileMap");
+        go.transform.position = new Vector3(-10, -2, 0);
+        tk2dTileMap map = go.AddComponent<tk2dTileMap>();
+        map.width = 24;
+        map.height = 12;
+        map.data.tileMapLayers[0].name = "Collisions";
+        for (int x = 0; x < map.width; x++) { map.SetTile(x, 0, 0, 0); map.SetTile(x, 1, 0, 0); }
+        foreach (var w in walls) map.SetTile(w.x, w.y, 0, 0);
+        return map;
+    }
+
+    static Pathway pathway(params Vector2[] points)
+    {
+        Pathway way = new GameObject("Pathway").AddComponent<Pathway>();
+        way._points = points.Select(p => new PathPoint { pos = p }).ToList();
+        return way;
+    }
+
+    static GameObject child(GameObject parent, string name, Vector3 local = default(Vector3))
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        go.transform.localPosition = local;
+        return go;
+    }
+
+    static PlayerDetect area(GameObject parent, string name, Vector2 size)
+    {
+        GameObject go = child(parent, name);
+        BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+        box.isTrigger = true;
+        box.size = size;
+        return go.AddComponent<PlayerDetect>();
+    }
+
+    static void sendEvent(Enemy e, string name) { sendEvent(e._renderObject.GetComponent<SkeletonAnimation>(), name); }
+
+    static void sendEvent(SkeletonAnimation sa, string name)
+    {
+        Spine.AnimationState state = sa.state;
+        state.Event(state, 0, new Spine.Event(new Spine.EventData(name)));
+    }
+
+    // A bullet of the player's blaster striking the enemy's body.
+    void shoot(Enemy e, int damage)
+    {
+        GameObject obj = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("player/bullets/bullet_blaster"), e.transform.position, Quaternion.identity);
+        Bullet bullet = obj.GetComponent<Bullet>();
+        bullet.Owner = mPlayer.gameObject;
+        bullet.Damage = damage;
+        step();
+        Collider2D body = e.getMainCollider();
+        obj.SendMessage("OnCollisionEnter2D", new Collision2D(body, new ContactPoint2D(e.transform.position, Vector2.up)));
+    }
+
+    static int coinTotal()
+    {
+        FieldInfo value = typeof(Coin).GetField("mValue", BindingFlags.NonPublic | BindingFlags.Instance);
+        return UnityEngine.Object.FindObjectsOfType<Coin>().Sum(c => (int)value.GetValue(c));
+    }
+
+    static List<Bullet> bulletsOf(GameObject owner)
+    {
+        return UnityEngine.Object.FindObjectsOfType<Bullet>().Where(b => b.Owner == owner).ToList();
+    }
+
+    string log() { return string.Join("\n", mLog.Take(30)); }
+
+    [Fact]
+    public void groundSpitterDetectsShootsBitesAndDiesWithItsCoins()
+    {
+        level();
+        SpitterPlatformEnemy spitter = enemy<SpitterPlatformEnemy>("SpitterPlatformEnemy", new Vector3(3, 0, 0), (e, go) =>
+        {
+            e._playerDetect = area(go, "PlayerDetect", new Vector2(12, 4));
+            e._attackArea = area(go, "AttackArea", new Vector2(7, 2));
+            e._firePosition = child(go, "FirePosition", new Vector3(0, 0.5f, 0)).transform;
+            e._bulletPrefab = (GameObject)Resources.Load("player/bullets/bullet_blaster");
+            e._ignoreLineOfSight = true;
+            e.ShotsAmount = 1;
+            e.BulletVelocity = 6;
+        });
+        int life = mPlayer.getLife();
+        step(5);
+        sendEvent(spitter, "fire");
+        step();
+
+        Bullet spit = bulletsOf(spitter.gameObject).Single();
+        Assert.True(spit.getRigidbody().velocity.x < -5.5f, "spit toward the player " + spit.getRigidbody().velocity + "\n" + log());
+        Assert.Equal(life - 1, mPlayer.getLife());   // melee damage of the enemies sheet
+
+        shoot(spitter, 40);
+        step();
+        Assert.True(spitter.isDead());
+        Assert.Equal(6, coinTotal());
+        Assert.Empty(mLog.Where(l => l.StartsWith("[exception]")));
+    }
+
+    [Fact]
+    public void flyerAttacksThePlayerFindsAPathAroundAWallAndDies()
+    {
+        // A wall of tiles at world x 3, y 0..4, between the fly and its patrol point.
+        tk2dTileMap map = tileMap(Enumerable.Range(2, 4).Select(y => (13, y)).ToArray());
+        level();
+        Pathway patrol = pathway(new Vector2(0.5f, 2.5f));
+        FlyAngle fly = enemy<FlyAngle>("FlyAngle", new Vector3(6.5f, 2.5f, 0), (e, go) =>
+        {
+            e._playerDetect = area(go, "PlayerDetect", new Vector2(16, 8));
+            e._attackArea = area(go, "AttackArea", new Vector2(1.5f, 1.5f));
+            e._patrolPath = patrol;
+            e.IgnoreLineOfSight = true;
+            e.MoveForce = 20;
+            e.MinMoveMaxVelocity = e.MaxMoveMaxVelocity = 4;
+            e.MinDistForNode = 0.2f;
+            e.MinPlayerDetectTime = e.MaxPlayerDetectTime = 1;
+        });
+        step(3);
+        Assert.True(fly.getRigidbody().totalForce.x < 0, "pushes toward the player " + fly.getRigidbody().totalForce + "\n" + log());
+
+        int life = mPlayer.getLife();
+        fly.transform.position = mPlayer.getCenterPos() + new Vector3(0.5f, 0, 0);   // where its flight takes it
+        step(2);
+        Assert.Equal(life - 1, mPlayer.getLife());
+
+        // Bumping into ground sends it back to patrol along a path found on the tile grid.
+        fly.transform.position = new Vector3(6.5f, 2.5f, 0);
+        GameObject rock = new GameObject("rock");
+        rock.layer = LayerMask.NameToLayer("Ground");
+        fly.SendMessage("OnCollisionEnter2D", new Collision2D(rock.AddComponent<BoxCollider2D>()));
+        step(3);
+        List<Vector3> path = (List<Vector3>)typeof(Fly).GetField("mPath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fly);
+        Assert.True(path.Count > 0, log());
+        Assert.Equal(new Vector3(0.5f, 2.5f, 0), path.Last());
+
+        shoot(fly, 20);
+        Assert.True(fly.isDead(), "life " + fly.getLifeLeft() + log());
+        step(3);
+        Assert.True(fly == null, "dead flyer removed");
+        Assert.Equal(4, coinTotal());
+        Assert.Empty(mLog.Where(l => l.StartsWith("[exception]")));
+    }
+
+    [Fact]
+    public void turretShotByThePlayerFiresBackWallBreaksSpikesKill()
+    {
+        level();
+        EnemyTurretOpen turret = enemy<EnemyTurretOpen>("EnemyTurretOpen", new Vector3(5, 3, 0), (e, go) =>
+        {
+            e._animationNames = new[] { "idle", "alert", "shoot", "die", "hide", "open", "idle2" };
+            e._playerDetect = area(go, "PlayerDetect", new Vector2(12, 8));
+            e._firePosition = child(go, "FirePosition", new Vector3(0, 0.5f, 0)).transform;
+            e._bulletPrefab = (GameObject)Resources.Load("player/bullets/bullet_blaster");
+            e.ShotsAmount = 1;
+            e.BulletVelocity = 6;
+            e.StopTimeAfterFire = 1;
+        });
+        step(2);
+        shoot(turret, 10);
+        step(2);
+        sendEvent(turret, "fire");
+        step(2);
+        Vector2 v = bulletsOf(turret.gameObject).Single().getRigidbody().velocity;
+        Vector2 toPlayer = ((Vector2)(mPlayer.getCenterPos() - turret.transform.position)).normalized;
+        Assert.True(Vector2.Dot(v.normalized, toPlayer) > 0.95f && Mathf.Abs(v.magnitude - 6) < 0.01f, "fired back " + v + "\n" + log());
+        shoot(turret, 50);
+        step();
+        Assert.True(turret.isDead());
+        Assert.Equal(8, coinTotal());
+
+        // A breakable wall: its pieces blow apart and shrink, its blocking colliders go, then it is removed.
+        GameObject blocker = new GameObject("WallCollider");
+        Wall wall = enemy<Wall>("Wall", new Vector3(-4, 0, 0), (e, go) =>
+        {
+            e._wallComponents = new[] { child(go, "Piece") };
+            e._wallComponents[0].AddComponent<Rigidbody2D>().isKinematic = true;
+            e._wallComponents[0].AddComponent<MeshRenderer>();
+            e._physicalObjects = new[] { blocker };
+            e._blowupParticlesPrefab = (GameObject)Resources.Load("effects/particles");
+        });
+        step();
+        shoot(wall, 20);
+        shoot(wall, 30);
+        step();
+        Assert.True(wall.isDead() && blocker == null);
+        step(150);
+        Assert.True(wall == null, "wall removed once its pieces are gone");
+
+        // Spikes kill what touches them.
+        Spikes spikes = new GameObject("Spikes").AddComponent<Spikes>();
+        spikes.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        step();
+        spikes.SendMessage("OnTriggerEnter2D", mPlayer.GetComponent<Collider2D>());
+        step();
+        Assert.True(mPlayer.isDead());
+        Assert.Empty(mLog.Where(l => l.StartsWith("[exception]")));
+    }
+
+    static BulletWave wave(GameObject parent)
+    {
+        GameObject go = child(parent, "BulletWave");
+        BulletWave w = go.AddComponent<BulletWave>();
+        w._bulletCount = 1;
+        w._wavesConfig = new[] { new BulletWaveLine.BulletWaveConfig { bulletConfig = 1, minVelocity = 5, maxVelocity = 5 } };
+        return w;
+    }
+
+    [Fact]
+    public void guardianAppearsFiresAndTakesItsClonesAlongWhenItDiesThiefCompletesItsNode()
+    {
+        level();
+        GameObject bullet = (GameObject)Resources.Load("player/bullets/bullet_blaster");
+        // The clone prefab of the scene (kept inactive, as a prefab would not run).
+        GameObject clonePrefab = new GameObject("GuardianClone");
+        clonePrefab.SetActive(false);
+        clonePrefab.AddComponent<BoxCollider2D>();
+        GuardianClone cloneTemplate = clonePrefab.AddComponent<GuardianClone>();
+        cloneTemplate.EnemyId = "GuardianClone";
+        cloneTemplate._modifierParticlesHeadPosition = cloneTemplate._modifierParticlesFeetPosition = new Transform[0];
+        cloneTemplate._renderObject = child(clonePrefab, "Render");
+        cloneTemplate._renderObject.AddComponent<SkeletonAnimation>();
+        cloneTemplate._pathFollower = clonePrefab.AddComponent<PathFollower>();
+
+        Pathway spots = pathway(new Vector2(4, 3), new Vector2(-4, 3), new Vector2(0, 5));
+        Guardian guardian = enemy<Guardian>("Guardian", new Vector3(4, 3, 0), (e, go) =>
+        {
+            e._fadeOutSpeedAfterAppearing = 10;
+            e._pathFollower = go.AddComponent<PathFollower>();
+            e._attack1Parameters = new Guardian.Attack1Parameters { path = spots, bulletPrefab = bullet, bulletWave = new[] { wave(go) },
+                bulletDamage = 3, minFadeInSpeed = 10, maxFadeInSpeed = 10, fadeInAlpha = 1, minDelayAfterFadeIn = 5, maxDelayAfterFadeIn = 5,
+                minAttackCount = 1, maxAttackCount = 2 };
+            e._attack2Parameters = new Guardian.Attack2Parameters { path = spots, bulletPrefab = bullet, bulletWave = new BulletWave[0] };
+            e._attack3Parameters = new Guardian.Attack3Parameters { path = spots, movementPath = spots, bulletPrefab = bullet,
+                bulletWave = new[] { wave(go) }, guardianClonePrefab = clonePrefab };
+        });
+        step(2);
+        GuardianClone[] clones = UnityEngine.Object.FindObjectsOfType<GuardianClone>().Where(c => c != cloneTemplate).ToArray();
+        Assert.Equal(2, clones.Length);   // one per other spot of the third attack
+
+        guardian.appear();
+        step(30);
+        Bullet shot = bulletsOf(guardian.gameObject).Single();
+        Vector2 toPlayer = ((Vector2)(mPlayer.getCenterPos() - shot.transform.position)).normalized;
+        Assert.True(Vector2.Dot(shot.getRigidbody().velocity.normalized, toPlayer) > 0.99f, "fires at the player\n" + log());
+        Assert.Equal(3, shot.Damage);
+
+        shoot(guardian, 300);
+        step(3);
+        Assert.True(guardian == null && clones.All(c => c == null), "guardian and its clones gone");
+        Assert.Equal(50, coinTotal());
+
+        // The thief of the temple: the level's Animator calls its steps, the Spine events cut the pedestal and grab the triad.
+        GameObject stage = new GameObject("ThiefAnimation");
+        stage.SetActive(false);
+        ThiefAnimation thief = stage.AddComponent<ThiefAnimation>();
+        thief._animator = stage.AddComponent<Animator>();
+        thief._thiefAnimation = child(stage, "Thief").AddComponent<SkeletonAnimation>();
+        thief._pedestalParticles = child(stage, "Particles").AddComponent<ParticleSystem>();
+        thief._pedestalHidden = child(stage, "PedestalHidden");
+        thief._pedestalShowing = child(stage, "PedestalShowing");
+        thief._triad = child(stage, "Triad");
+        thief._unlockedPosition = child(stage, "Unlocked", new Vector3(0, 2, 0)).transform;
+        thief._grabbedPosition = child(stage, "Grabbed", new Vector3(1, 1, 0)).transform;
+        thief._demoSprite = child(stage, "Demo").AddComponent<DemoSprite>();
+        GameObject nodeObject = child(stage, "Node");
+        thief._permanentNode = nodeObject.AddComponent<PermanentNode>();
+        thief._permanentNode._objectId = "temple_triad";
+        thief._permanentNode._onNode = child(nodeObject, "On");
+        thief._permanentNode._offNode = child(nodeObject, "Off");
+        stage.SetActive(true);
+        step();
+        Assert.False(mPlayer.enabled && mPlayer.gameObject.activeSelf && PlayerManager.getInstance().hasActivePlayers(), "players held");
+        stage.SendMessage("showThief");
+        stage.SendMessage("attackThief");
+        sendEvent(thief._thiefAnimation, "attack");
+        Assert.True(thief._triad.activeSelf && thief._pedestalShowing.activeSelf && !thief._pedestalHidden.activeSelf);
+        sendEvent(thief._thiefAnimation, "grab");
+        stage.SendMessage("finishAnimation");
+        Assert.Equal(1, SaveManager.getInstance().getInt("permanentnode_disabled_temple_triad_" + LevelManager.getInstance().getCurrentLevelName(), 0));
+        Assert.Empty(mLog.Where(l => l.StartsWith("[exception]")));
+    }
+}

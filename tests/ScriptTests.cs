@@ -1,0 +1,423 @@
+using System.Collections.Generic;
+using System.Linq;
+using Selbevio.Core;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs 16-18, 20, 21: script triggers, conditions, waves and persistent changes; dialogues; map;
+/// languages; music and sound. Each runs in a level built as host/Scenes.cs builds it.
+/// </summary>
+public class ScriptTests : GameTest
+{
+    readonly List<string> mLog = new List<string>();
+    public ScriptTests() { Engine.Log = mLog.Add; }
+    string log { get { return string.Join("\n", mLog); } }
+
+    PlayerController startLevel(string level = Scenes.FirstLevel)
+    {
+        Scenes.register();
+        LevelManager.getInstance().loadLevel(level);
+        step(3);
+        PlayerController player = PlayerManager.getInstance().getMainPlayer();
+        Assert.True(player != null, log);
+        return player;
+    }
+
+    // A restart of the game: everything gone but the save on disk.
+    static void restart()
+    {
+        Engine.Reset();
+        resetSingletons();
+    }
+
+    static void enter(Component trigger, PlayerController player)
+    {
+        trigger.gameObject.SendMessage("OnTriggerEnter2D", player.GetComponent<Collider2D>());
+    }
+
+    static void press(string button, int frames = 2)
+    {
+        Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+        input.SetButton(button, true);
+        step();
+        input.SetButton(button, false);
+        step(frames - 1);
+    }
+
+    static T add<T>(string name) where T : Component
+    {
+        return new GameObject(name).AddComponent<T>();
+    }
+
+    // Job 16: an area trigger sends its targets their message; the flags they set are saved and
+    // change the world when the level is loaded again.
+    [Fact]
+    public void areaTriggerSetsSavedFlagsThatChangeTheWorldOnTheNextLoad()
+    {
+        PlayerController player = startLevel();
+        SetConditionTrigger condition = add<SetConditionTrigger>("BridgeFlags");
+        condition._condition = "bridge_down";
+        condition._done = true;
+        PersistentController persistent = add<PersistentController>("Bridge");
+        persistent._persistentId = "bridge";
+        ScriptTriggerObjects chain = condition.gameObject.AddComponent<ScriptTriggerObjects>();
+        chain._targetObjects = new[] { persistent.gameObject };
+        chain._targetFunction = "activate";
+        ScriptAreaTrigger area = add<ScriptAreaTrigger>("Area");
+        area._targetObjects = new[] { condition.gameObject };
+        area._targetFunction = "trigger";
+        step();
+
+        enter(area, player);
+        step();
+        Assert.True(ConditionManager.isConditionSet("bridge_down"), log);
+
+        restart();
+        startLevel();
+        GameObject door = new GameObject("Door");
+        door.SetActive(false);
+        GameObject oldBridge = new GameObject("OldBridge"), newBridge = new GameObject("NewBridge");
+        newBridge.SetActive(false);
+        ScriptTriggerActivateObjects openDoor = add<ScriptTriggerActivateObjects>("OpenDoor");
+        openDoor._objects = new[] { door };
+        openDoor._activate = true;
+        ConditionalTrigger conditional = add<ConditionalTrigger>("IfBridgeDown");
+        conditional._condition = "bridge_down";
+        conditional._onConditionMet = openDoor;
+        persistent = add<PersistentController>("Bridge");
+        persistent._persistentId = "bridge";
+        persistent._beforeObjects = new[] { oldBridge };
+        persistent._afterObjects = new[] { newBridge };
+        step();
+        Assert.True(door.activeSelf && newBridge.activeSelf && !oldBridge.activeSelf, log);
+    }
+
+    static PermanentWall permanentWall()
+    {
+        GameObject go = new GameObject("Wall");
+        go.SetActive(false);
+        PermanentWall wall = go.AddComponent<PermanentWall>();
+        wall.EnemyId = "PermanentWall";
+        wall._wallId = "cave_wall";
+        wall._permanentDestruction = true;
+        GameObject piece = new GameObject("Piece");
+        piece.transform.parent = go.transform;
+        piece.AddComponent<MeshRenderer>();
+        piece.AddComponent<Rigidbody2D>().isKinematic = true;
+        wall._wallComponents = new[] { piece };
+        GameObject blocker = new GameObject("Blocker");
+        blocker.transform.parent = go.transform;
+        wall._physicalObjects = new[] { blocker };
+        wall._blowupParticlesPrefab = new GameObject("BlowUp");
+        go.SetActive(true);
+        return wall;
+    }
+
+    // Job 16: a permanent wall broken once, and a permanent node completed once, stay so when the
+    // level is loaded again; the wall's pieces ease down to nothing before it is gone.
+    [Fact]
+    public void brokenWallAndCompletedNodeStayChangedAfterReload()
+    {
+        startLevel();
+        PermanentWall wall = permanentWall();
+        GameObject piece = wall._wallComponents[0];
+        GameObject blocker = wall._physicalObjects[0];
+        PermanentNode node = add<PermanentNode>("Node");
+        step();
+        wall.dealDamage(100);
+        node.setCompleted();
+        step();
+        Assert.True(blocker == null, log);
+        step(180);
+        Assert.True(wall == null, log);
+
+        restart();
+        startLevel();
+        wall = permanentWall();
+        GameObject on = new GameObject("On"), off = new GameObject("Off");
+        GameObject nodeGo = new GameObject("Node");
+        nodeGo.SetActive(false);
+        node = nodeGo.AddComponent<PermanentNode>();
+        node._onNode = on;
+        node._offNode = off;
+        nodeGo.SetActive(true);
+        step();
+        Assert.True(wall == null && !on.activeSelf && off.activeSelf, log);
+    }
+
+    // Job 16: destroy and camera triggers act for the main player and remove themselves.
+    [Fact]
+    public void destroyAndCameraTriggersActForTheMainPlayer()
+    {
+        PlayerController player = startLevel();
+        GameObject rock = new GameObject("Rock");
+        DestroyTrigger destroy = add<DestroyTrigger>("DestroyArea");
+        destroy._targets = new[] { rock };
+        CameraTrigger cameraTrigger = add<CameraTrigger>("CameraArea");
+        cameraTrigger._useZoom = true;
+        cameraTrigger._zoomFactor = 2f;
+        cameraTrigger._destroyOnTrigger = true;
+        step();
+
+        enter(destroy, player);
+        enter(cameraTrigger, player);
+        step(120);
+        Assert.True(rock == null && destroy == null && cameraTrigger == null, log);
+        Assert.InRange(GameController.getInstance()._gameCamera.GetComponent<tk2dCamera>().ZoomFactor, 1.9f, 2f);
+    }
+
+    static WaveSpawner waveSpawner(WaveSpawnerWave wave)
+    {
+        WaveSpawner spawner = add<WaveSpawner>("WaveSpawner");
+        spawner.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        BoxCollider2D area = new GameObject("SpawnArea").AddComponent<BoxCollider2D>();
+        area.size = new Vector2(4f, 1f);
+        area.transform.parent = spawner.transform;
+        spawner._spawnArea = area;
+        spawner._waves = new[] { wave };
+        return spawner;
+    }
+
+    static DummyEnemy enemyTemplate(string name)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        DummyEnemy enemy = go.AddComponent<DummyEnemy>();
+        enemy.EnemyId = "dummy";
+        return enemy;
+    }
+
+    static DummyEnemy[] liveEnemies()
+    {
+        return Object.FindObjectsOfType<DummyEnemy>().Where(e => e.gameObject.activeInHierarchy).ToArray();
+    }
+
+    // Job 16: a wave spawner runs its wave while the main player is inside and fires its finish
+    // trigger once the spawned enemies are dead.
+    [Fact]
+    public void waveSpawnerSpawnsItsWaveAndFiresItsFinishTriggerWhenCleared()
+    {
+        PlayerController player = startLevel();
+        WaveStatic wave = add<WaveStatic>("Wave");
+        wave._enemies = new[] { enemyTemplate("Enemy1").gameObject, enemyTemplate("Enemy2").gameObject };
+        wave._maxLiveEnemiesCount = -1;
+        wave._sequence = true;
+        wave._maxCoinValue = -1;
+        WaveSpawner spawner = waveSpawner(wave);
+        SetConditionTrigger cleared = add<SetConditionTrigger>("Cleared");
+        cleared._condition = "arena_cleared";
+        cleared._done = true;
+        spawner._onFinishTrigger = cleared;
+        step(5);
+        Assert.Empty(liveEnemies());
+
+        enter(spawner, player);
+        step(5);
+        DummyEnemy[] enemies = liveEnemies();
+        Assert.True(enemies.Length == 2, log);
+        foreach (DummyEnemy enemy in enemies) enemy.kill(DamageReceiver.KillReason.Normal);
+        step(5);
+        Assert.Empty(liveEnemies());
+        Assert.True(ConditionManager.isConditionSet("arena_cleared"), log);
+        Assert.True(spawner == null, "a finished spawner is removed");
+    }
+
+    // gaps.md D: a looping wave that restarts with an enemy still alive drops its onKilled
+    // handler (the old exact-type check never matched an Enemy subclass).
+    [Fact]
+    public void loopingWaveReleasesItsEnemiesWhenItRestarts()
+    {
+        PlayerController player = startLevel();
+        Wave wave = add<Wave>("Wave");
+        wave._enemyPrefabs = new[] { enemyTemplate("Enemy").gameObject };
+        wave._totalCount = 2;
+        wave._maxLiveEnemiesCount = -1;
+        wave._minEnemiesCountForFinish = 1;
+        wave._maxCoinValue = -1;
+        WaveSpawner spawner = waveSpawner(wave);
+        spawner._loop = true;
+        step();
+        enter(spawner, player);
+        step(3);
+        DummyEnemy[] first = liveEnemies();
+        Assert.True(first.Length >= 2, log);
+        first[0].kill(DamageReceiver.KillReason.Normal);
+        step(3);
+        Assert.Null(first[1].onKilled);
+        Assert.True(liveEnemies().Length > 2, "the wave starts again");
+    }
+
+    // Issue 9: the map marker bobs with EaseUtils up to exactly its height and squashes to its
+    // scale, then settles back.
+    [Fact]
+    public void mapMarkerEasesUpToItsHeightAndBack()
+    {
+        startLevel();
+        MarkerIcon icon = add<MarkerIcon>("MarkerIcon");
+        icon._marker = new GameObject("Marker");
+        icon._shadow = new GameObject("Shadow");
+        icon._marker.transform.parent = icon._shadow.transform.parent = icon.transform;
+        float top = 0f, widest = 0f;
+        for (int i = 0; i < 120; i++)
+        {
+            step();
+            top = Mathf.Max(top, icon._marker.transform.localPosition.y);
+            widest = Mathf.Max(widest, icon._marker.transform.localScale.x);
+        }
+        Assert.Equal(icon.VerticalDistance, top, 4);
+        Assert.Equal(icon.MaxScaleX, widest, 4);
+    }
+
+    DialogueBox dialogueBox()
+    {
+        return Object.FindObjectsOfType<DialogueBox>().SingleOrDefault(b => b.enabled);
+    }
+
+    void assertShown(string name, string text)
+    {
+        DialogueBox box = dialogueBox();
+        Assert.True(box != null, log);
+        Assert.Equal(name, box._name.text);
+        Assert.Equal(text, box._text.text);
+    }
+
+    // Job 17: a unique dialogue entered by the main player shows its chain row by row, each row
+    // closed by input, and is not shown again after a reload.
+    [Fact]
+    public void uniqueDialogueShowsItsChainInOrderOnce()
+    {
+        PlayerController player = startLevel();
+        OpenDialogueTrigger trigger = add<OpenDialogueTrigger>("DialogueArea");
+        trigger._dialogueId = "test_1";
+        trigger._isUnique = true;
+        step();
+        enter(trigger, player);
+        step();
+        assertShown("Bob", "Who goes there?");
+        press("MenuYes");
+        assertShown("Kate", "Just a friend.");
+        press("MenuSkipDialog");
+        Assert.Null(dialogueBox());
+
+        restart();
+        player = startLevel();
+        trigger = add<OpenDialogueTrigger>("DialogueArea");
+        trigger._dialogueId = "test_1";
+        trigger._isUnique = true;
+        step();
+        Assert.True(trigger == null, "a unique dialogue already shown removes its trigger");
+    }
+
+    // Job 17: WaitForDialogTrigger opens its chain and fires its trigger only after the last row
+    // closes (the last row closes with Fire).
+    [Fact]
+    public void waitForDialogTriggerFiresAfterTheLastRow()
+    {
+        startLevel();
+        SetConditionTrigger after = add<SetConditionTrigger>("AfterTalk");
+        after._condition = "talked";
+        after._done = true;
+        WaitForDialogTrigger wait = add<WaitForDialogTrigger>("Talk");
+        wait._dialogueId = "test_1";
+        wait._triggerOnDialogClosed = after;
+        step();
+        wait.trigger();
+        step();
+        assertShown("Bob", "Who goes there?");
+        press("MenuYes");
+        Assert.False(ConditionManager.isConditionSet("talked"));
+        assertShown("Kate", "Just a friend.");
+        press("Fire");
+        Assert.Null(dialogueBox());
+        Assert.True(ConditionManager.isConditionSet("talked"), log);
+        Assert.True(wait == null);
+    }
+
+    // Job 18: entering levels marks their map sections visited (saved across a restart) and the
+    // pause menu shows the visited share of the map and the section marks.
+    [Fact]
+    public void visitedSectionsAreSavedAndShownInThePauseMenu()
+    {
+        startLevel();
+        LevelManager.getInstance().loadLevel(Scenes.SecondLevel);
+        step(3);
+        restart();
+        Assert.True(MapManager.getInstance().isSectionVisited(Scenes.FirstLevel), log);
+        Assert.True(MapManager.getInstance().isSectionVisited(Scenes.SecondLevel), log);
+
+        SaveManager.getInstance().reset();
+        startLevel();
+        MapManager.getInstance().addSectionType(Scenes.SecondLevel, MapManager.CellType.Objective);
+        GameController.getInstance().openIngameMenu();
+        step(2);
+        IngameMenu menu = Object.FindObjectOfType<IngameMenu>();
+        Assert.True(menu != null, log);
+        Assert.Equal("50 %", menu._labelPercentage.text);
+        Assert.Equal(1, menu._grid._content.GetComponentsInChildren<Transform>().Count(t => t.name.StartsWith("MarkerObjective")));
+    }
+
+    // Job 20: texts are looked up in the language file; a missing language falls back to English.
+    [Fact]
+    public void textsComeFromTheLanguageFileWithEnglishFallback()
+    {
+        tk2dTextMesh label = add<tk2dTextMesh>("Label");
+        label.text = "pause_resume";
+        label.gameObject.AddComponent<LanguageTextTranslator>();
+        step();
+        Assert.Equal("Resume", label.text);
+
+        LanguageManager.getInstance().setLanguage("klingon");
+        Assert.Equal("Just a friend.", LanguageManager.getInstance().getText("dialogue_test_2"));
+        Assert.Equal("<no_such_text>", LanguageManager.getInstance().getText("no_such_text"));
+    }
+
+    static AudioSource[] musicSources()
+    {
+        return MusicManager.getInstance().GetComponents<AudioSource>().Where(s => s != null).ToArray();
+    }
+
+    // Job 21: the level's map music starts at full volume; a music area cross-fades to its track;
+    // the map music is saved and the master volume caps the tracks.
+    [Fact]
+    public void levelMusicCrossFadesToAnAreaTrackAndIsSaved()
+    {
+        PlayerController player = startLevel();
+        AudioSource levelMusic = musicSources().Single();
+        Assert.True(levelMusic.isPlaying && levelMusic.volume == 1f, log);
+        Assert.Equal(Scenes.FirstLevel, SaveManager.getInstance().getString("saved_map_music", ""));
+
+        MusicAreaTrigger area = add<MusicAreaTrigger>("MusicArea");
+        area._musicToPlay = AudioClip.Create("cave_theme", 44100, 1, 44100, false);
+        step();
+        enter(area, player);
+        step();
+        AudioSource areaMusic = musicSources().Single(s => s.clip == area._musicToPlay);
+        Assert.True(areaMusic.volume < 0.1f && levelMusic.volume > 0.9f);
+        step(60);
+        Assert.True(levelMusic == null && areaMusic.volume == 1f, log);
+
+        tk2dUIAudioManager.Instance.MasterMusicVolume = 0.5f;
+        Assert.Equal(0.5f, areaMusic.volume, 3);
+        MusicManager.getInstance().setMusicList("after_boss");
+        restart();
+        Assert.Equal("after_boss", SaveManager.getInstance().getString("saved_music_list", ""));
+        Assert.Equal(0.5f, PlayerPrefs.GetFloat("music_volume", 1f), 3);
+    }
+
+    // Job 21: the same clip is not restarted within its repeat window.
+    [Fact]
+    public void oneShotSoundsOfOneClipAreThrottled()
+    {
+        AudioClip clip = AudioClip.Create("explosion", 88200, 1, 44100, false);
+        tk2dUIAudioManager audio = tk2dUIAudioManager.Instance;
+        step();
+        int before = audio.GetComponents<AudioSource>().Length;
+        AudioManager.playOneShot(clip);
+        AudioManager.playOneShot(clip);
+        Assert.Equal(before + 1, audio.GetComponents<AudioSource>().Length);
+        step(4);
+        AudioManager.playOneShot(clip);
+        Assert.Equal(before + 2, audio.GetComponents<AudioSource>().Length);
+    }
+}
