@@ -37,10 +37,58 @@ public static class Program
                 if (line.verb == "quit") { Engine.Log("[host] " + frame + " quit"); return 0; }
                 run(frame, line, keysUp);
             }
+            moveBodies(Time.timeScale / 60f);
             Engine.Step(1f / 60f);
         }
         if (Engine.QuitRequested) Engine.Log("[host] the game quit");
         return 0;
+    }
+
+    // Unity's physics, as little as the run needs: bodies fall and move by their velocity and
+    // forces; a body coming down on a Ground-layer collider stops on it and gets
+    // OnCollisionStay2D; a body's collider entering or leaving a trigger sends OnTriggerEnter2D /
+    // OnTriggerExit2D to both sides.
+    static readonly HashSet<KeyValuePair<Collider2D, Collider2D>> sInside = new HashSet<KeyValuePair<Collider2D, Collider2D>>();
+
+    static void moveBodies(float dt)
+    {
+        if (dt <= 0f) return;
+        int groundLayer = LayerMask.NameToLayer("Ground");
+        Collider2D[] colliders = UnityEngine.Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled).ToArray();
+        Collider2D[] ground = colliders.Where(c => !c.isTrigger && c.gameObject.layer == groundLayer).ToArray();
+        Collider2D[] triggers = colliders.Where(c => c.isTrigger).ToArray();
+        var inside = new HashSet<KeyValuePair<Collider2D, Collider2D>>();
+        foreach (Rigidbody2D body in UnityEngine.Object.FindObjectsOfType<Rigidbody2D>())
+        {
+            if (body.isKinematic) continue;
+            Vector2 v = body.velocity + (Physics2D.gravity * body.gravityScale + body.totalForce / body.mass) * dt;
+            v *= Mathf.Clamp01(1f - body.drag * dt);
+            body.totalForce = Vector2.zero;
+            body.position += v * dt;
+            body.velocity = v;
+            Collider2D own = body.GetComponents<Collider2D>().FirstOrDefault(c => c.enabled && !c.isTrigger);
+            if (own == null) continue;
+            foreach (Collider2D g in ground)
+            {
+                if (v.y > 0f || !own.IsTouching(g) || own.bounds.min.y < g.bounds.max.y - 0.25f) continue;
+                body.position += new Vector2(0f, g.bounds.max.y - own.bounds.min.y);
+                v.y = 0f;
+                body.velocity = v;
+                body.gameObject.SendMessage("OnCollisionStay2D", new Collision2D(g, new ContactPoint2D(body.position, Vector2.up)), SendMessageOptions.DontRequireReceiver);
+            }
+            foreach (Collider2D t in triggers)
+                if (t && t.GetComponentInParent<Rigidbody2D>() != body && own.IsTouching(t)) inside.Add(new KeyValuePair<Collider2D, Collider2D>(own, t));
+        }
+        foreach (var pair in inside.Where(p => !sInside.Contains(p)).ToArray()) touch("OnTriggerEnter2D", pair);
+        foreach (var pair in sInside.Where(p => !inside.Contains(p)).ToArray()) touch("OnTriggerExit2D", pair);
+        sInside.Clear();
+        sInside.UnionWith(inside);
+    }
+
+    static void touch(string message, KeyValuePair<Collider2D, Collider2D> pair)
+    {
+        if (pair.Value) pair.Value.gameObject.SendMessage(message, pair.Key, SendMessageOptions.DontRequireReceiver);
+        if (pair.Key) pair.Key.gameObject.SendMessage(message, pair.Value, SendMessageOptions.DontRequireReceiver);
     }
 
     static List<Line> parse(TextReader reader)
@@ -99,14 +147,18 @@ public static class Program
 
     static string status()
     {
-        string s = "scene " + Application.loadedLevelName + " timeScale " + Time.timeScale;
-        if (!PlayerManager.hasInstance()) return s;
-        PlayerController p = PlayerManager.getInstance().getMainPlayer();
-        if (p == null) return s + " no player";
-        Vector2 v = p.GetComponent<Rigidbody2D>().velocity;
-        Weapon w = p.getUsedWeapon();
-        return s + string.Format(CultureInfo.InvariantCulture, " player {0} pos ({1:0.00}, {2:0.00}) vel ({3:0.00}, {4:0.00}) life {5}/{6} weapon {7} bullets {8}",
-            p.getPlayerCharacterType(), p.transform.position.x, p.transform.position.y, v.x, v.y, p.getLife(), p.getTotalLife(),
-            w != null ? w.name : "-", BulletManager.getInstance().getBulletList().Count);
+        string s = "level " + LevelManager.getInstance().getCurrentLevelName() + " timeScale " + Time.timeScale;
+        PlayerController p = PlayerManager.hasInstance() ? PlayerManager.getInstance().getMainPlayer() : null;
+        if (p != null)
+        {
+            Vector2 v = p.GetComponent<Rigidbody2D>().velocity;
+            string weapons = string.Join("/", Enumerable.Range(0, 2).Select(i => p.getWeapon(i) == null ? "-" : p.getWeapon(i).name + (i == p.getUsedWeaponSlot() ? "*" : "")));
+            s += string.Format(CultureInfo.InvariantCulture, " player {0} pos ({1:0.00}, {2:0.00}) vel ({3:0.00}, {4:0.00}) life {5}/{6} weapons {7} bullets {8}",
+                p.getPlayerCharacterType(), p.transform.position.x, p.transform.position.y, v.x, v.y, p.getLife(), p.getTotalLife(),
+                weapons, BulletManager.getInstance().getBulletList().Count);
+        }
+        string[] items = UnityEngine.Object.FindObjectsOfType<tk2dUIItem>().Where(i => i.isActiveAndEnabled)
+            .Select(i => i.GetComponentsInChildren<tk2dTextMesh>().Select(m => m.text).FirstOrDefault(t => t.Length > 0) ?? i.name).ToArray();
+        return items.Length > 0 ? s + " items [" + string.Join(", ", items) + "]" : s;
     }
 }

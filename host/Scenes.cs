@@ -13,8 +13,8 @@ public static class Scenes
     public static void register()
     {
         Engine.RegisterScene(MainMenu, () => buildMainMenu());
-        Engine.RegisterScene(FirstLevel, () => buildLevel("start"));
-        Engine.RegisterScene(SecondLevel, () => buildLevel("entrance"));
+        Engine.RegisterScene(FirstLevel, () => buildLevel(FirstLevel));
+        Engine.RegisterScene(SecondLevel, () => buildLevel(SecondLevel));
     }
 
     // Objects are made inactive, wired, then switched on together, as a loaded scene wakes only
@@ -161,8 +161,10 @@ public static class Scenes
     }
 
     // A level as its scene starts: game camera following the player, parallax camera, UI camera,
-    // GameController, the spawn point the SpawnManager looks for, and some ground.
-    public static GameController buildLevel(string spawnId)
+    // GameController, the spawn points the SpawnManager looks for (an exit beside those that
+    // are passages to another level; ExitsManager finds its way by the parent's name), ground.
+    // level_02 has its entrance; any other name gets level_01's layout.
+    public static GameController buildLevel(string levelName = FirstLevel)
     {
         Builder b = new Builder();
         int ui = uiLayer;
@@ -186,11 +188,20 @@ public static class Scenes
         controller._UICamera = uiCam.GetComponent<Camera>();
         controller._gameCamera = gameCamera;
 
-        PlayerSpawn spawn = b.root("PlayerSpawn_" + spawnId, new Vector3(0f, 0.5f, 0f)).AddComponent<PlayerSpawn>();
-        spawn._spawnId = spawnId;
-        spawn._playerEnterAnim = PlayerController.AnimationType.Stopped;
-        spawn._playerEnterKeyAnim = PlayerController.AnimationType.Stopped_Key;
-        spawn._enterSide = 1f;
+        if (levelName == SecondLevel) spawn(b, "entrance", 0f, 1f, -2f);
+        else
+        {
+            spawn(b, "start", 0f, 1f, 0f);
+            spawn(b, "exit_east", 14f, -1f, 2f);
+        }
+
+        // The pool of one-shot effect animations (scream, jump puffs, muzzle flashes).
+        GameObject effects = b.root("SimpleAnimations", Vector3.zero);
+        GameObject fx = b.child(effects, "fx", Vector3.zero);
+        fx.SetActive(false);
+        fx.AddComponent<MeshRenderer>();
+        fx.AddComponent<SkeletonAnimation>();
+        effects.AddComponent<SimpleAnimationController>()._animationPrefabs = new[] { fx, fx, fx };
 
         GameObject ground = b.root("Ground", new Vector3(0f, -0.5f, 0f));
         ground.layer = LayerMask.NameToLayer("Ground");
@@ -198,5 +209,21 @@ public static class Scenes
 
         b.wake();
         return controller;
+    }
+
+    static void spawn(Builder b, string id, float x, float enterSide, float exitOffset)
+    {
+        GameObject go = b.root(id, new Vector3(x, 0f, 0f));
+        PlayerSpawn spawn = go.AddComponent<PlayerSpawn>();
+        spawn._spawnId = id;
+        spawn._playerEnterAnim = PlayerController.AnimationType.Stopped;
+        spawn._playerEnterKeyAnim = PlayerController.AnimationType.Stopped_Key;
+        spawn._enterSide = enterSide;
+        if (exitOffset == 0f) return;
+        GameObject exit = b.child(go, "Exit", new Vector3(exitOffset, 1f, 0f));
+        exit.AddComponent<ExitArea>();
+        BoxCollider2D area = exit.AddComponent<BoxCollider2D>();
+        area.isTrigger = true;
+        area.size = new Vector2(1f, 3f);
     }
 }

@@ -141,6 +141,12 @@ public class EnemyTests : GameTest
         return UnityEngine.Object.FindObjectsOfType<Bullet>().Where(b => b.Owner == owner).ToList();
     }
 
+    void noExceptions()
+    {
+        string first = mLog.FirstOrDefault(l => l.StartsWith("[exception]"));
+        Assert.True(first == null, first);
+    }
+
     string log() { return string.Join("\n", mLog.Take(30)); }
 
     [Fact]
@@ -170,7 +176,7 @@ public class EnemyTests : GameTest
         step();
         Assert.True(spitter.isDead());
         Assert.Equal(6, coinTotal());
-        Assert.Empty(mLog.Where(l => l.StartsWith("[exception]")));
+        noExceptions();
     }
 
     [Fact]
@@ -214,7 +220,7 @@ public class EnemyTests : GameTest
         step(3);
         Assert.True(fly == null, "dead flyer removed");
         Assert.Equal(4, coinTotal());
-        Assert.Empty(mLog.Where(l => l.StartsWith("[exception]")));
+        noExceptions();
     }
 
     [Fact]
@@ -269,7 +275,7 @@ public class EnemyTests : GameTest
         spikes.SendMessage("OnTriggerEnter2D", mPlayer.GetComponent<Collider2D>());
         step();
         Assert.True(mPlayer.isDead());
-        Assert.Empty(mLog.Where(l => l.StartsWith("[exception]")));
+        noExceptions();
     }
 
     static BulletWave wave(GameObject parent)
@@ -296,12 +302,14 @@ public class EnemyTests : GameTest
         cloneTemplate._renderObject = child(clonePrefab, "Render");
         cloneTemplate._renderObject.AddComponent<SkeletonAnimation>();
         cloneTemplate._pathFollower = clonePrefab.AddComponent<PathFollower>();
+        cloneTemplate._pathFollower._startEnabled = false;
 
         Pathway spots = pathway(new Vector2(4, 3), new Vector2(-4, 3), new Vector2(0, 5));
         Guardian guardian = enemy<Guardian>("Guardian", new Vector3(4, 3, 0), (e, go) =>
         {
             e._fadeOutSpeedAfterAppearing = 10;
             e._pathFollower = go.AddComponent<PathFollower>();
+            e._pathFollower._startEnabled = false;
             e._attack1Parameters = new Guardian.Attack1Parameters { path = spots, bulletPrefab = bullet, bulletWave = new[] { wave(go) },
                 bulletDamage = 3, minFadeInSpeed = 10, maxFadeInSpeed = 10, fadeInAlpha = 1, minDelayAfterFadeIn = 5, maxDelayAfterFadeIn = 5,
                 minAttackCount = 1, maxAttackCount = 2 };
@@ -310,8 +318,8 @@ public class EnemyTests : GameTest
                 bulletWave = new[] { wave(go) }, guardianClonePrefab = clonePrefab };
         });
         step(2);
-        GuardianClone[] clones = UnityEngine.Object.FindObjectsOfType<GuardianClone>().Where(c => c != cloneTemplate).ToArray();
-        Assert.Equal(2, clones.Length);   // one per other spot of the third attack
+        GuardianClone[] clones = (GuardianClone[])typeof(Guardian).GetField("mGuardianClones", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(guardian);
+        Assert.True(clones.Length == 2 && clones.All(c => c != null && c != cloneTemplate));   // one per other spot of the third attack
 
         guardian.appear();
         step(30);
@@ -337,7 +345,9 @@ public class EnemyTests : GameTest
         thief._triad = child(stage, "Triad");
         thief._unlockedPosition = child(stage, "Unlocked", new Vector3(0, 2, 0)).transform;
         thief._grabbedPosition = child(stage, "Grabbed", new Vector3(1, 1, 0)).transform;
-        thief._demoSprite = child(stage, "Demo").AddComponent<DemoSprite>();
+        GameObject demo = child(stage, "Demo");
+        demo.AddComponent<MeshRenderer>();
+        thief._demoSprite = demo.AddComponent<DemoSprite>();
         GameObject nodeObject = child(stage, "Node");
         thief._permanentNode = nodeObject.AddComponent<PermanentNode>();
         thief._permanentNode._objectId = "temple_triad";
@@ -345,7 +355,7 @@ public class EnemyTests : GameTest
         thief._permanentNode._offNode = child(nodeObject, "Off");
         stage.SetActive(true);
         step();
-        Assert.False(mPlayer.enabled && mPlayer.gameObject.activeSelf && PlayerManager.getInstance().hasActivePlayers(), "players held");
+        Assert.False(mPlayer.gameObject.activeSelf);   // players held off stage
         stage.SendMessage("showThief");
         stage.SendMessage("attackThief");
         sendEvent(thief._thiefAnimation, "attack");
@@ -353,6 +363,97 @@ public class EnemyTests : GameTest
         sendEvent(thief._thiefAnimation, "grab");
         stage.SendMessage("finishAnimation");
         Assert.Equal(1, SaveManager.getInstance().getInt("permanentnode_disabled_temple_triad_" + LevelManager.getInstance().getCurrentLevelName(), 0));
-        Assert.Empty(mLog.Where(l => l.StartsWith("[exception]")));
+
+        // The thief knocking at the temple door: alarmed, it fades out and is removed.
+        GameObject knocker = new GameObject("ThiefTempleConnect");
+        knocker.SetActive(false);
+        ThiefTempleConnect connect = knocker.AddComponent<ThiefTempleConnect>();
+        connect._skeletonAnimation = child(knocker, "Skeleton").AddComponent<SkeletonAnimation>();
+        connect._knockingAnimation = "knock";
+        connect._alarmedAnimation = "alarmed";
+        connect._alarmedDuration = 0.5f;
+        connect._fadeOutTime = 0.5f;
+        knocker.SetActive(true);
+        step();
+        sendEvent(connect._skeletonAnimation, "attack");
+        connect.alarm();
+        step(45);
+        float alpha = connect._skeletonAnimation.GetComponent<Renderer>().material.GetFloat("alpha");
+        Assert.True(alpha > 0 && alpha < 1, "fading " + alpha);
+        step(30);
+        Assert.True(connect == null, "thief gone after fading");
+        noExceptions();
+    }
+
+    class WallCost : Pathfinding
+    {
+        public int at(tk2dTileMap map, int x, int y) { return getTileExtraCost(map, x, y, 2); }
+    }
+
+    [Fact]
+    public void rulesTheEnemiesRestOn()
+    {
+        // Floor rows 0-1 with a hole at tile 7 (world x -3..-2), a wall at x 13 rows 2-5, a ceiling tile at (18,6).
+        tk2dTileMap map = tileMap(Enumerable.Range(2, 4).Select(y => (13, y)).Concat(new[] { (18, 6) }).ToArray());
+        map.SetTile(7, 0, 0, -1);
+        map.SetTile(7, 1, 0, -1);
+        level();
+
+        // Pathfinding: a path around the wall over free tiles; a wall two tiles away costs less than one next to it, on either side.
+        List<Pathfinding.PathfindItem> path = null;
+        Pathfinding finder = new Pathfinding();
+        finder.onPathReached += p => path = p;
+        finder.getPath(map, new Vector2(6.5f, 2.5f), new Vector2(0.5f, 2.5f));
+        step(3);
+        Assert.True(path != null && path.First().x == 16 && path.Last().x == 10 && path.Last().y == 4);
+        Assert.True(path.All(t => map.GetTile(t.x, t.y, 0) < 0) && path.Any(t => t.x == 13 && t.y >= 6), "over the wall");
+        Assert.True(path.Zip(path.Skip(1), (a, b) => Math.Max(Math.Abs(a.x - b.x), Math.Abs(a.y - b.y))).All(d => d == 1));
+        WallCost cost = new WallCost();
+        Assert.True(cost.at(map, 3, 3) == cost.at(map, 18, 4) && cost.at(map, 3, 3) < cost.at(map, 3, 2) && cost.at(map, 3, 2) == cost.at(map, 18, 5),
+            "floor 2 below " + cost.at(map, 3, 3) + ", ceiling 2 above " + cost.at(map, 18, 4) + ", floor below " + cost.at(map, 3, 2) + ", ceiling above " + cost.at(map, 18, 5));
+
+        // A chaser that walks off ledges keeps doing so after a shot has stopped it (its normal flag restored),
+        // and a modifier attached to it doubles the damage it takes until the modifier is removed.
+        PlatformWalkerChaser chaser = enemy<PlatformWalkerChaser>("PlatformWalkerChaser", new Vector3(-3.5f, 0, 0), (e, go) =>
+        {
+            e._playerDetect = area(go, "PlayerDetect", new Vector2(8, 3));
+            e._playerChaseDetect = area(go, "PlayerChaseDetect", new Vector2(10, 3));
+            e.IgnoreGroundCheck = true;
+            e.ChaseIgnoreGroundCheck = false;
+            e.XVelocity = 2;
+            e.MoveForce = 10;
+            e._canAttachModifier = true;
+        });
+        Modifier slime = new GameObject("slime").AddComponent<Modifier>();
+        slime._damageTakenMultiplier = 2;
+        step(3);
+        chaser.attachModifier(slime);
+        shoot(chaser, 10);
+        Assert.Equal(10, chaser.getLifeLeft());
+        step(10);
+        Assert.True(chaser._renderObject.transform.localScale.x > 0, "still heading over the ledge");
+
+        chaser.GetComponent<Modifier>().markForRemoval();
+        step(3);
+        Assert.Null(chaser.GetComponent<Modifier>());
+        shoot(chaser, 5);
+        Assert.Equal(5, chaser.getLifeLeft());
+
+        // A gib keeps flying while it moves, and stops, shrinks and goes once it rests for TimeForSleepDetection.
+        GameObject piece = new GameObject("gib");
+        piece.AddComponent<Rigidbody2D>().velocity = new Vector2(3, 0);
+        Gib gib = piece.AddComponent<Gib>();
+        gib.TimeForSleepDetection = 0.25f;
+        gib.RemainTimeAfterStop = 0.1f;
+        gib.ScaleOutTime = 0.1f;
+        for (int i = 0; i < 60; i++)
+        {
+            piece.transform.position += new Vector3(0.05f, 0, 0);
+            step();
+        }
+        Assert.True(gib != null && piece.transform.localScale.x == 1, "flying gib kept");
+        step(40);
+        Assert.True(gib == null, "resting gib removed");
+        noExceptions();
     }
 }

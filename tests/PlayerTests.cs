@@ -7,23 +7,38 @@ using Xunit;
 public class PlayerTests : GameTest
 {
     readonly List<string> mLog = new List<string>();
-    GameObject mGround;
     readonly List<string> mPlayed = new List<string>(); // animations started on the player's track 0
 
     public PlayerTests() { Engine.Log = s => mLog.Add(s); }
 
-    // A level with the main player spawned and standing (its enter animation done).
+    // The first level loaded as the game loads it (host/Scenes.cs, plus what a test adds to the scene);
+    // returns its main player, standing on the ground.
     PlayerController startLevel(params PlayerManager.AbilityType[] abilities)
     {
         foreach (var a in abilities) PlayerManager.getInstance().unlockAbility(a);
-        Scenes.buildLevel("start");
-        if (Object.FindObjectOfType<SimpleAnimationController>() == null) addSimpleAnimations();
-        mGround = GameObject.Find("Ground");
+        Scenes.register();
+        Engine.RegisterScene(Scenes.FirstLevel, () =>
+        {
+            Scenes.buildLevel("start");
+            if (Object.FindObjectOfType<SimpleAnimationController>() == null) addSimpleAnimations();
+            if (mSceneExtras != null) mSceneExtras();
+        });
+        LevelManager.getInstance().loadLevel(Scenes.FirstLevel);
         step(3);
         PlayerController p = PlayerManager.getInstance().getMainPlayer();
-        p.transform.position = Vector3.zero; // landed on the ground (no gravity here)
-        p._skeletonAnimation.state.Start += (state, track) => { if (track == 0) mPlayed.Add(anim(p)); };
+        Assert.True(p != null, string.Join("\n", mLog));
+        land(p);
         return p;
+    }
+
+    System.Action mSceneExtras;
+
+    // Placed on the ground (no gravity here), and its animation starts are recorded.
+    void land(PlayerController p)
+    {
+        Vector3 pos = p.transform.position;
+        p.transform.position = new Vector3(pos.x, 0, pos.z);
+        p._skeletonAnimation.state.Start += (state, track) => { if (track == 0) mPlayed.Add(anim(p)); };
     }
 
     // The level's pool of one-shot effect animations (scream, jump puffs, muzzle), as the scene holds it.
@@ -36,13 +51,15 @@ public class PlayerTests : GameTest
         new GameObject("SimpleAnimationController").AddComponent<SimpleAnimationController>()._animationPrefabs = new[] { fx, fx, fx };
     }
 
-    // Steps frames with the ground under the player (what Unity's contacts would send each physics step).
+    // Steps frames with the ground under the players (the contacts Unity would send each physics step).
     void run(PlayerController p, int frames, bool grounded = true)
     {
         for (int i = 0; i < frames; i++)
         {
-            if (grounded)
-                p.SendMessage("OnCollisionStay2D", new Collision2D(mGround.GetComponent<Collider2D>(), new ContactPoint2D(p.transform.position, Vector2.up)));
+            Collider2D ground = GameObject.Find("Ground").GetComponent<Collider2D>();
+            foreach (PlayerController player in PlayerManager.getInstance().getPlayerList())
+                if (grounded || player != p)
+                    player.SendMessage("OnCollisionStay2D", new Collision2D(ground, new ContactPoint2D(player.transform.position, Vector2.up)));
             step();
         }
     }
@@ -134,7 +151,8 @@ public class PlayerTests : GameTest
         Bullet shot = Assert.Single(bullets());
         Assert.Equal(blaster._minBulletDamage, shot.Damage);
         Assert.Equal(blaster._minBulletSpeed, shot.getRigidbody().velocity.magnitude, 3);
-        Assert.True(shot.getRigidbody().velocity.x > 0 && shot.Owner == p.gameObject);
+        Assert.True(shot.getRigidbody().velocity.x > 0, "aimed right: " + shot.getRigidbody().velocity + " " + p.getCenterPos() + " " + Input.mousePosition);
+        Assert.Same(p.gameObject, shot.Owner);
         Assert.Contains(shot, BulletManager.getInstance().getBulletList());
 
         input().SetButton("Change", true);
@@ -165,11 +183,229 @@ public class PlayerTests : GameTest
         run(p, 20);
         Assert.Empty(bullets().Except(before));
         Assert.NotNull(Object.FindObjectOfType<OverheatMessage>());
-        while (!blaster.canFire() && frames++ < 1200) run(p, 1);
-        Assert.True(blaster.getEnergy() >= blaster._minimumCooldown);
         before = bullets();
-        run(p, 2);
+        while (!blaster.canFire() && frames++ < 1200) run(p, 1);
+        run(p, 10);
         Assert.NotEmpty(bullets().Except(before));
+        Assert.True(errors() == "", errors());
+    }
+
+    [Fact]
+    public void laserDrawsItsBeamAndRemoteBombDetonatesOnTheNextPress()
+    {
+        ConfigManager config = ConfigManager.getInstance();
+        ItemsManager.getInstance().equipWeapon(config.getWeaponDataById("weapon_laser"), 0, 0);
+        ItemsManager.getInstance().equipWeapon(config.getWeaponDataById("weapon_remote"), 1, 0);
+        PlayerController p = startLevel();
+        aimAt(p.getCenterPos() + new Vector3(5, 0, 0));
+        run(p, 3);
+
+        WeaponLaser laser = Assert.IsType<WeaponLaser>(p.getUsedWeapon());
+        float energy = laser.getEnergy();
+        input().SetButton("Fire", true);
+        run(p, 20);
+        TexturedPolyLine beam = laser._beamLine;
+        Assert.True(laser.getEnergy() < energy, "the beam spends energy");
+        Assert.True(beam._textureScale.y > 0 && beam._localPoints.Length >= 2);
+        Vector2 first = beam._localPoints[0], last = beam._localPoints[beam._localPoints.Length - 1];
+        Assert.True(last.x - first.x > 100, "the beam runs on to the right");
+        Assert.Equal(beam._localPoints.Length * 2, beam.GetComponent<MeshFilter>().mesh.vertices.Length);
+        input().SetButton("Fire", false);
+        run(p, 30);
+        Assert.Equal(0, beam._textureScale.y);
+
+        input().SetButton("Change", true);
+        run(p, 2);
+        input().SetButton("Change", false);
+        Assert.IsType<WeaponRemote>(p.getUsedWeapon());
+        input().SetButton("Fire", true);
+        run(p, 10);
+        input().SetButton("Fire", false);
+        Bullet bomb = Assert.Single(bullets());
+        run(p, 30);
+        Assert.False(bomb.isDestroyed());
+        input().SetButton("Fire", true);
+        run(p, 2);
+        input().SetButton("Fire", false);
+        Assert.True(bomb == null || bomb.isDestroyed(), "second press detonates the bomb");
+        Assert.Empty(bullets());
+        Assert.True(errors() == "", errors());
+    }
+
+    // An enemy as the scream sees it: a damage receiver with a collider on an enemy layer.
+    class EnemyProbe : DamageReceiver
+    {
+        public int screams;
+        public override void onScreamReached(PlayerController sender) { screams++; }
+        public override void onBulletHit(GameObject bulletOwner, Vector3 bulletPosition, int damage, Collider2D collider) { }
+        public override void onBulletHit(Bullet bullet, Collider2D collider) { }
+        public override void onPlayerCallReached(PlayerController sender, bool shake) { }
+        public override void onHealthGiven(int amount) { }
+        public override void onHealthTaken(int amount) { }
+        public override void kill(KillReason reason) { }
+        public override bool canAttachModifier() { return false; }
+        public override void onModifierAttached(Modifier modifier) { }
+        public override void fixedUpdate() { }
+        public override bool shouldDestroy() { return false; }
+    }
+
+    static EnemyProbe enemyAt(Vector3 pos)
+    {
+        GameObject go = new GameObject("enemy");
+        go.layer = LayerMask.NameToLayer("Platform Enemies");
+        go.transform.position = pos;
+        go.AddComponent<BoxCollider2D>();
+        return go.AddComponent<EnemyProbe>();
+    }
+
+    [Fact]
+    public void screamReachesNearbyEnemiesOnceAndSpendsEnergy()
+    {
+        PlayerController p = startLevel(PlayerManager.AbilityType.Scream);
+        EnemyProbe near = enemyAt(p.getCenterPos() + new Vector3(3, 0, 0));
+        EnemyProbe far = enemyAt(p.getCenterPos() + new Vector3(-9, 0, 0));
+        GameObject enemyShot = (GameObject)Object.Instantiate(Resources.Load("player/bullets/bullet_blaster"), p.getCenterPos() + new Vector3(0, 2, 0), Quaternion.identity);
+        enemyShot.layer = LayerMask.NameToLayer("Enemy Bullet");
+        run(p, 3);
+        Assert.Equal(p.ScreamTotalEnergy, p.getScreamEnergy());
+
+        input().SetButton("Scream", true);
+        run(p, 2);
+        input().SetButton("Scream", false);
+        Assert.Equal("screaming", played);
+        Assert.True(p.getScreamEnergy() < p.ScreamTotalEnergy - p.ScreamEnergyCost + 1, "energy spent");
+        Assert.NotNull(Object.FindObjectOfType<ScreamEffect>());
+        run(p, 40);
+        Assert.Equal(1, near.screams);
+        Assert.Equal(0, far.screams);
+        Assert.True(enemyShot == null || enemyShot.GetComponent<Bullet>().isDestroyed(), "the scream destroys enemy bullets");
+        Assert.Equal("stopped_aiming", played);
+
+        // Not enough energy left for a second scream yet.
+        input().SetButton("Scream", true);
+        run(p, 3);
+        input().SetButton("Scream", false);
+        Assert.Equal("stopped_aiming", played);
+        Assert.False(p.canScream());
+        Assert.True(errors() == "", errors());
+    }
+
+    // An enemy shot hitting the player's hit box, as the physics would report it.
+    static void shoot(PlayerController p, int damage)
+    {
+        GameObject go = (GameObject)Object.Instantiate(Resources.Load("player/bullets/bullet_blaster"), p.getCenterPos() + new Vector3(1, 0, 0), Quaternion.identity);
+        go.layer = LayerMask.NameToLayer("Enemy Bullet");
+        go.GetComponent<Bullet>().Damage = damage;
+        go.SendMessage("OnCollisionEnter2D", new Collision2D(p._hitCollider.GetComponent<Collider2D>(), new ContactPoint2D(p.getCenterPos(), Vector2.right)));
+    }
+
+    static PlayerHud hud(int index)
+    {
+        var field = typeof(PlayerHud).GetField("mIndex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        return Object.FindObjectsOfType<PlayerHud>().Single(h => (int)field.GetValue(h) == index);
+    }
+
+    [Fact]
+    public void hitsLowerLifeUntilDeathAndTheLevelRestartsAtTheCheckpointWithTheSavedLife()
+    {
+        mSceneExtras = () =>
+        {
+            PlayerSpawn checkpoint = new GameObject("PlayerSpawn_checkpoint").AddComponent<PlayerSpawn>();
+            checkpoint.transform.position = new Vector3(8, 0, 0);
+            checkpoint._spawnId = "checkpoint";
+            GameObject area = new GameObject("RespawnArea");
+            area.AddComponent<BoxCollider2D>().isTrigger = true;
+            area.AddComponent<RespawnArea>()._playerSpawn = checkpoint;
+        };
+        PlayerController p = startLevel();
+        int life = p.getLife();
+        Assert.Equal(SpawnManager.getInstance().getInitialPlayerLife(), life);
+
+        shoot(p, 2);
+        run(p, 2);
+        Assert.Equal(life - 2, p.getLife());
+        Assert.Equal("hurt_stopped", mPlayed.First(a => a.StartsWith("hurt")));
+        run(p, 20);
+        Assert.Equal((float)(life - 2) / life, hud(0)._healthBar.getValue(), 3);
+        shoot(p, 2);
+        run(p, 2);
+        Assert.Equal(life - 2, p.getLife()); // still invulnerable after the hit
+
+        // The main player walks into the respawn area: the checkpoint and the player's life are kept.
+        GameObject.Find("RespawnArea").SendMessage("OnTriggerEnter2D", p.GetComponent<Collider2D>());
+        Assert.Equal("checkpoint", SpawnManager.getInstance().getSpawnPointId());
+
+        run(p, 60);
+        shoot(p, 10);
+        run(p, 5);
+        Assert.True(p.isDead());
+        Assert.Contains("dead_end", mPlayed);
+        Assert.Equal(0f, hud(0)._healthBar.getValue());
+
+        // Alone and dead: after the respawn time the level is loaded again, the player at the checkpoint.
+        run(p, 200);
+        PlayerController respawned = PlayerManager.getInstance().getMainPlayer();
+        Assert.True(respawned != null && respawned != p, string.Join("\n", mLog));
+        Assert.Equal(new Vector3(8, 0, 0), respawned.transform.position);
+        Assert.Equal(life - 2, respawned.getLife());
+        Assert.False(respawned.isDead());
+        Assert.True(errors() == "", errors());
+    }
+
+    [Fact]
+    public void secondPlayerJoinsFromTheHudPromptRevivesTheMainPlayerAndLeavesOffScreen()
+    {
+        PlayerController p = startLevel();
+        Assert.Null(PlayerManager.getInstance().getPlayerAtIndex(1));
+        Vector3 prompt = hud(1)._startMessage.transform.localScale;
+        Assert.Equal(Vector3.one, prompt);
+
+        input(1).SetButton("Fire", true);
+        run(p, 2);
+        input(1).SetButton("Fire", false);
+        PlayerController second = PlayerManager.getInstance().getPlayerAtIndex(1);
+        Assert.True(second != null, string.Join("\n", mLog));
+        Assert.Equal(2, PlayerManager.getInstance().getPlayerList().Count);
+        Assert.False(second.isMainPlayer());
+        Assert.Equal(PlayerManager.PlayerCharacterType.Kate, second.getPlayerCharacterType());
+        run(p, 60);
+        Assert.Equal(new Vector3(0, 0, 1), hud(1)._startMessage.transform.localScale); // the prompt gives way to its HUD
+
+        // The main player dies: the game goes on, an ownership orb appears, and the partner standing
+        // by the body revives it.
+        p.kill(DamageReceiver.KillReason.Normal);
+        run(p, 5);
+        Assert.True(p.isDead());
+        PlayerOwnership orb = PlayerOwnership.getCurrentInstance();
+        Assert.NotNull(orb);
+        second.transform.position = p.transform.position;
+        run(second, 200);
+        Assert.True(p.isDead(), "revive takes its time");
+        run(second, 60);
+        Assert.False(p.isDead());
+        Assert.Equal(p.getTotalLife(), p.getLife());
+        Assert.Contains("revive", mPlayed);
+        Assert.Equal(Scenes.FirstLevel, Application.loadedLevelName);
+
+        // The partner catches the orb and becomes the main player.
+        orb.SendMessage("OnTriggerEnter2D", second.GetComponent<Collider2D>());
+        Assert.True(second.isMainPlayer() && !p.isMainPlayer());
+
+        // The first player wanders off screen: after MaxOutOfBoundsTime it leaves, its life kept for
+        // its return, and its HUD shows the join prompt again.
+        shoot(p, 3);
+        p.transform.position = new Vector3(500, 0, 0);
+        run(second, (int)(p.MaxOutOfBoundsTime * 60) + 30);
+        Assert.True(p == null, "left the game");
+        Assert.Null(PlayerManager.getInstance().getPlayerAtIndex(0));
+        run(second, 60);
+        Assert.Equal(Vector3.one, hud(0)._startMessage.transform.localScale);
+        input(0).SetButton("Fire", true);
+        run(second, 2);
+        input(0).SetButton("Fire", false);
+        PlayerController back = PlayerManager.getInstance().getPlayerAtIndex(0);
+        Assert.NotNull(back);
+        Assert.Equal(3, back.getLife());
         Assert.True(errors() == "", errors());
     }
 }

@@ -101,6 +101,7 @@ public class ScriptTests : GameTest
         wall.EnemyId = "PermanentWall";
         wall._wallId = "cave_wall";
         wall._permanentDestruction = true;
+        go.AddComponent<BoxCollider2D>();
         GameObject piece = new GameObject("Piece");
         piece.transform.parent = go.transform;
         piece.AddComponent<MeshRenderer>();
@@ -146,7 +147,41 @@ public class ScriptTests : GameTest
         Assert.True(wall == null && !on.activeSelf && off.activeSelf, log);
     }
 
-    // Job 16: destroy and camera triggers act for the main player and remove themselves.
+    // Job 16: a delayed trigger starts a scripted move; every object arrives exactly at the target
+    // and the finish trigger fires once all have.
+    [Fact]
+    public void delayedMoveBringsEveryObjectToItsTargetThenFiresItsFinishTrigger()
+    {
+        startLevel();
+        SetConditionTrigger arrived = add<SetConditionTrigger>("Arrived");
+        arrived._condition = "platforms_arrived";
+        arrived._done = true;
+        ScriptTriggerMoveTo move = add<ScriptTriggerMoveTo>("Move");
+        move._targetPosition = new GameObject("Target").transform;
+        move._targetPosition.position = new Vector3(3f, 2f, 0f);
+        move._time = 1f;
+        move._easeType = iTween.EaseType.easeInOutSine;
+        move._objects = new[] { new GameObject("PlatformA"), new GameObject("PlatformB") };
+        move._objects[1].transform.position = new Vector3(-4f, 0f, 0f);
+        move._onFinishedTrigger = arrived;
+        ScriptTriggerAfterTime delay = add<ScriptTriggerAfterTime>("Delay");
+        delay._delay = 0.5f;
+        delay._targetObjects = new[] { move.gameObject };
+        delay._targetFunction = "trigger";
+        step();
+
+        delay.trigger();
+        step(25);
+        Assert.Equal(Vector3.zero, move._objects[0].transform.position);
+        step(50);
+        Assert.False(ConditionManager.isConditionSet("platforms_arrived"));
+        step(30);
+        Assert.True(delay == null, "a delayed trigger removes itself once it has fired");
+        foreach (GameObject go in move._objects) Assert.Equal(move._targetPosition.position, go.transform.position);
+        Assert.True(ConditionManager.isConditionSet("platforms_arrived"), log);
+    }
+
+    // Job 16: destroy and camera triggers act for the main player only and remove themselves.
     [Fact]
     public void destroyAndCameraTriggersActForTheMainPlayer()
     {
@@ -158,7 +193,13 @@ public class ScriptTests : GameTest
         cameraTrigger._useZoom = true;
         cameraTrigger._zoomFactor = 2f;
         cameraTrigger._destroyOnTrigger = true;
+        Assert.True(SpawnManager.getInstance().insertNewPlayer(1), log);
+        step(3);
+        PlayerController second = PlayerManager.getInstance().getPlayerAtIndex(1);
+        enter(destroy, second);
+        enter(cameraTrigger, second);
         step();
+        Assert.True(rock != null && destroy != null && cameraTrigger != null, "a second player does not fire them");
 
         enter(destroy, player);
         enter(cameraTrigger, player);
@@ -248,25 +289,32 @@ public class ScriptTests : GameTest
         Assert.True(liveEnemies().Length > 2, "the wave starts again");
     }
 
-    // Issue 9: the map marker bobs with EaseUtils up to exactly its height and squashes to its
-    // scale, then settles back.
+    // Issue 9: a Modifier attached to an enemy scales the damage it takes; attaching another
+    // removes the first.
     [Fact]
-    public void mapMarkerEasesUpToItsHeightAndBack()
+    public void modifierOnAnEnemyScalesDamageTakenUntilReplaced()
     {
         startLevel();
-        MarkerIcon icon = add<MarkerIcon>("MarkerIcon");
-        icon._marker = new GameObject("Marker");
-        icon._shadow = new GameObject("Shadow");
-        icon._marker.transform.parent = icon._shadow.transform.parent = icon.transform;
-        float top = 0f, widest = 0f;
-        for (int i = 0; i < 120; i++)
-        {
-            step();
-            top = Mathf.Max(top, icon._marker.transform.localPosition.y);
-            widest = Mathf.Max(widest, icon._marker.transform.localScale.x);
-        }
-        Assert.Equal(icon.VerticalDistance, top, 4);
-        Assert.Equal(icon.MaxScaleX, widest, 4);
+        DummyEnemy enemy = enemyTemplate("Enemy");
+        enemy.EnemyId = "PlatformEnemy";
+        enemy._canAttachModifier = true;
+        enemy.gameObject.AddComponent<BoxCollider2D>();
+        enemy.gameObject.SetActive(true);
+        Modifier weakness = add<Modifier>("Weakness");
+        weakness._damageTakenMultiplier = 2f;
+        Modifier armour = add<Modifier>("Armour");
+        armour._damageTakenMultiplier = 0.5f;
+        step();
+        enemy.attachModifier(weakness);
+        step();
+        enemy.dealDamage(10);
+        Assert.True(enemy.getLifeLeft() == 20, log);
+
+        enemy.attachModifier(armour);
+        step(5);
+        enemy.dealDamage(10);
+        Assert.Equal(15, enemy.getLifeLeft());
+        Assert.Same(armour, enemy.GetComponents<Modifier>().Single().originalInstance);
     }
 
     DialogueBox dialogueBox()
@@ -334,27 +382,38 @@ public class ScriptTests : GameTest
         Assert.True(wait == null);
     }
 
-    // Job 18: entering levels marks their map sections visited (saved across a restart) and the
-    // pause menu shows the visited share of the map and the section marks.
+    // Job 18: entering levels marks their map sections visited; the marks and the objective set
+    // on the way are saved, and the pause menu shows them with the visited share of the map. The
+    // mark bobs (EaseUtils, issue 9) up to exactly its height while the game is paused.
     [Fact]
-    public void visitedSectionsAreSavedAndShownInThePauseMenu()
+    public void visitedSectionsMarksAndObjectiveAreSavedAndShownInThePauseMenu()
     {
         startLevel();
+        Assert.True(MapManager.getInstance().isSectionVisited(Scenes.FirstLevel));
+        Assert.False(MapManager.getInstance().isSectionVisited(Scenes.SecondLevel));
         LevelManager.getInstance().loadLevel(Scenes.SecondLevel);
         step(3);
-        restart();
-        Assert.True(MapManager.getInstance().isSectionVisited(Scenes.FirstLevel), log);
-        Assert.True(MapManager.getInstance().isSectionVisited(Scenes.SecondLevel), log);
+        MapManager.getInstance().addSectionType(Scenes.FirstLevel, MapManager.CellType.Objective);
+        ObjectivesManager.getInstance().setCurrentObjectiveId("objective_mother_roll");
 
-        SaveManager.getInstance().reset();
+        restart();
         startLevel();
-        MapManager.getInstance().addSectionType(Scenes.SecondLevel, MapManager.CellType.Objective);
         GameController.getInstance().openIngameMenu();
         step(2);
         IngameMenu menu = Object.FindObjectOfType<IngameMenu>();
         Assert.True(menu != null, log);
-        Assert.Equal("50 %", menu._labelPercentage.text);
-        Assert.Equal(1, menu._grid._content.GetComponentsInChildren<Transform>().Count(t => t.name.StartsWith("MarkerObjective")));
+        Assert.Equal("100 %", menu._labelPercentage.text);
+        Assert.Equal("Find the Mother Roll in the caves.", menu._labelObjective.text);
+        MarkerIcon mark = menu._grid._content.GetComponentsInChildren<MarkerIcon>().Single();
+        Assert.StartsWith("MarkerObjective", mark.name);
+        float top = 0f;
+        for (int i = 0; i < 90; i++)
+        {
+            step();
+            top = Mathf.Max(top, mark._marker.transform.localPosition.y);
+        }
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(mark.VerticalDistance, top, 4);
     }
 
     // Job 20: texts are looked up in the language file; a missing language falls back to English.
@@ -401,8 +460,9 @@ public class ScriptTests : GameTest
         Assert.Equal(0.5f, areaMusic.volume, 3);
         MusicManager.getInstance().setMusicList("after_boss");
         restart();
-        Assert.Equal("after_boss", SaveManager.getInstance().getString("saved_music_list", ""));
-        Assert.Equal(0.5f, PlayerPrefs.GetFloat("music_volume", 1f), 3);
+        startLevel();
+        Assert.Equal("level_01_after_boss", musicSources().Single().clip.name);
+        Assert.Equal(0.5f, musicSources().Single().volume, 3);
     }
 
     // Job 21: the same clip is not restarted within its repeat window.

@@ -134,15 +134,8 @@ public class WorldTests : GameTest
     public void mainPlayerInAnExitLoadsTheConnectedLevelAndSavesIt()
     {
         PlayerController player = level();
-        GameObject passage = new GameObject("exit_east");   // the connections sheet names it
-        passage.transform.position = new Vector3(10f, 0f, 0f);
-        GameObject exitObj = new GameObject("ExitArea");
-        exitObj.transform.parent = passage.transform;
-        exitObj.AddComponent<BoxCollider2D>().isTrigger = true;
-        ExitArea exit = exitObj.AddComponent<ExitArea>();
+        ExitArea exit = Object.FindObjectOfType<ExitArea>();  // beside spawn "exit_east", a passage in the sheet
         exit._levelToLoad = "nowhere";                      // the sheet wins over the exit's own
-        exit._levelSpawnId = "nowhere";
-        step();
 
         touch(exit, player);
         touch(exit, player);                                // a second overlap loads nothing more
@@ -153,7 +146,7 @@ public class WorldTests : GameTest
         PlayerController arrived = PlayerManager.getInstance().getMainPlayer();
         Assert.True(arrived != null && arrived != player, log);
         Assert.Single(Object.FindObjectsOfType<GameController>());
-        Assert.Equal(GameObject.Find("PlayerSpawn_entrance").transform.position.x, arrived.transform.position.x);
+        Assert.Equal(GameObject.Find("entrance").transform.position.x, arrived.transform.position.x);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(SceneFadeTransition.isTransitioning());
 
@@ -226,5 +219,175 @@ public class WorldTests : GameTest
         Assert.Equal(2, mLog.Count(l => l.StartsWith("[scene] load " + Scenes.FirstLevel)));
         PlayerController again = PlayerManager.getInstance().getMainPlayer();
         Assert.True(again != null && !again.isDead(), log);
+    }
+
+    // The store kiosk as the level holds it, with the given coins in the bank; the player presses
+    // Interact in front of it. Returns the store menu once it has slid in.
+    StoreMenu openStore(PlayerController player, int coins)
+    {
+        BankManager.getInstance().addCoins(coins);
+        GameObject kiosk = new GameObject("Store");
+        kiosk.SetActive(false);
+        kiosk.transform.position = new Vector3(1f, 0f, 0f);
+        StoreObject store = kiosk.AddComponent<StoreObject>();
+        store._skeletonAnimation = child(kiosk, "Skeleton", Vector3.zero).AddComponent<SkeletonAnimation>();
+        store._playerDetect = detect(kiosk, new Vector2(8f, 4f));
+        store._playerInteractDetect = detect(kiosk, new Vector2(4f, 4f));
+        store._interactMessage = child(kiosk, "InteractMessage", new Vector3(0f, 2f, 0f));
+        child(store._interactMessage, "Text", Vector3.zero).AddComponent<tk2dTextMesh>();
+        store._storeMenu = Resources.Load<GameObject>("store/store_menu");
+        store._openParticles = store._closeParticles = Resources.Load<GameObject>("effects/particles");
+        kiosk.SetActive(true);
+        step(2);
+
+        Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+        input.SetButton("Interact", true);
+        step(2);
+        input.SetButton("Interact", false);
+        StoreMenu menu = Object.FindObjectOfType<StoreMenu>();
+        Assert.True(menu != null, log);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(GameController.getInstance().isPaused());
+        step(60);                                            // the menu slides in (real time)
+        Assert.Equal("$" + coins, menu._coinsLabel._textLabel.text);
+        return menu;
+    }
+
+    // The weapons tab lists the unlocked weapons of the sheet: blaster, shotgun, laser (100 coins).
+    static void selectLaser(StoreMenu menu)
+    {
+        StoreItem laser = menu._tabsContent.GetComponentsInChildren<StoreItem>().Single(i => i.listIndex == 2);
+        Assert.Equal("$100", laser._priceLabel.text);
+        laser.GetComponent<tk2dUIItem>().SimulateClick();
+    }
+
+    [Fact]
+    public void storeSellsAndEquipsAWeaponForCoins()
+    {
+        PlayerController player = level();
+        StoreMenu menu = openStore(player, 120);
+        selectLaser(menu);
+        menu._buttonBuy.SimulateClick();
+        step(30);                                            // browse panel fades out, equip panel in
+        menu._equipButtonSlot2.SimulateClick();
+        menu._equipButtonBuy.SimulateClick();
+        step(15);                                            // the coins label counts down
+
+        Assert.Equal(20, BankManager.getInstance().getAvailableCoins());
+        Assert.Equal("$20", menu._coinsLabel._textLabel.text);
+        Assert.Equal("weapon_laser", ItemsManager.getInstance().getWeaponIdForSlot(1, 0));
+        menu._equipButtonExit.SimulateClick();
+        step(30);
+
+        Assert.True(menu == null);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(GameController.getInstance().isPaused());
+        Assert.IsType<WeaponLaser>(player.getWeapon(1));
+        resetSingletons();
+        SaveManager save = SaveManager.getInstance();
+        Assert.Equal(1, save.getInt("weapon_laser_bought", 0));
+        Assert.Equal("weapon_laser", save.getString("equiped_weapon_0_1", ""));
+    }
+
+    [Fact]
+    public void storeRefusesAWeaponTheBankCannotPayWithADialog()
+    {
+        PlayerController player = level();
+        StoreMenu menu = openStore(player, 50);
+        selectLaser(menu);
+        menu._buttonBuy.SimulateClick();
+        step(60);
+
+        GenericDialog dialog = Object.FindObjectOfType<GenericDialog>();
+        Assert.True(dialog != null, log);
+        Assert.Equal("You don't have enough coins.", dialog._text.text);
+        Assert.False(menu._equipNode.gameObject.activeSelf);
+        dialog.GetComponentInChildren<GenericDialogButton>().GetComponent<tk2dUIItem>().SimulateClick();
+        step(60);
+        Assert.True(dialog == null);
+
+        menu._buttonExit.SimulateClick();                     // the store answers again after the dialog
+        step(30);
+        Assert.True(menu == null);
+        Assert.Equal(50, BankManager.getInstance().getAvailableCoins());
+        Assert.False(ItemsManager.getInstance().isItemBought(ConfigManager.getInstance().getWeaponDataById("weapon_laser")));
+    }
+
+    // A health pedestal of the level (an enemy holding a token) is shot down; the player touches
+    // the released token and plays the catch animation, whose "receive_power" event the art sends.
+    void catchHealthToken(PlayerController player)
+    {
+        GameObject pedestalObj = new GameObject("IngameHealthPedestal");
+        pedestalObj.SetActive(false);
+        pedestalObj.transform.position = new Vector3(2f, 0.5f, 0f);
+        pedestalObj.AddComponent<BoxCollider2D>();
+        IngameHealthPedestal pedestal = pedestalObj.AddComponent<IngameHealthPedestal>();
+        pedestal.EnemyId = "IngameHealthPedestal";           // life 30 in the enemies sheet
+        pedestal._pedestalId = "p1";
+        pedestal._modifierParticlesHeadPosition = new Transform[0];
+        pedestal._modifierParticlesFeetPosition = new Transform[0];
+        pedestal._hitParticlesPrefab = Resources.Load<GameObject>("effects/particles");
+        pedestal._minHealthPercentages = new[] { 0f, 0.5f, 1f };
+        pedestal._statusObjects = new GameObject[3];
+        for (int i = 0; i < 3; i++)
+        {
+            pedestal._statusObjects[i] = child(pedestalObj, "Status" + i, Vector3.zero);
+            pedestal._statusObjects[i].AddComponent<MeshRenderer>();
+        }
+        GameObject tokenObj = child(pedestalObj, "Token", new Vector3(0f, 0.5f, 0f));
+        tokenObj.AddComponent<BoxCollider2D>().isTrigger = true;
+        IngameHealthToken token = tokenObj.AddComponent<IngameHealthToken>();
+        token._unlockedPosition = child(pedestalObj, "TokenUnlocked", new Vector3(0f, 1.5f, 0f)).transform;
+        token._glintParticles = child(tokenObj, "Glint", Vector3.zero).AddComponent<ParticleSystem>();
+        token._catchingParticlesPrefab = pedestal._hitParticlesPrefab;
+        pedestal._token = token;
+        pedestalObj.SetActive(true);
+        step(2);
+
+        for (int i = 0; i < 3; i++) pedestal.onBulletHit(player.gameObject, pedestal.getCenter(), 10, null);
+        Assert.True(pedestal._statusObjects[0].activeSelf);
+        step(10);
+        Assert.Null(token.transform.parent);                  // released, gliding up
+        touch(token, player);
+        step(10);
+        Spine.AnimationState state = player._skeletonAnimation.state;
+        state.Event(state, 0, new Spine.Event(new Spine.EventData("receive_power")));
+        step(60 * 6);
+        Assert.True(token == null, log);
+        Assert.Equal(1, SaveManager.getInstance().getInt("pedestaldestroyed_p1_" + Scenes.FirstLevel, 0));
+    }
+
+    static bool anyObjectNamed(string prefix)
+    {
+        return Object.FindObjectsOfType<Transform>().Any(t => t.name.StartsWith(prefix));
+    }
+
+    [Fact]
+    public void caughtHealthTokenAddsASavedPartialToken()
+    {
+        PlayerController player = level();
+        catchHealthToken(player);
+
+        Assert.Null(Object.FindObjectOfType<HealthTokenDisplay>());
+        Assert.False(anyObjectNamed("fade_layer"), "fade layers left: the display leaves none behind");
+        resetSingletons();
+        Assert.Equal(1, SpawnManager.getInstance().getPartialHealthTokensCount());
+        Assert.Equal(0, SpawnManager.getInstance().getHealthTokensCount());
+    }
+
+    [Fact]
+    public void fourthPartialTokenMakesAFullTokenThatRaisesLife()
+    {
+        SaveManager.getInstance().setInt("saved_partial_health_tokens_count", 3);
+        PlayerController player = level();
+        int life = player.getTotalLife();
+        catchHealthToken(player);
+
+        Assert.Equal(life + SpawnManager.getInstance().getLifePerFullToken(), player.getTotalLife());
+        Assert.Null(Object.FindObjectOfType<HealthUpText>());  // shown, then gone into the HUD
+        Assert.False(anyObjectNamed("fade_layer"));
+        resetSingletons();
+        Assert.Equal(0, SpawnManager.getInstance().getPartialHealthTokensCount());
+        Assert.Equal(1, SpawnManager.getInstance().getHealthTokensCount());
     }
 }

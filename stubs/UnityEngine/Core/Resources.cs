@@ -64,7 +64,8 @@ namespace UnityEngine
             get
             {
                 if (sRoot != null) return sRoot;
-                string dir = Path.Combine(Path.GetDirectoryName(typeof(Resources).Assembly.Location), "Resources");
+                // CodeBase: the assembly's own folder, also when the test runner runs a shadow copy of it.
+                string dir = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Resources).Assembly.CodeBase).LocalPath), "Resources");
                 if (Directory.Exists(dir)) return sRoot = dir;
                 for (var d = new DirectoryInfo(Directory.GetCurrentDirectory()); d != null; d = d.Parent)
                 {
