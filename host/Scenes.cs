@@ -119,6 +119,7 @@ public static class Scenes
 
         GameObject mainItems = b.child(menuObj, "MainItems", Vector3.zero);
         SelectionController selection = mainItems.AddComponent<SelectionController>();
+        selection._switchSound = Resources.Load<AudioClip>("sounds/menu_switch");
         SelectableMenuItem newGame = menuItem(b, mainItems, "NewGame", "New Game", new Vector3(0f, 0.5f, 0f), menuObj, "onNewGamePressed");
         SelectableMenuItem resume = menuItem(b, mainItems, "Resume", "Resume", new Vector3(0f, 0f, 0f), menuObj, "onResumePressed");
         SelectableMenuItem options = menuItem(b, mainItems, "Options", "Options", new Vector3(0f, -0.5f, 0f), menuObj, "onOptionsPressed");
@@ -133,6 +134,7 @@ public static class Scenes
 
         GameObject characters = b.child(menuObj, "CharacterSelection", new Vector3(0f, -0.5f, 0f));
         SelectionController characterSelection = characters.AddComponent<SelectionController>();
+        characterSelection._switchSound = selection._switchSound;
         SelectableMenuItem bob = menuItem(b, characters, "Bob", "Bob", new Vector3(-1.5f, 0f, 0f), menuObj, "onBobSelected");
         SelectableMenuItem kate = menuItem(b, characters, "Kate", "Kate", new Vector3(1.5f, 0f, 0f), menuObj, "onKateSelected");
         bob._itemRight = kate;

@@ -92,14 +92,15 @@ public class BossTests : GameTest
     }
 
     // An enemy object as the scene holds it: built inactive, wired, then activated.
-    static T enemy<T>(string id, Vector3 pos, Action<T, GameObject> wire, GameObject parent = null) where T : Enemy
+    static T enemy<T>(string id, Vector3 pos, Action<T, GameObject> wire, GameObject parent = null, bool round = false) where T : Enemy
     {
         GameObject go = new GameObject(id);
         go.SetActive(false);
         if (parent != null) go.transform.parent = parent.transform;
         go.transform.position = pos;
         go.AddComponent<Rigidbody2D>();
-        go.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
+        if (round) go.AddComponent<CircleCollider2D>();
+        else go.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
         T e = go.AddComponent<T>();
         e.EnemyId = id;
         e._modifierParticlesHeadPosition = new Transform[0];
@@ -209,7 +210,7 @@ public class BossTests : GameTest
         sendEvent(skel(boss), "pimple_appears");
         sendEvent(skel(boss), "fire");
         step(3);
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<Boss1Bullet>().Where(b => b.Owner == boss.gameObject));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Boss1Bullet>(), b => b.Owner == boss.gameObject);
         shoot(boss._pimple2, 1000);
         stepUntil(() => state(boss, "mBossPhase") == "Phase_3");
         stepUntil(() => boss._spitters.All(s => !s.isEntering()));
@@ -331,8 +332,262 @@ public class BossTests : GameTest
         noExceptions();
     }
 
+    static void set(object o, string field, object value)
+    {
+        for (Type t = o.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(o, value); return; }
+        }
+        throw new ArgumentException(field);
+    }
+
+    // The boss name card of the UI (BossText prefab).
+    GameObject bossTextPrefab()
+    {
+        BossText text = prefab("boss_text").AddComponent<BossText>();
+        text._animation = child(text.gameObject, "Skeleton").AddComponent<SkeletonAnimation>();
+        text._playerSlots = new[] { "kate", "kate_bob", "bob", "bob_kate" };
+        text._bossSlots = new[] { "mother_roll", "swamp_king", "temple", "guardian", "feromonas", "venom" };
+        return text.gameObject;
+    }
+
+    [Theory]
+    [InlineData(typeof(BossMotherRoll))]
+    [InlineData(typeof(BossMotherRollBulletWave))]
+    public void motherRollWakesEnragesDiesAndItsDnaGivesTheRoll(Type variant)
+    {
+        level();
+        GameObject particles = (GameObject)Resources.Load("effects/particles");
+        CountTrigger finish = finishTrigger();
+        BossMotherRollBubble bubble = enemy<BossMotherRollBubble>("BossMotherRollBubble", Vector3.zero, (b, go) =>
+        {
+            b._fetus = child(go, "Fetus");
+            b._fetus.AddComponent<Rigidbody2D>();
+        }, mPrefabs, true);
+        BossMotherRollSpawner spawner = prefab("spawner").AddComponent<BossMotherRollSpawner>();
+        spawner._skeletonAnimation = child(spawner.gameObject, "Skeleton").AddComponent<SkeletonAnimation>();
+        spawner._spawnParticles = particles;
+        BossMotherRollDna dna = new GameObject("DNA").AddComponent<BossMotherRollDna>();
+        dna.gameObject.AddComponent<CircleCollider2D>().isTrigger = true;
+        dna._dialogueId = "test_1";
+        GameObject destination = new GameObject("DnaDestination");
+        destination.transform.position = new Vector3(0, 1, 0);
+
+        GameObject bossObj = new GameObject(variant.Name);
+        bossObj.SetActive(false);
+        bossObj.transform.position = new Vector3(0, 6, 0);
+        bossObj.AddComponent<Rigidbody2D>();
+        bossObj.AddComponent<BoxCollider2D>();
+        BossMotherRollBase boss = (BossMotherRollBase)bossObj.AddComponent(variant);
+        boss.EnemyId = variant.Name;
+        boss._modifierParticlesHeadPosition = boss._modifierParticlesFeetPosition = new Transform[0];
+        boss._renderObject = child(bossObj, "Render");
+        boss._renderObject.AddComponent<SkeletonAnimation>();
+        BossMotherRollEye eye = child(boss._renderObject, "Eye").AddComponent<BossMotherRollEye>();
+        eye._boss = boss;
+        eye._renderObject = child(eye.gameObject, "Sprite");
+        eye._renderObject.AddComponent<MeshRenderer>();
+        eye._renderObject.AddComponent<tk2dSprite>();
+        foreach (var f in new Dictionary<string, object>
+        {
+            { "_healthBarPrefab", healthBar() }, { "_bubblePrefab", bubble.gameObject }, { "_bubbleBoneNames", new[] { "bubble_L", "bubble_R" } },
+            { "_spawnObjectPrefab", particles }, { "_spawnBoneNames", new[] { "spawn_L", "spawn_R" } }, { "_spawnerPrefab", spawner.gameObject },
+            { "_angryEyeObject", eye.gameObject }, { "_eyeBoneName", "eye" }, { "_bulletPrefab", bulletPrefab<Bullet>("eye_bullet") },
+            { "_bossTextPrefab", bossTextPrefab() }, { "_shootParticles", particles }, { "_eyeDeathParticles", particles },
+            { "_dnaObject", dna.gameObject }, { "_dnaObjectDestination", destination }, { "DNAObjectFlyTime", 0.5f },
+            { "_hitSound", new[] { Resources.Load<AudioClip>("sounds/hit") } }, { "BubblesHealthPercentage", 0.5f },
+            { "_bossFinishedTrigger", finish }, { "_objectsToDisableAfterDeath", new GameObject[0] },
+            { "_nextObjectiveId", "objective_ship" }, { "_nextObjectiveMap", "section_ship" }, { "_afterBossMusicList", "after_boss" },
+        }) set(boss, f.Key, f.Value);
+        // Unity fills serialized parameter classes; the wave variant's are classes, not structs.
+        Func<string, object> parameters = name => get(boss, name) ?? Activator.CreateInstance(variant.GetField(name).FieldType);
+        object normal = parameters("NormalParameters"), enraged = parameters("EnragedParameters");
+        foreach (object p in new[] { normal, enraged })
+            foreach (string timer in new[] { "minTimeBetweenSpawnSide", "maxTimeBetweenSpawnSide", "minTimeBetweenShots", "maxTimeBetweenShots" })
+                if (p.GetType().GetField(timer) != null) p.GetType().GetField(timer).SetValue(p, 100f);
+        foreach (string timer in new[] { "minTimeBetweenChains", "maxTimeBetweenChains" }) normal.GetType().GetField(timer).SetValue(normal, 100f);
+        if (variant == typeof(BossMotherRollBulletWave))
+            foreach (string name in new[] { "bulletWaveEnraged", "bulletWaveFullyEnraged" })
+                enraged.GetType().GetField(name).SetValue(enraged, new[] { new BossMotherRollBulletWave.BulletWaveParameter { bulletWaves = new[] { wave(bossObj, name) }, bulletPrefab = (GameObject)get(boss, "_bulletPrefab") } });
+        set(boss, "NormalParameters", normal);
+        set(boss, "EnragedParameters", enraged);
+        bossObj.SetActive(true);
+        step(2);
+
+        wake(bossObj, "wakeup");
+        step();
+        Assert.False(free(), "players held during the intro");
+        stepUntil(() => state(boss, "mBossState") == "Normal");
+        Assert.True(free(), "released after the name card" + log());
+
+        // The two bubbles burst: the boss enrages and opens its eye.
+        BossMotherRollBubble[] bubbles = UnityEngine.Object.FindObjectsOfType<BossMotherRollBubble>();
+        Assert.Equal(2, bubbles.Length);
+        foreach (BossMotherRollBubble b in bubbles) shoot(b, 100);
+        Assert.Equal("Enraging", state(boss, "mBossState"));
+        stepUntil(() => state(boss, "mBossState") == "Enraged");
+        Assert.True(eye.gameObject.activeSelf);
+
+        int bubbleCoins = coinTotal();
+        shoot(eye, 5000);
+        Assert.True(boss.isDead());
+        Assert.False(free(), "players held for the death");
+        step(30);
+        sendEvent(skel(boss), "eye_explode");
+        stepUntil(() => finish.count > 0);
+        Assert.True(free(), "released once the DNA arrives");
+        stepUntil(() => coinTotal() - bubbleCoins >= 250);
+        Assert.Equal(250, coinTotal() - bubbleCoins);   // the boss's value as a coin shower
+
+        // The main player touches the DNA: roll unlocked, then the dialogue, save and map.
+        dna.SendMessage("OnTriggerEnter2D", mPlayer.GetComponent<Collider2D>());
+        Assert.True(PlayerManager.getInstance().hasAbility(PlayerManager.AbilityType.Roll));
+        sendEvent(skel(mPlayer), "receive_power");   // the player's ability animation
+        stepUntil(() => dna == null);
+        Assert.True(dna == null, "DNA taken once the player's animation ends" + log());
+        Assert.Equal(1, SaveManager.getInstance().getInt("boss_mother_roll_defeated", 0));
+        Assert.Equal("objective_ship", SaveManager.getInstance().getString("saved_current_objective", ""));
+        Assert.Contains(MapManager.CellType.Objective, MapManager.getInstance().getSectionCellTypes("section_ship"));
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<DialogueBox>());
+        noExceptions();
+    }
+
+    static Pathway pathway(params Vector2[] points)
+    {
+        GameObject go = new GameObject("Pathway");
+        go.SetActive(false);
+        Pathway way = go.AddComponent<Pathway>();
+        way._points = points.Select(p => new PathPoint { pos = p }).ToList();
+        go.SetActive(true);
+        return way;
+    }
+
+    static ScriptTriggerObjects sender(GameObject target, string message)
+    {
+        ScriptTriggerObjects trigger = new GameObject("Trigger_" + message).AddComponent<ScriptTriggerObjects>();
+        trigger._targetObjects = new[] { target };
+        trigger._targetFunction = message;
+        return trigger;
+    }
+
+    static T asset<T>(string field, object value) where T : UnityEngine.Object
+    {
+        T o = (T)Activator.CreateInstance(typeof(T), true);
+        set(o, field, value);
+        return o;
+    }
+
+    [Fact]
+    public void templeBossWakesSweepsThroughItsPhasesAndItsDnaEndsTheLevel()
+    {
+        level();
+        GameObject bullet = bulletPrefab<Bullet>("temple_bullet");
+        GameObject particles = (GameObject)Resources.Load("effects/particles");
+        CountTrigger finish = finishTrigger();
+        BossTemple boss = null;
+        GameObject eyeObj = new GameObject("Eye");
+        eyeObj.SetActive(false);
+        BossTempleEye eye = eyeObj.AddComponent<BossTempleEye>();
+        eye._eyeOpen = child(eyeObj, "Open");
+        eye._eyeClosed = child(eyeObj, "Closed");
+        eye._pathLimits = pathway(new Vector2(6, 0), new Vector2(6, 6));
+        eye._callParticles = child(eyeObj, "Call").AddComponent<ParticleSystem>();
+        BossTempleSpikeWall wall = new GameObject("SpikeWall").AddComponent<BossTempleSpikeWall>();
+        wall.transform.position = new Vector3(-6, 2, 0);
+        wall._paths = new[] { pathway(new Vector2(-6, 2), new Vector2(-3, 2), new Vector2(-6, 2)) };
+        wall._finalPath = wall._paths[0];
+        wall._delayBeforeRipShake = wall._beforeRipShakeTime = wall._ripShakeTime = 0.1f;
+        wall._ripDistance = 1; wall._ripSpeed = 10; wall._acceleration = 20;
+        wall._follower = new GameObject("Follower");
+        wall._explosionParticlesPrefab = particles;
+        WaveSpawner floaters = new GameObject("Floaters").AddComponent<WaveSpawner>();
+        floaters._waves = new WaveSpawnerWave[0];
+        floaters._spawnArea = floaters.gameObject.AddComponent<BoxCollider2D>();
+        BossTempleDna dna = new GameObject("DNA").AddComponent<BossTempleDna>();
+        dna.gameObject.AddComponent<CircleCollider2D>().isTrigger = true;
+        dna._dialogueId = "test_1";
+        Func<float, BossTemple.ParametersPhase3> phase = life => new BossTemple.ParametersPhase3
+        {
+            lifePercentage = life, minEyeMoveSpeed = 12, maxEyeMoveSpeed = 12, minTimeBeforeAttack = 0.1f, maxTimeBeforeAttack = 0.1f,
+            minTimeAfterAttack = 0.1f, maxTimeAfterAttack = 0.1f, minSlideDistance = 1, maxSlideDistance = 2,
+            minSineAttackCount = 2, maxSineAttackCount = 3, minFocusAttackCount = 1, maxFocusAttackCount = 2,
+            minAttacksCount = 1, maxAttacksCount = 2, minSpikeWallSpeed = 5, maxSpikeWallSpeed = 5,
+        };
+        boss = enemy<BossTemple>("BossTemple", new Vector3(8, 3, 0), (b, go) =>
+        {
+            b._animationNames = new[] { "idle" };
+            b._onFinishTrigger = finish;
+            b._bossEye = eye;
+            b._spikeWall = wall;
+            b._floatersWaveSpawner = floaters;
+            b._dnaObject = dna;
+            b._walkableArea = new GameObject("WalkableArea");
+            b._healthBarPrefab = healthBar();
+            b._groundEatingAnimation = go.AddComponent<Animator>();
+            b._groundEatingAnimation.runtimeAnimatorController = asset<RuntimeAnimatorController>("m_AnimationClips", new[] { asset<AnimationClip>("m_Length", 1f) });
+            b._eyeEventsSpeed = 12;
+            Func<string, BossTemple.BulletWaveParameter> waves = name => new BossTemple.BulletWaveParameter { bulletWaves = new[] { wave(go, name) }, bulletPrefab = bullet, bulletDamage = 1 };
+            b._bulletWaveRandom = waves("Random");
+            b._bulletWaveFocus = waves("Focus");
+            b._bulletWaveSine = waves("Sine");
+            b._parametersPhase1 = new BossTemple.ParametersPhase1 { lifePercentage = 0.8f, minEyeMoveSpeed = 12, maxEyeMoveSpeed = 12, minSlideDistance = 1, maxSlideDistance = 2, minTimeBeforeAttack = 0.1f, maxTimeBeforeAttack = 0.1f, minTimeAfterAttack = 0.1f, maxTimeAfterAttack = 0.1f };
+            b._parametersPhase2 = new BossTemple.ParametersPhase2 { lifePercentage = 0.6f, minEyeMoveSpeed = 12, maxEyeMoveSpeed = 12, minTimeBeforeAttack = 0.1f, maxTimeBeforeAttack = 0.1f, minTimeAfterAttack = 0.1f, maxTimeAfterAttack = 0.1f };
+            b._parametersPhase3 = phase(0.4f);
+            b._parametersPhase4 = new BossTemple.ParametersPhase4 { lifePercentage = 0.2f, minEyeMoveSpeed = 12, maxEyeMoveSpeed = 12, minSineAttackCount = 2, maxSineAttackCount = 3, minFocusAttackCount = 1, maxFocusAttackCount = 2, beforeSpawnCameraShakeTime = 0.2f };
+            b._parametersPhase5 = new BossTemple.ParametersPhase5 { lifePercentage = 0, minEyeMoveSpeed = 12, maxEyeMoveSpeed = 12, minSineAttackCount = 2, maxSineAttackCount = 3, minFocusAttackCount = 1, maxFocusAttackCount = 2, minSpikeWallMoveTime = 1, maxSpikeWallMoveTime = 1, minSpikeWallSpeed = 5, maxSpikeWallSpeed = 5 };
+        });
+        // The level's triggers: once the eye opens it slides down, and its arrival starts the fight.
+        boss._onBossEyeOpenTrigger = sender(boss.gameObject, "slideEyeDown");
+        boss._onBossEyeMoveCompletedTrigger = sender(boss.gameObject, "startAttacking");
+        eyeObj.SetActive(true);
+        step(2);
+        wake(boss.gameObject, "awake");
+        stepUntil(() => state(boss, "mBossState") == "Attacking");
+        stepUntil(() => UnityEngine.Object.FindObjectsOfType<Bullet>().Any(x => x.Owner == boss.gameObject));
+        Assert.True(UnityEngine.Object.FindObjectsOfType<Bullet>().Any(x => x.Owner == boss.gameObject), "phase 1 fires " + state(boss, "mBossState") + state(boss, "mAttackType") + state(boss, "mEyeMoveAttackState") + state(eye, "mEyeState") + get(eye, "mDstPercentage") + get(eye, "mCurrPercentage") + log() + string.Join("\n", mLog.Take(20)));
+
+        // Phase 2: the eye goes up and closes, the ground is eaten (the animator's event), focus attacks.
+        hit(eye, 500);
+        Assert.Equal("Phase_2", state(boss, "mBossAttackPhase"));
+        stepUntil(() => boss._groundEatingAnimation.enabled);
+        Assert.False(eye.isOpen());
+        boss.SendMessage("onGroundEaten");
+        Assert.Equal("FocusPlayerAttack", state(boss, "mAttackType"));
+
+        // Phase 3: the eye calls the spike wall, which rips out, runs its path and comes back; then
+        // the eye sweeps from the end it is at to the other end and back (gaps.md D).
+        hit(eye, 500);
+        stepUntil(() => state(boss, "mAttackType") == "SineAttack");
+        Assert.Equal("Phase_3", state(boss, "mBossAttackPhase"));
+        Assert.Equal(1f, (float)get(eye, "mDstPercentage"));
+        stepUntil(() => (float)get(eye, "mDstPercentage") != 1f);
+        Assert.Equal("SineAttack", state(boss, "mAttackType"));
+        Assert.Equal(0f, (float)get(eye, "mDstPercentage"));
+
+        hit(eye, 400);
+        Assert.Equal("Phase_4", state(boss, "mBossAttackPhase"));
+        stepUntil(() => state(boss, "mAttackType") == "SineAttack");
+        hit(eye, 400);
+        Assert.Equal("Phase_5", state(boss, "mBossAttackPhase"));
+        stepUntil(() => state(boss, "mAttackType") == "SineAttack");
+        hit(eye, 400);
+        Assert.True(boss.isDead());
+        Assert.Equal(300, coinTotal());
+        Assert.True(dna.gameObject.activeSelf && boss._walkableArea.activeSelf);
+        Assert.True(boss._groundEatingAnimation.GetBool("regurgitate"));
+
+        dna.SendMessage("OnTriggerEnter2D", mPlayer.GetComponent<Collider2D>());
+        Assert.True(PlayerManager.getInstance().hasAbility(PlayerManager.AbilityType.CallKey));
+        sendEvent(skel(mPlayer), "receive_power");
+        stepUntil(() => finish.count > 0);
+        Assert.Equal(1, finish.count);
+        Assert.True(dna == null);
+        noExceptions();
+    }
+
     // A hit while the boss acts (it takes no damage while idle between actions).
-    void hit(Enemy boss, int damage)
+    void hit(DamageReceiver boss, int damage)
     {
         stepUntil(() => boss.isVulnerable());
         shoot(boss, damage);

@@ -59,7 +59,7 @@ public class EnemyTests : GameTest
         if (skel != null)
         {
             render.AddComponent<SkeletonAnimation>();
-            skel._animationNames = new[] { "walk", "idle", "death", "attack", "attack_strong" };
+            skel._animationNames = new[] { "walk", "idle", "death", "attack", "attack_strong", "a5", "a6", "a7", "a8" };
         }
         else
         {
@@ -451,9 +451,90 @@ public class EnemyTests : GameTest
             piece.transform.position += new Vector3(0.05f, 0, 0);
             step();
         }
-        Assert.True(gib != null && piece.transform.localScale.x == 1, "flying gib kept");
+        Assert.True(gib != null && piece.transform.localScale.x == 1, "flying gib kept " + (gib == null ? "gone" : piece.transform.localScale.ToString()) + log());
         step(40);
         Assert.True(gib == null, "resting gib removed");
+        noExceptions();
+    }
+
+    // What a scene gives each enemy it places (the fields its own class declares): trigger areas, points, a route,
+    // its bullet, its parts and effects as child objects, empty lists.
+    static void wireAsScene(Enemy e, GameObject go)
+    {
+        GameObject bullet = (GameObject)Resources.Load("player/bullets/bullet_blaster");
+        foreach (FieldInfo f in e.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            Type t = f.FieldType, owner = f.DeclaringType;
+            if (owner == typeof(Enemy) || owner == typeof(EnemySkeleton) || owner == typeof(EnemySprite)) continue;
+            if (f.GetValue(e) != null && !(t.IsArray && ((Array)f.GetValue(e)).Length == 0)) continue;
+            if (t == typeof(PlayerDetect)) f.SetValue(e, area(go, f.Name, new Vector2(10, 6)));
+            else if (t == typeof(Transform)) f.SetValue(e, child(go, f.Name, new Vector3(0, 0.5f, 0)).transform);
+            else if (t == typeof(Pathway)) f.SetValue(e, pathway(new Vector2(e.transform.position.x, 3), new Vector2(e.transform.position.x + 1, 3)));
+            else if (t == typeof(GameObject)) f.SetValue(e, f.Name.ToLower().Contains("bullet") ? bullet : child(go, f.Name));
+            else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract) f.SetValue(e, child(go, f.Name).AddComponent(t));
+            else if (t.IsArray && f.GetValue(e) == null) f.SetValue(e, Array.CreateInstance(t.GetElementType(), 0));
+        }
+    }
+
+    // Each enemy class of jobs 22-25 that a scene places with plain parts (the spawners, bombs, beam, puke, vine and
+    // spear need prefabs and meshes of their own): it runs in the level, a player bullet takes life unless it is
+    // bullet-proof (then spikes kill it), and its death drops the coins of the enemies sheet.
+    [Theory]
+    [InlineData(typeof(PlatformEnemy))]
+    [InlineData(typeof(PlatformEnemyChaser))]
+    [InlineData(typeof(PlatformEnemyStatic))]
+    [InlineData(typeof(PlatformWalker))]
+    [InlineData(typeof(FrogJumperAggressive))]
+    [InlineData(typeof(FrogJumperCoward))]
+    [InlineData(typeof(Lizard))]
+    [InlineData(typeof(SpikeEnemy), false, true)]
+    [InlineData(typeof(StaticJumperEnemy))]
+    [InlineData(typeof(WalkerRoll))]
+    [InlineData(typeof(SpitterPlatformArc))]
+    [InlineData(typeof(SpitterPlatformBulletWave))]
+    [InlineData(typeof(FlyDart))]
+    [InlineData(typeof(FloaterFollowerMelee))]
+    [InlineData(typeof(FloaterFollowerSpitter))]
+    [InlineData(typeof(SpitterFloaterEnemy))]
+    [InlineData(typeof(SpitterFloaterArc), true)]
+    [InlineData(typeof(SpitterFloaterEnemyMultiple))]
+    [InlineData(typeof(JellyGhost), false, true)]
+    [InlineData(typeof(Swarm))]
+    [InlineData(typeof(Bug))]
+    [InlineData(typeof(EnemyTurretClosed), false, true)]
+    [InlineData(typeof(EnemyTurretContinuous), false, true)]
+    [InlineData(typeof(EnemyTurretBulletWave))]
+    [InlineData(typeof(TurretContinuous), true, true)]
+    [InlineData(typeof(VineTumorStatic))]
+    public void everyEnemyOfTheLevelsLivesIsHitAndDiesWithItsCoins(Type type, bool circle = false, bool bulletProof = false)
+    {
+        tileMap();
+        level();
+        MethodInfo make = typeof(EnemyTests).GetMethod("enemy", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(type);
+        Action<Enemy, GameObject> wire = (e, go) =>
+        {
+            if (circle)
+            {
+                UnityEngine.Object.DestroyImmediate(go.GetComponent<BoxCollider2D>());
+                go.AddComponent<CircleCollider2D>().radius = 0.5f;
+            }
+            wireAsScene(e, go);
+        };
+        Enemy enemy = (Enemy)make.Invoke(null, new object[] { type.Name, new Vector3(2, 1, 0), Delegate.CreateDelegate(typeof(Action<,>).MakeGenericType(type, typeof(GameObject)), wire.Target, wire.Method) });
+        step(20);
+        noExceptions();
+        int life = enemy.getLifeLeft();
+        shoot(enemy, 1);
+        Assert.Equal(bulletProof ? life : life - 1, enemy.getLifeLeft());
+        if (bulletProof)
+        {
+            Spikes spikes = new GameObject("Spikes").AddComponent<Spikes>();
+            spikes.SendMessage("OnTriggerEnter2D", enemy.getMainCollider());
+        }
+        else shoot(enemy, life);
+        step();
+        Assert.True(enemy == null || enemy.isDead(), "dead");
+        Assert.Equal(EnemiesManager.getInstance().getInfoFor(type.Name).coinValue, coinTotal());
         noExceptions();
     }
 }

@@ -46,6 +46,9 @@ public abstract class GameTest : IDisposable
 
     public virtual void Dispose()
     {
+        // Lets the game close what it keeps open (LogManager's gglog.txt), as quitting does.
+        Application.Quit();
+        Engine.OpenURLHandler = null;
         Engine.Reset();
         resetSingletons();
     }

@@ -371,13 +371,14 @@ public class PlayerTests : GameTest
         run(p, 60);
         Assert.Equal(new Vector3(0, 0, 1), hud(1)._startMessage.transform.localScale); // the prompt gives way to its HUD
 
-        // The main player dies: the game goes on, an ownership orb appears, and the partner standing
-        // by the body revives it.
+        // The main player dies: an ownership orb appears, the partner catches it and becomes the main
+        // player (the game goes on), then stands by the body and revives it.
         p.kill(DamageReceiver.KillReason.Normal);
-        run(p, 5);
-        Assert.True(p.isDead());
-        PlayerOwnership orb = PlayerOwnership.getCurrentInstance();
-        Assert.NotNull(orb);
+        PlayerOwnership orb = null;
+        for (int i = 0; i < 10 && orb == null; i++) { run(p, 1); orb = PlayerOwnership.getCurrentInstance(); }
+        Assert.True(p.isDead() && orb != null);
+        orb.SendMessage("OnTriggerEnter2D", second.GetComponent<Collider2D>());
+        Assert.True(second.isMainPlayer() && !p.isMainPlayer());
         second.transform.position = p.transform.position;
         run(second, 200);
         Assert.True(p.isDead(), "revive takes its time");
@@ -386,10 +387,7 @@ public class PlayerTests : GameTest
         Assert.Equal(p.getTotalLife(), p.getLife());
         Assert.Contains("revive", mPlayed);
         Assert.Equal(Scenes.FirstLevel, Application.loadedLevelName);
-
-        // The partner catches the orb and becomes the main player.
-        orb.SendMessage("OnTriggerEnter2D", second.GetComponent<Collider2D>());
-        Assert.True(second.isMainPlayer() && !p.isMainPlayer());
+        Assert.True(p != null && second != null, "no restart");
 
         // The first player wanders off screen: after MaxOutOfBoundsTime it leaves, its life kept for
         // its return, and its HUD shows the join prompt again.
@@ -406,6 +404,149 @@ public class PlayerTests : GameTest
         PlayerController back = PlayerManager.getInstance().getPlayerAtIndex(0);
         Assert.NotNull(back);
         Assert.Equal(3, back.getLife());
+        Assert.True(errors() == "", errors());
+    }
+
+    static void click(string name)
+    {
+        tk2dUIItem item = Object.FindObjectsOfType<tk2dUIItem>().FirstOrDefault(i => i.name == name && i.isActiveAndEnabled);
+        Assert.True(item != null, "no active item " + name);
+        item.SimulateClick();
+    }
+
+    // Pushes a stick/arrow on a Rewired player for one switch of the controller page.
+    static void push(Player player, float value)
+    {
+        player.SetAxis("Move_Horizontal", value);
+        step(2);
+        player.SetAxis("Move_Horizontal", 0);
+        step(15);
+    }
+
+    [Fact]
+    public void optionsSaveVolumesAndControllerAssignment()
+    {
+        Scenes.register();
+        ReInput.ConnectJoystick();
+        Application.LoadLevel(Scenes.MainMenu);
+        step(60);
+        click("Options");
+        step(60);
+        OptionsMenu options = Object.FindObjectOfType<OptionsMenu>();
+        Assert.NotNull(options);
+
+        options._scrollbarSFX.Value = 0.3f;   // the sliders dragged
+        options._scrollbarMusic.Value = 0.6f;
+        Assert.Equal(0.3f, tk2dUIAudioManager.Instance.MasterSFXVolume);
+        Assert.Equal(0.6f, PlayerPrefs.GetFloat("music_volume", 1f));
+
+        // Controller page: the keyboard goes over to player 2, the gamepad stays with player 1.
+        click("ControllersButton");
+        step(30);
+        push(ReInput.players.SystemPlayer, 1);
+        push(ReInput.players.SystemPlayer, 1);
+        Assert.Equal(options._player2Column.localPosition.x, options._controllerKeyboard.transform.localPosition.x);
+        click("Back");
+        step(30);
+        Assert.Equal(1, PlayerPrefs.GetInt("saved_player_index_keyboard", 0));
+        Assert.Equal(0, PlayerPrefs.GetInt("saved_player_index_gamepad_0", -5));
+        click("Back");
+        step(30);
+        Assert.True(options == null, "the options popup closed");
+
+        // A new run of the game starts with the saved choices.
+        Engine.Reset();
+        ReInput.Reset();
+        resetSingletons();
+        ReInput.ConnectJoystick();
+        Assert.Equal(0.3f, tk2dUIAudioManager.Instance.MasterSFXVolume);
+        Assert.Equal(0.6f, tk2dUIAudioManager.Instance.MasterMusicVolume);
+        Assert.Equal(1, InputManager.getInstance().getAssignedPlayerForKeyboardAndMouse());
+        Assert.True(ReInput.players.GetPlayer(1).controllers.maps.AreMapsEnabled(ControllerType.Keyboard));
+        Assert.False(ReInput.players.GetPlayer(0).controllers.maps.AreMapsEnabled(ControllerType.Keyboard));
+        Assert.True(InputManager.getInstance().hasJoystick(0));
+        Assert.True(errors() == "", errors());
+    }
+
+    static GameObject node(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        if (parent != null) go.transform.parent = parent.transform;
+        return go;
+    }
+
+    static tk2dUIItem button(GameObject parent, string name, GameObject target, string method)
+    {
+        tk2dUIItem item = node(parent, name).AddComponent<tk2dUIItem>();
+        item.sendMessageTarget = target;
+        item.SendMessageOnClickMethodName = method;
+        return item;
+    }
+
+    // The debug level-select screen as its scene holds it: a scrolling list of level buttons (each
+    // label is the scene name), a drop-down of that level's spawn points, start and store buttons.
+    static LevelSelectionController buildLevelSelection()
+    {
+        GameObject cam = node(null, "Camera");
+        cam.tag = "MainCamera";
+        cam.AddComponent<Camera>();
+        cam.AddComponent<tk2dCamera>();
+        GameObject root = node(null, "LevelSelection");
+        LevelSelectionController select = root.AddComponent<LevelSelectionController>();
+        select._scrollableArea = node(root, "Scroll").AddComponent<tk2dUIScrollableArea>();
+        GameObject content = node(select._scrollableArea.gameObject, "Content");
+        select._scrollableArea.contentContainer = content;
+        foreach (string level in new[] { Scenes.FirstLevel, Scenes.SecondLevel })
+            node(node(button(content, level, root, "onButtonPressed").gameObject, "Body"), "Label").AddComponent<tk2dTextMesh>().text = level;
+        select._exits = new[]
+        {
+            new LevelSelectionController.ExitInfo { names = new[] { "start" } },
+            new LevelSelectionController.ExitInfo { names = new[] { "entrance", "cave" } },
+        };
+        select._levelText = node(root, "LevelText").AddComponent<tk2dTextMesh>();
+        select._dropDown = node(root, "SpawnPoints").AddComponent<tk2dUIDropDownMenu>();
+        select._dropDown.selectedTextMesh = node(select._dropDown.gameObject, "Selected").AddComponent<tk2dTextMesh>();
+        select._storeMenu = Resources.Load<GameObject>("store/store_menu");
+        button(root, "StartLevel", root, "onStartLevelButtonPressed");
+        button(root, "Store1", root, "onOpenStore1ButtonPressed");
+        button(root, "Store2", root, "onOpenStore2ButtonPressed");
+        return select;
+    }
+
+    [Fact]
+    public void levelSelectOpensTheStoreAndLoadsTheLevelAtTheChosenSpawn()
+    {
+        Scenes.register();
+        Engine.RegisterScene(Scenes.SecondLevel, () =>
+        {
+            Scenes.buildLevel("entrance");
+            PlayerSpawn cave = new GameObject("PlayerSpawn_cave").AddComponent<PlayerSpawn>();
+            cave._spawnId = "cave";
+            cave.transform.position = new Vector3(6, 2, 0);
+        });
+        LevelSelectionController select = buildLevelSelection();
+        step(2);
+        Assert.Equal(Scenes.FirstLevel, select._levelText.text);
+
+        click("Store2");
+        step(30);
+        StoreMenu store = Object.FindObjectOfType<StoreMenu>();
+        Assert.True(store != null, string.Join("\n", mLog));
+        Assert.Equal(1, store._playerIndex);
+        Assert.Same(Camera.main.transform, store.transform.parent);
+        Object.Destroy(store.gameObject);
+
+        click(Scenes.SecondLevel);
+        Assert.Equal(Scenes.SecondLevel, select._levelText.text);
+        Assert.Equal(new List<string> { "entrance", "cave" }, select._dropDown.ItemList);
+        select._dropDown.Index = 1;   // "cave" picked in the drop-down
+        click("StartLevel");
+        Assert.Equal("cave", SpawnManager.getInstance().getSpawnPointId());
+        step(3);
+        Assert.Equal(Scenes.SecondLevel, Application.loadedLevelName);
+        PlayerController p = PlayerManager.getInstance().getMainPlayer();
+        Assert.True(p != null, string.Join("\n", mLog));
+        Assert.Equal(new Vector3(6, 2, 0), p.transform.position);
         Assert.True(errors() == "", errors());
     }
 }

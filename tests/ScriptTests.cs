@@ -36,13 +36,13 @@ public class ScriptTests : GameTest
         trigger.gameObject.SendMessage("OnTriggerEnter2D", player.GetComponent<Collider2D>());
     }
 
-    static void press(string button, int frames = 2)
+    static void press(string button)
     {
         Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
         input.SetButton(button, true);
         step();
         input.SetButton(button, false);
-        step(frames - 1);
+        step();
     }
 
     static T add<T>(string name) where T : Component
@@ -115,17 +115,29 @@ public class ScriptTests : GameTest
         return wall;
     }
 
-    // Job 16: a permanent wall broken once, and a permanent node completed once, stay so when the
-    // level is loaded again; the wall's pieces ease down to nothing before it is gone.
+    static PermanentNode permanentNode()
+    {
+        GameObject go = new GameObject("Node");
+        go.SetActive(false);
+        PermanentNode node = go.AddComponent<PermanentNode>();
+        node._objectId = "altar";
+        node._onNode = new GameObject("On");
+        node._offNode = new GameObject("Off");
+        go.SetActive(true);
+        return node;
+    }
+
+    // Job 16: a permanent wall broken once (its pieces ease down to nothing, then it is gone) and
+    // a permanent node completed once stay so when the level is loaded again.
     [Fact]
     public void brokenWallAndCompletedNodeStayChangedAfterReload()
     {
         startLevel();
         PermanentWall wall = permanentWall();
-        GameObject piece = wall._wallComponents[0];
         GameObject blocker = wall._physicalObjects[0];
-        PermanentNode node = add<PermanentNode>("Node");
+        PermanentNode node = permanentNode();
         step();
+        Assert.True(node._onNode.activeSelf && !node._offNode.activeSelf);
         wall.dealDamage(100);
         node.setCompleted();
         step();
@@ -136,15 +148,9 @@ public class ScriptTests : GameTest
         restart();
         startLevel();
         wall = permanentWall();
-        GameObject on = new GameObject("On"), off = new GameObject("Off");
-        GameObject nodeGo = new GameObject("Node");
-        nodeGo.SetActive(false);
-        node = nodeGo.AddComponent<PermanentNode>();
-        node._onNode = on;
-        node._offNode = off;
-        nodeGo.SetActive(true);
+        node = permanentNode();
         step();
-        Assert.True(wall == null && !on.activeSelf && off.activeSelf, log);
+        Assert.True(wall == null && !node._onNode.activeSelf && node._offNode.activeSelf, log);
     }
 
     // Job 16: a delayed trigger starts a scripted move; every object arrives exactly at the target
@@ -437,7 +443,8 @@ public class ScriptTests : GameTest
     }
 
     // Job 21: the level's map music starts at full volume; a music area cross-fades to its track;
-    // the map music is saved and the master volume caps the tracks.
+    // the master volume caps the tracks; the map music and the music list chosen are saved and
+    // used after a restart.
     [Fact]
     public void levelMusicCrossFadesToAnAreaTrackAndIsSaved()
     {
