@@ -549,4 +549,30 @@ public class PlayerTests : GameTest
         Assert.Equal(new Vector3(6, 2, 0), p.transform.position);
         Assert.True(errors() == "", errors());
     }
+
+    [Fact]
+    public void powerModifierFiresThePowerWeaponAndChangedWeaponsLeaveNoOldPowerWeapon()
+    {
+        PlayerController p = startLevel();
+        aimAt(p.getCenterPos() + new Vector3(5, 0, 0));
+        Modifier power = new GameObject("PowerSource").AddComponent<Modifier>();
+        power._usePowerFire = true;
+        p._hitCollider.attachModifier(power);
+        run(p, 3);
+        Weapon weapon = p.getWeapon(0);
+        Assert.Equal("blaster_POWER", weapon.name.Replace("(Clone)", ""));
+        input().SetButton("Fire", true);
+        run(p, 2);
+        input().SetButton("Fire", false);
+        Bullet shot = Assert.Single(bullets());
+        Assert.Equal(weapon._minBulletDamage, shot.Damage);
+        Assert.Equal(weapon._minBulletSpeed, shot.getRigidbody().velocity.magnitude, 3);
+
+        // The store hands new weapons: the power weapons are made again, the old ones go away.
+        p.updateWeapons(ItemsManager.getInstance().getEquipedWeaponPrefabs(0));
+        step(2);
+        Assert.Equal(1, p.GetComponentsInChildren<Weapon>().Count(w => w.name.StartsWith("blaster_POWER")));
+        Assert.Equal(0, p.GetComponentsInChildren<Transform>().Count(t => t.name.StartsWith("blaster_POWER") && t.GetComponent<Weapon>() == null));
+        Assert.True(errors() == "", errors());
+    }
 }
