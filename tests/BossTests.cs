@@ -545,7 +545,7 @@ public class BossTests : GameTest
         wake(boss.gameObject, "awake");
         stepUntil(() => state(boss, "mBossState") == "Attacking");
         stepUntil(() => UnityEngine.Object.FindObjectsOfType<Bullet>().Any(x => x.Owner == boss.gameObject));
-        Assert.True(UnityEngine.Object.FindObjectsOfType<Bullet>().Any(x => x.Owner == boss.gameObject), "phase 1 fires " + state(boss, "mBossState") + state(boss, "mAttackType") + state(boss, "mEyeMoveAttackState") + state(eye, "mEyeState") + get(eye, "mDstPercentage") + get(eye, "mCurrPercentage") + log() + string.Join("\n", mLog.Take(20)));
+        Assert.True(UnityEngine.Object.FindObjectsOfType<Bullet>().Any(x => x.Owner == boss.gameObject), "phase 1 fires" + log());
 
         // Phase 2: the eye goes up and closes, the ground is eaten (the animator's event), focus attacks.
         hit(eye, 500);
@@ -583,6 +583,78 @@ public class BossTests : GameTest
         stepUntil(() => finish.count > 0);
         Assert.Equal(1, finish.count);
         Assert.True(dna == null);
+        noExceptions();
+    }
+
+    BossFeroVulnerability vulnerability(BossFero boss, string name, BossFero.BossSide side, int life)
+    {
+        GameObject go = child(boss.gameObject, name);
+        go.SetActive(false);   // hidden until the boss exposes it
+        go.AddComponent<CircleCollider2D>();
+        BossFeroVulnerability v = go.AddComponent<BossFeroVulnerability>();
+        v._boss = boss;
+        v._side = side;
+        v.Life = life;
+        return v;
+    }
+
+    [Fact]
+    public void feroExposesItsWeakSpotsPhaseByPhaseAndDiesWithItsCoins()
+    {
+        level();
+        GameObject bullet = bulletPrefab<Bullet>("fero_bullet");
+        BossFero fero = enemy<BossFero>("BossFero", new Vector3(0, 4, 0), (b, go) =>
+        {
+            b._renderObjectFlip = child(go, "RenderFlip").AddComponent<SkeletonAnimation>();
+            b._renderObjectFlip.transform.localScale = new Vector3(-1, 1, 1);
+            b._healthBarPrefab = healthBar();
+            b._vulnerabilityLights = new[] { vulnerability(b, "LightL", BossFero.BossSide.Left, 50), vulnerability(b, "LightR", BossFero.BossSide.Right, 50) };
+            b._vulnerabilityMonitors = new[] { vulnerability(b, "MonitorR", BossFero.BossSide.Right, 50) };
+            b._vulnerabilityHeadButton = vulnerability(b, "HeadButton", BossFero.BossSide.Right, 50);
+            b._vulnerabilityHead = vulnerability(b, "Head", BossFero.BossSide.Right, 100);
+            b._flippedBonesToHide = new[] { "head_base" };
+            b._eventSounds = new AudioClip[0];
+            b._hitSounds = new[] { Resources.Load<AudioClip>("sounds/hit") };
+            b._showBossTextTrigger = new GameObject("BossTextTrigger").AddComponent<ScriptTriggerAfterTime>();
+            Func<string, BossFeroAttackConfig> attack = name => new BossFeroAttackConfig
+            {
+                side = BossFero.BossSide.Right, rightBulletWaves = new[] { wave(go, name + "R") }, leftBulletWaves = new[] { wave(go, name + "L") },
+                bulletPrefab = bullet, bulletDamage = 1,
+            };
+            b._phaseLightsParameters = new BossFero.PhaseLightsParameters { attacks = new[] { attack("lights") }, doubleAttack = attack("lightsDouble") };
+            b._phaseMonitorsParameters = new BossFero.PhaseMonitorsParameters { attacks = new[] { attack("monitors") }, doubleAttack = attack("monitorsDouble") };
+            b._phaseHeadBaseParameters = new BossFero.PhaseHeadBaseParameters { attacks = new[] { attack("base") }, startAttack = attack("baseStart") };
+            b._phaseHeadFinalParameters = new BossFero.PhaseParameters { attacks = new[] { attack("final") } };
+        });
+        step(2);
+        wake(fero.gameObject, "wakeUp");
+        Func<string> phase = () => state(fero, "mAttackPhase");
+        Func<BossFeroVulnerability[]> shown = () => fero.GetComponentsInChildren<BossFeroVulnerability>().Where(v => v.gameObject.activeSelf && !v.isDead()).ToArray();
+
+        // Each light is exposed in turn, fires while shown, and its destruction enrages the boss.
+        for (int i = 0; i < 2; i++)
+        {
+            stepUntil(() => shown().Length > 0);
+            Assert.Equal("Lights", phase());
+            Assert.True(fero._vulnerabilityLights.Contains(shown().Single()), "a light is exposed " + log());
+            step(3);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<Bullet>(), x => x.Owner == fero.gameObject);
+            shoot(shown().Single(), 50);
+        }
+        stepUntil(() => phase() == "Monitors" && shown().Length > 0);
+        Assert.Same(fero._vulnerabilityMonitors[0], shown().Single());
+        shoot(shown().Single(), 50);
+        stepUntil(() => phase() == "HeadBase" && shown().Length > 0);
+        Assert.Same(fero._vulnerabilityHeadButton, shown().Single());
+        shoot(shown().Single(), 50);
+        Assert.Equal("HeadFinal", phase());
+        stepUntil(() => shown().Length > 0);
+        Assert.Same(fero._vulnerabilityHead, shown().Single());
+        shoot(fero._vulnerabilityHead, 100);
+        Assert.True(fero.isDead());
+        Assert.Equal(1, SaveManager.getInstance().getInt("fero_first_time_" + LevelManager.getInstance().getCurrentLevelName(), 0));
+        stepUntil(() => coinTotal() >= 300);
+        Assert.Equal(300, coinTotal());
         noExceptions();
     }
 
