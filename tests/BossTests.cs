@@ -658,6 +658,236 @@ public class BossTests : GameTest
         noExceptions();
     }
 
+    static ParticlesController particlesAt(GameObject parent, string name)
+    {
+        ParticlesController p = child(parent, name).AddComponent<ParticlesController>();
+        p._particleSystems = new[] { p.gameObject.AddComponent<ParticleSystem>() };
+        return p;
+    }
+
+    [Fact]
+    public void cutscenesShipLandsStoreMissileSmashesAndTheCameraFlashes()
+    {
+        SpawnManager.getInstance().setSpawnPointId("start_spawn");   // a new game starts with the landing
+        new GameObject("spawn").AddComponent<PlayerSpawn>()._spawnId = "start_spawn";
+        level();
+        GameObject shipObj = new GameObject("Ship");
+        shipObj.SetActive(false);
+        ShipLanding ship = shipObj.AddComponent<ShipLanding>();
+        ship._animator = shipObj.AddComponent<Animator>();
+        ship._frontShipObject = child(shipObj, "Front");
+        ship._engineParticlesUp = particlesAt(shipObj, "EngineUp");
+        ship._engineParticlesDown = particlesAt(shipObj, "EngineDown");
+        ship._grassParticles = particlesAt(shipObj, "Grass");
+        ship._landParticles = particlesAt(shipObj, "Land");
+        ship._jetFrogs = ship._afterFrogsLeft = ship._afterFrogsRight = new FrogJumper[0];
+        ship._dialogueId = "test_1";
+        ship._objectiveId = "objective_boss";
+        ship._bossMapName = "section_boss";
+        shipObj.SetActive(true);
+        step(3);
+        Assert.True(ship._animator.enabled, "the landing animation plays" + log());
+        Assert.False(mPlayer.gameObject.activeSelf, "players hidden in the ship");
+        Assert.Contains(MapManager.CellType.Ship, MapManager.getInstance().getSectionCellTypes(LevelManager.getInstance().getCurrentLevelName()));
+        // The animation's events, in order.
+        foreach (string e in new[] { "TrustParticleBoom", "TrustParticleGround", "StartLandingParticles", "KillJetFrogs", "OnShipLanded", "TrustParticleOff", "KillAfterFrogs", "OnShipStopped" })
+            shipObj.SendMessage(e);
+        Assert.True(mPlayer.gameObject.activeSelf && free(), "players out and free");
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<DialogueBox>());
+        Assert.Equal("objective_boss", SaveManager.getInstance().getString("saved_current_objective", ""));
+        Assert.Contains(MapManager.CellType.Objective, MapManager.getInstance().getSectionCellTypes("section_boss"));
+        stepUntil(() => !ship._frontShipObject.activeSelf, 120);
+        Assert.False(ship._frontShipObject.activeSelf);
+
+        // The store missile: bars, players held, animation, smash, then the dialogue and the
+        // persistent store.
+        GameObject missileObj = new GameObject("StoreMissile");
+        missileObj.SetActive(false);
+        StoreMissileLanding missile = missileObj.AddComponent<StoreMissileLanding>();
+        missile._animator = missileObj.AddComponent<Animator>();
+        missile._cameraTrigger = new GameObject("CameraTrigger").AddComponent<CameraAreaTrigger>();
+        missile._cameraTrigger._area = new GameObject("Area");
+        missile._cameraTrigger._area.AddComponent<BoxCollider2D>().size = new Vector2(20, 10);
+        missile._smashParticles = child(missileObj, "Smash");
+        missile._engineParticles = missileObj.AddComponent<ParticleSystem>();
+        missile._renderObject = child(missileObj, "Render");
+        missile._storePartsObject = child(missileObj, "Parts");
+        missile._storeObject = child(missileObj, "Store");
+        missile._storeObject.SetActive(false);
+        missile._leftSide = child(missileObj, "Left").AddComponent<Rigidbody2D>();
+        missile._rightSide = child(missileObj, "Right").AddComponent<Rigidbody2D>();
+        missile._thrust = child(missileObj, "Thrust").AddComponent<Rigidbody2D>();
+        missile._thrustForce = new Vector2(0, 100);
+        missile.DialogueId = "test_2";
+        missile._perstistentController = new GameObject("Persistent").AddComponent<PersistentController>();
+        missile._perstistentController._persistentId = "store_landed";
+        missile._perstistentController._beforeObjects = missile._perstistentController._afterObjects = new GameObject[0];
+        missileObj.SetActive(true);
+        step();
+        wake(missileObj, "showCutscene");
+        Assert.False(free(), "players held for the cutscene");
+        stepUntil(() => missile._animator.enabled);
+        Assert.True(missile._animator.enabled, "animation after the bars" + log());
+        missileObj.SendMessage("smash");
+        Assert.True(missile._storeObject.activeSelf && !missile._renderObject.activeSelf);
+        Assert.True(missile._thrust.totalForce.y > 0);
+        missileObj.SendMessage("onAnimationFinished");
+        step();
+        Assert.Equal(1, SaveManager.getInstance().getInt("persistent_store_landed", 0));
+
+        // A camera flash fades its object in, holds, fades out and hides.
+        GameObject flashObj = new GameObject("CameraFlash");
+        flashObj.AddComponent<MeshRenderer>();
+        CameraFlash flash = flashObj.AddComponent<CameraFlash>();
+        flash._flashObject = flashObj;
+        step();
+        flash.flash();
+        step(10);
+        Assert.True(flashObj.GetComponent<Renderer>().enabled);
+        Assert.Equal(1f, flashObj.GetComponent<Renderer>().material.color.a);
+        step(30);
+        Assert.False(flashObj.GetComponent<Renderer>().enabled);
+        noExceptions();
+    }
+
+    [Fact]
+    public void preludeBigBossAttacksAndLeavesThenTheLevelEndsSavedIntoTheFirstLevel()
+    {
+        string loaded = null;
+        Engine.RegisterScene("prelude", () => { });
+        Engine.RegisterScene("level_01", () => loaded = "level_01");
+        Application.LoadLevel("prelude");
+        step();
+        level();
+        BankManager.getInstance().addCoins(30);
+        GameObject controllerObj = new GameObject("PreludeController");
+        controllerObj.SetActive(false);
+        PreludeController prelude = controllerObj.AddComponent<PreludeController>();
+        prelude._equipedWeapons = new[] { (GameObject)Resources.Load("player/weapons/blaster"), (GameObject)Resources.Load("player/weapons/shotgun") };
+        prelude._backgroundMesh = child(controllerObj, "Background").AddComponent<TexturedMesh>();
+        prelude._railMesh = child(controllerObj, "Rail").AddComponent<TexturedMesh>();
+        foreach (TexturedMesh m in new[] { prelude._backgroundMesh, prelude._railMesh })
+        {
+            m.gameObject.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("materials/TexturedMesh");
+            m.gameObject.AddComponent<MeshFilter>();
+        }
+        prelude._titleObjectPrefab = prefab("title");
+        controllerObj.SetActive(true);
+        Assert.True(PlayerManager.getInstance().hasAbility(PlayerManager.AbilityType.Scream));
+
+        // The big boss flies in along its path, shoots its waves, leaves, and its finish trigger
+        // ends the level.
+        PreludeBigBoss boss = enemy<PreludeBigBoss>("PreludeBigBoss", new Vector3(10, 6, 0), (b, go) =>
+        {
+            b._path = pathway(new Vector2(10, 6), new Vector2(4, 4));
+            b.MoveForce = 100; b.MaxVelocity = 10; b.MinDistanceToReach = 0.2f; b.MaxShotCount = 3;
+            b._bulletPrefab = bulletPrefab<PreludeBigBossBullet>("big_boss_bullet");
+            b.BulletYDistance = 0.5f; b.BossWidthForBullets = 2;
+            b.StayTime = 1; b.LeaveTime = 0.5f;
+            b._wavesConfig = new[] { new PreludeBigBoss.ShotsConfig { shotConfig = 7, timeBetweenShots = 0.1f, time = 0.3f } };
+            b._finishTrigger = sender(controllerObj, "endLevel");
+        });
+        step(2);
+        wake(boss.gameObject, "wakeUp");
+        stepUntil(() => state(boss, "mBossState") == "Attacking");
+        Assert.Equal(new Vector3(4, 4, 0), boss.transform.position);
+        stepUntil(() => UnityEngine.Object.FindObjectsOfType<PreludeBigBossBullet>().Any());
+        Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<PreludeBigBossBullet>());
+        stepUntil(() => loaded != null);
+        Assert.Equal("Gone", state(boss, "mBossState"));
+        Assert.Equal("level_01", loaded);
+        Assert.Equal(0, BankManager.getInstance().getAvailableCoins());   // the prelude's coins are not kept
+        Assert.Equal("level_01", SaveManager.getInstance().getString("saved_last_levelname", ""));
+        noExceptions();
+    }
+
+    [Fact]
+    public void elevatorBossWakesClimbsScrollsTheSceneryAndSendsSpikes()
+    {
+        level();
+        BossElevatorSpikeController spikes = new GameObject("Spikes").AddComponent<BossElevatorSpikeController>();
+        spikes.transform.position = new Vector3(0, 12, 0);
+        spikes._spikePrefab = enemy<SpikeEnemy>("SpikeEnemy", Vector3.zero, (e, go) => { }, mPrefabs).gameObject;
+        spikes._spikeconfigs = new[] { new BossElevatorSpikeController.SpikeConfig { spikeConfig = 5, time = 0.2f } };
+        TexturedMesh wallMesh = new GameObject("Wall").AddComponent<TexturedMesh>();
+        wallMesh.gameObject.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("materials/TexturedMesh");
+        wallMesh.gameObject.AddComponent<MeshFilter>();
+        Rigidbody2D mover = new GameObject("BodyMover").AddComponent<Rigidbody2D>();
+        BossElevator boss = enemy<BossElevator>("BossElevator", new Vector3(0, -4, 0), (b, go) =>
+        {
+            b.ClimbAcceleration = 4; b.ClimbStartVelocity = 2; b.ClimbVelocity = 4;
+            b._spikesController = spikes;
+            b._bodyMover = mover;
+            b._sceneMeshes = new[] { wallMesh };
+            b._legParticlesPrefab = (GameObject)Resources.Load("effects/particles");
+            b._legParticleEmittersCount = 2;
+            b._legParticleEmittersPrefix = "leg_";
+        });
+        step(2);
+        wake(boss.gameObject, "wakeUp");
+        skel(boss).state.Event(skel(boss).state, 0, new Spine.Event(new Spine.EventData("boss_step_left")) { Int = 1 });   // a step raises dust at leg 1
+        stepUntil(() => state(boss, "mBossState") == "Climbing");
+        Assert.True(mover.position.y > 0, "the body climbs");
+        stepUntil(() => UnityEngine.Object.FindObjectsOfType<SpikeEnemy>().Length >= 2, 300);
+        Assert.NotEqual(0f, wallMesh._textureOffsetY);   // the shaft scrolls past
+        SpikeEnemy[] sent = UnityEngine.Object.FindObjectsOfType<SpikeEnemy>();
+        Assert.Equal(2, sent.Length);   // config 0b101: first and third lane
+        Assert.Equal(new[] { 5.83f, 5.83f + 2 * 1.53f }, sent.Select(x => x.transform.position.x).OrderBy(x => x).ToArray());
+        Assert.True(sent.All(x => x.getRigidbody().velocity.y == -10f));
+        noExceptions();
+    }
+
+    [Fact]
+    public void cavesBossWakesClimbsScrollsTheCaveAndIsHurtOnlyWithItsEyeOpen()
+    {
+        level();
+        GameObject steam = prefab("steam");
+        steam.AddComponent<ParticlesController>()._particleSystems = new[] { steam.AddComponent<ParticleSystem>() };
+        TexturedMesh caveMesh = new GameObject("Cave").AddComponent<TexturedMesh>();
+        caveMesh.gameObject.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("materials/TexturedMesh");
+        caveMesh.gameObject.AddComponent<MeshFilter>();
+        Rigidbody2D mover = new GameObject("BodyMover").AddComponent<Rigidbody2D>();
+        BossCaves boss = enemy<BossCaves>("BossCaves", new Vector3(0, -4, 0), (b, go) =>
+        {
+            b.ClimbAcceleration = 4; b.ClimbStartVelocity = 2; b.ClimbVelocity = 4;
+            b._steamParticlesPrefab = steam;
+            b._holeBones = new[] { "hole_1", "hole_2" };
+            b._spikesController = go.AddComponent<BossElevatorSpikeController>();
+            b._spikesController._spikeconfigs = new BossElevatorSpikeController.SpikeConfig[0];
+            BossCavesMotion motion = go.AddComponent<BossCavesMotion>();
+            motion._bodyMover = mover;
+            motion._sceneMeshes = new[] { caveMesh };
+            motion._legParticlesPrefab = (GameObject)Resources.Load("effects/particles");
+            motion._legParticleEmittersCount = 2;
+            motion._legParticleEmittersPrefix = "leg_";
+            motion._skeletonAnimation = b._renderObject.GetComponent<SkeletonAnimation>();
+            b._motion = motion;
+            b._eye = go.AddComponent<BossCavesEye>();
+            b._eye._skeletonAnimation = motion._skeletonAnimation;
+        });
+        step(2);
+        Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<ParticlesController>().Count(p => p.name.StartsWith("steam")));
+        wake(boss.gameObject, "wakeUp");
+        stepUntil(() => state(boss, "mBossState") == "StartClimbing");
+        step(10);
+        Assert.True(mover.position.y > 0, "the body climbs while it speeds up");
+        stepUntil(() => state(boss, "mBossState") == "Attacking");
+        float y = mover.position.y;
+        step(10);
+        Assert.Equal(y, mover.position.y);   // then the cave scrolls past instead
+        Assert.NotEqual(0f, caveMesh._textureOffsetY);
+
+        // Shots only hurt while its eye is open (the eye animation's event).
+        int life = boss.getLifeLeft();
+        shoot(boss, 100);
+        Assert.Equal(life, boss.getLifeLeft());
+        SkeletonAnimation sa = skel(boss);
+        sa.state.Event(sa.state, 1, new Spine.Event(new Spine.EventData("eye")) { String = "eye_open" });
+        shoot(boss, 100);
+        Assert.Equal(life - 100, boss.getLifeLeft());
+        noExceptions();
+    }
+
     // A hit while the boss acts (it takes no damage while idle between actions).
     void hit(DamageReceiver boss, int damage)
     {

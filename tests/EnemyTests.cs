@@ -14,28 +14,11 @@ public class EnemyTests : GameTest
     readonly List<string> mLog = new List<string>();
     PlayerController mPlayer;
 
-    // The level: cameras, a spawn point and the GameController that spawns the player and drives UpdateManager.
+    // The first level as its scene starts (host/Scenes.cs): GameController spawns the player and drives UpdateManager.
     void level()
     {
         Engine.Log = s => mLog.Add(s);
-        GameObject cam = new GameObject("GameCamera");
-        cam.AddComponent<Camera>();
-        cam.AddComponent<tk2dCamera>();
-        GameObject parallax = new GameObject("ParallaxCamera");
-        parallax.AddComponent<Camera>();
-        cam.AddComponent<CameraFollow>()._parallaxCamera = parallax.AddComponent<tk2dCamera>();
-        GameObject ui = new GameObject("UICamera");
-        ui.AddComponent<Camera>();
-        ui.AddComponent<tk2dCamera>();
-        new GameObject("spawn").AddComponent<PlayerSpawn>()._spawnId = "start";
-        GameObject effects = new GameObject("SimpleAnimationController");
-        effects.SetActive(false);
-        effects.AddComponent<SimpleAnimationController>()._animationPrefabs = new[] { "scream_fx", "player_jump", "enemy_muzzle" }
-            .Select(n => { GameObject fx = child(effects, n); fx.AddComponent<SkeletonAnimation>(); return fx; }).ToArray();
-        effects.SetActive(true);
-        GameController c = new GameObject("GameController").AddComponent<GameController>();
-        c._gameCamera = cam.GetComponent<Camera>();
-        c._UICamera = ui.GetComponent<Camera>();
+        Scenes.buildLevel();
         step(2);
         mPlayer = PlayerManager.getInstance().getMainPlayer();
     }
@@ -162,9 +145,12 @@ public class EnemyTests : GameTest
             e._ignoreLineOfSight = true;
             e.ShotsAmount = 1;
             e.BulletVelocity = 6;
+            e.XVelocity = 1;
+            e.MoveForce = 10;
         });
         int life = mPlayer.getLife();
         step(5);
+        Assert.False(spitter.isMoving(), "stopped to fire at the player");
         sendEvent(spitter, "fire");
         step();
 
@@ -198,7 +184,9 @@ public class EnemyTests : GameTest
             e.MinPlayerDetectTime = e.MaxPlayerDetectTime = 1;
         });
         step(3);
-        Assert.True(fly.getRigidbody().totalForce.x < 0, "pushes toward the player " + fly.getRigidbody().totalForce + "\n" + log());
+        FieldInfo pathField = typeof(Fly).GetField("mPath", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.True(Vector2.Distance(((List<Vector3>)pathField.GetValue(fly)).Last(), mPlayer.getCenterPos()) < 1, "heads for the player");
+        Assert.True(fly.getRigidbody().totalForce.x < 0, "pushes toward the player " + fly.getRigidbody().totalForce);
 
         int life = mPlayer.getLife();
         fly.transform.position = mPlayer.getCenterPos() + new Vector3(0.5f, 0, 0);   // where its flight takes it
@@ -211,7 +199,7 @@ public class EnemyTests : GameTest
         rock.layer = LayerMask.NameToLayer("Ground");
         fly.SendMessage("OnCollisionEnter2D", new Collision2D(rock.AddComponent<BoxCollider2D>()));
         step(3);
-        List<Vector3> path = (List<Vector3>)typeof(Fly).GetField("mPath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fly);
+        List<Vector3> path = (List<Vector3>)pathField.GetValue(fly);
         Assert.True(path.Count > 0, log());
         Assert.Equal(new Vector3(0.5f, 2.5f, 0), path.Last());
 
@@ -398,6 +386,7 @@ public class EnemyTests : GameTest
         map.SetTile(7, 0, 0, -1);
         map.SetTile(7, 1, 0, -1);
         level();
+        UnityEngine.Object.DestroyImmediate(GameObject.Find("Ground"));   // here the tile map is the ground
 
         // Pathfinding: a path around the wall over free tiles; a wall two tiles away costs less than one next to it, on either side.
         List<Pathfinding.PathfindItem> path = null;
@@ -431,7 +420,7 @@ public class EnemyTests : GameTest
         shoot(chaser, 10);
         Assert.Equal(10, chaser.getLifeLeft());
         step(10);
-        Assert.True(chaser._renderObject.transform.localScale.x > 0, "still heading over the ledge");
+        Assert.True(chaser._renderObject.transform.localScale.x > 0, "still heading over the ledge " + chaser._renderObject.transform.localScale + " " + typeof(PlatformEnemy).GetField("mIgnoreGroundCheck", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformWalkerChaser).GetField("mChaserState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformEnemy).GetField("mSide", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformWalkerChaser).GetField("mNormalIgnoreGroundCheck", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + chaser.IgnoreGroundCheck);
 
         chaser.GetComponent<Modifier>().markForRemoval();
         step(3);
@@ -451,7 +440,7 @@ public class EnemyTests : GameTest
             piece.transform.position += new Vector3(0.05f, 0, 0);
             step();
         }
-        Assert.True(gib != null && piece.transform.localScale.x == 1, "flying gib kept " + (gib == null ? "gone" : piece.transform.localScale.ToString()) + log());
+        Assert.True(gib != null && piece.transform.localScale.x == 1, "flying gib kept");
         step(40);
         Assert.True(gib == null, "resting gib removed");
         noExceptions();
