@@ -34,13 +34,15 @@ public static class Program
             keysUp.Clear();
             foreach (Line line in script.Where(l => l.frame == frame))
             {
-                if (line.verb == "quit") { Engine.Log("[host] " + frame + " quit"); return 0; }
+                if (line.verb == "quit") { Engine.Log("[host] " + frame + " quit"); Environment.Exit(0); }
                 run(frame, line, keysUp);
             }
             moveBodies(Time.timeScale / 60f);
             Engine.Step(1f / 60f);
         }
         if (Engine.QuitRequested) Engine.Log("[host] the game quit");
+        // The process ends as Unity's does, with the game's own threads (Twitch chat) in it.
+        Environment.Exit(0);
         return 0;
     }
 

@@ -66,6 +66,9 @@ public static class Scenes
         return go;
     }
 
+    // The scene's screenshot object (key O); named otherwise, as its Start takes the name "ScreenshotManager" to tell a copy.
+    static void screenshots(Builder b) { b.root("Screenshots", Vector3.zero).AddComponent<ScreenshotManager>(); }
+
     static tk2dTextMesh label(Builder b, GameObject parent, string text)
     {
         tk2dTextMesh mesh = b.child(parent, "Label", Vector3.zero).AddComponent<tk2dTextMesh>();
@@ -99,6 +102,7 @@ public static class Scenes
         Builder b = new Builder();
         GameObject cam = uiCamera(b);
         cam.tag = "MainCamera";
+        screenshots(b);
 
         GameObject menuObj = b.child(cam, "MainMenu", new Vector3(0f, 0f, 10f));
         MainMenuController menu = menuObj.AddComponent<MainMenuController>();
@@ -185,6 +189,7 @@ public static class Scenes
         follow._zoomSpeed = 2f;
 
         GameObject uiCam = uiCamera(b);
+        screenshots(b);
 
         GameController controller = b.root("GameController", Vector3.zero).AddComponent<GameController>();
         controller._UICamera = uiCam.GetComponent<Camera>();

@@ -32,6 +32,8 @@ public class BossTests : GameTest
         ui.AddComponent<Camera>().cullingMask = 1 << ui.layer;
         ui.AddComponent<tk2dCamera>();
         new GameObject("spawn").AddComponent<PlayerSpawn>()._spawnId = "start";
+        new GameObject("SimpleAnimationController").AddComponent<SimpleAnimationController>()._animationPrefabs = new[] { "scream_fx", "player_jump", "enemy_muzzle" }
+            .Select(n => { GameObject fx = prefab(n); fx.AddComponent<SkeletonAnimation>(); return fx; }).ToArray();
         GameController c = new GameObject("GameController").AddComponent<GameController>();
         c._gameCamera = cam.GetComponent<Camera>();
         c._UICamera = ui.GetComponent<Camera>();
@@ -213,7 +215,11 @@ public class BossTests : GameTest
         Assert.Single(UnityEngine.Object.FindObjectsOfType<Boss1Bullet>(), b => b.Owner == boss.gameObject);
         shoot(boss._pimple2, 1000);
         stepUntil(() => state(boss, "mBossPhase") == "Phase_3");
-        stepUntil(() => boss._spitters.All(s => !s.isEntering()));
+        // Phase 3: the spitters climb out and take turns firing at the player; killing both enrages it.
+        stepUntil(() => boss._spitters.Any(s => s.isFiring()));
+        BossSpitter firing = boss._spitters.First(s => s.isFiring());
+        sendEvent(skel(firing), "fire");
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Boss1Bullet>(), b => b.Owner == firing.gameObject);
         foreach (BossSpitter s in boss._spitters) shoot(s, 1000);
         stepUntil(() => state(boss, "mBossPhase") == "Phase_4");
         sendEvent(skel(boss), "eye_open");
@@ -751,7 +757,7 @@ public class BossTests : GameTest
     }
 
     [Fact]
-    public void preludeBigBossAttacksAndLeavesThenTheLevelEndsSavedIntoTheFirstLevel()
+    public void preludeSetPieceRunsToTheBigBossAndEndLevelSavesAndExits()
     {
         string loaded = null;
         Engine.RegisterScene("prelude", () => { });
@@ -760,23 +766,71 @@ public class BossTests : GameTest
         step();
         level();
         BankManager.getInstance().addCoins(30);
+        GameObject particles = (GameObject)Resources.Load("effects/particles");
         GameObject controllerObj = new GameObject("PreludeController");
         controllerObj.SetActive(false);
         PreludeController prelude = controllerObj.AddComponent<PreludeController>();
         prelude._equipedWeapons = new[] { (GameObject)Resources.Load("player/weapons/blaster"), (GameObject)Resources.Load("player/weapons/shotgun") };
-        prelude._backgroundMesh = child(controllerObj, "Background").AddComponent<TexturedMesh>();
-        prelude._railMesh = child(controllerObj, "Rail").AddComponent<TexturedMesh>();
-        foreach (TexturedMesh m in new[] { prelude._backgroundMesh, prelude._railMesh })
-        {
-            m.gameObject.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("materials/TexturedMesh");
-            m.gameObject.AddComponent<MeshFilter>();
-        }
+        prelude._backgroundMesh = texturedMesh(child(controllerObj, "Background"));
+        prelude._railMesh = texturedMesh(child(controllerObj, "Rail"));
         prelude._titleObjectPrefab = prefab("title");
         controllerObj.SetActive(true);
         Assert.True(PlayerManager.getInstance().hasAbility(PlayerManager.AbilityType.Scream));
 
-        // The big boss flies in along its path, shoots its waves, leaves, and its finish trigger
-        // ends the level.
+        // The enemy platform rides in on its rail with two spitters; the big spitter fires its
+        // waves, the platform pulls up to the player's, a killer pillar knocks it down.
+        GameObject playerPlatform = new GameObject("PlayerPlatform");
+        GameObject railObj = new GameObject("EnemyRail");
+        railObj.transform.position = new Vector3(20, -1, 0);
+        TexturedPolyLine railMesh = railObj.AddComponent<TexturedPolyLine>();
+        railMesh._localPoints = new[] { new Vector2(-5, 0), new Vector2(5, 0) };
+        railObj.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("materials/TexturedMesh");
+        railObj.AddComponent<MeshFilter>();
+        PreludeEnemyRail rail = railObj.AddComponent<PreludeEnemyRail>();
+        rail._targetX = 8; rail._leaveX = 30; rail._speed = 40; rail._meshSpeed = 1;
+        PreludeKillerPillar killer = new GameObject("KillerPillar").AddComponent<PreludeKillerPillar>();
+        killer.transform.position = new Vector3(20, 3, 0);
+        child(killer.gameObject, "Body");
+        killer._moveSpeed = 40;
+        killer._centerTransform = new GameObject("Center").transform;
+        killer._centerTransform.position = new Vector3(4, 0, 0);
+        killer._leaveX = -20;
+        killer._hitParticlesPrefab = particles;
+        killer._hitParticlesPosition = killer.transform;
+        PreludeSpitterArc arc = null;
+        PreludeWaveSpitter spitter = null;
+        PreludeEnemyPlatform platform = enemy<PreludeEnemyPlatform>("PreludeEnemyPlatform", new Vector3(20, 0, 0), (e, go) =>
+        {
+            e._renderObject.AddComponent<tk2dSprite>();
+            e._gibLauncher = gibs();
+            e._moveSpeed = 40; e._targetX = 8; e._cameraTargetZoom = 1; e._fallTime = 0.3f; e._fallTargetX = 2;
+            e._crashTime = 0.2f; e._crashGibsCount = 2; e._explosionGibsCount = 2; e._explosionDisplayTime = 0.3f;
+            e._explosionParticlesPrefab = e._bulletHitParticlesPrefab = particles;
+            e._sparklesParticles = new[] { child(go, "Sparkles").AddComponent<ParticleSystem>() };
+            e._blocks = new[] { child(go, "Block", new Vector3(1, 0, 0)) };
+            e._playerPlatform = playerPlatform;
+            arc = enemy<PreludeSpitterArc>("PreludeSpitterArc", new Vector3(19, 1, 0), (a, ago) =>
+            {
+                a._playerDetect = child(ago, "PlayerDetect").AddComponent<CircleCollider2D>().gameObject.AddComponent<PlayerDetect>();
+                a._firePosition = ago.transform;
+                a._bulletPrefab = bulletPrefab<Bullet>("arc_bullet");
+                a._animationNames = new[] { "walk", "idle", "death", "shooting", "attack", "arc_surprise" };
+            }, go);
+            spitter = enemy<PreludeWaveSpitter>("PreludeWaveSpitter", new Vector3(21, 1, 0), (w, wgo) =>
+            {
+                UnityEngine.Object.DestroyImmediate(wgo.GetComponent<Rigidbody2D>());   // it rides the platform
+                w._bulletPrefab = bulletPrefab<Bullet>("wave_bullet");
+                w._bulletWave = wave(wgo, "Wave");
+                w._target = mPlayer.transform;
+                w._timeBetweenAttacks = 0.2f;
+                w._attacksCountBeforeFinish = 2;
+            }, go);
+            e._spitterArcEnemies = new[] { arc };
+            e._spitterBoss = spitter;
+        });
+
+        // The big boss flies in along its path, shoots its waves and leaves; a pillar falls on
+        // the rails, and its fall ends the level.
         PreludeBigBoss boss = enemy<PreludeBigBoss>("PreludeBigBoss", new Vector3(10, 6, 0), (b, go) =>
         {
             b._path = pathway(new Vector2(10, 6), new Vector2(4, 4));
@@ -785,20 +839,64 @@ public class BossTests : GameTest
             b.BulletYDistance = 0.5f; b.BossWidthForBullets = 2;
             b.StayTime = 1; b.LeaveTime = 0.5f;
             b._wavesConfig = new[] { new PreludeBigBoss.ShotsConfig { shotConfig = 7, timeBetweenShots = 0.1f, time = 0.3f } };
-            b._finishTrigger = sender(controllerObj, "endLevel");
         });
+        GameObject pillarObj = new GameObject("Pillar");
+        pillarObj.SetActive(false);
+        pillarObj.transform.position = new Vector3(3, 3, 0);
+        pillarObj.AddComponent<Rigidbody2D>();
+        pillarObj.AddComponent<BoxCollider2D>();
+        PreludePillar pillar = pillarObj.AddComponent<PreludePillar>();
+        pillar._destructionParticlesPrefab = particles;
+        pillar._pillarComponents = new[] { child(pillarObj, "Top", new Vector3(0, 1, 0)), child(pillarObj, "Bottom", new Vector3(0, -1, 0)) };
+        pillar._pillarRailComponent = child(pillarObj, "Rail");
+        pillar._speed = 5;
+        pillar.TimeAfterDestruction = 0.5f;
+        pillarObj.SetActive(true);
+
+        // The level's triggers chain the set piece.
+        rail._onRailReachedTrigger = sender(platform.gameObject, "appear");
+        platform._onPlatformReachedTrigger = sender(spitter.gameObject, "prepareToFire");
+        spitter._triggerAfterAttacks = sender(platform.gameObject, "moveToPlayer");
+        platform._onPlatformReachedPlayerTrigger = sender(killer.gameObject, "startMoving");
+        killer._onReachedCenterTrigger = sender(platform.gameObject, "fall");
+        platform._afterPlatformFinishedTrigger = sender(boss.gameObject, "wakeUp");
+        boss._finishTrigger = sender(pillarObj, "startMoving");
+        pillar._onFinishedTrigger = sender(controllerObj, "endLevel");
         step(2);
-        wake(boss.gameObject, "wakeUp");
+
+        wake(railObj, "appear");
+        stepUntil(() => UnityEngine.Object.FindObjectsOfType<Bullet>().Any(x => x.Owner == spitter.gameObject));
+        Assert.Equal(8f, platform.transform.position.x);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Bullet>(), x => x.Owner == spitter.gameObject);
+        int life = platform.getLifeLeft();
+        shoot(platform, 100);
+        Assert.Equal(life, platform.getLifeLeft());   // unhurt until it has crashed
+        stepUntil(() => platform.isVulnerable());
+        Assert.True(platform.isVulnerable(), "crashed down " + state(platform, "mPlatformState") + log());
+        shoot(platform, 100);
+        Assert.True(platform.isDead() && arc.isDead());
+        Assert.True(platform._blocks[0].activeSelf);
         stepUntil(() => state(boss, "mBossState") == "Attacking");
         Assert.Equal(new Vector3(4, 4, 0), boss.transform.position);
         stepUntil(() => UnityEngine.Object.FindObjectsOfType<PreludeBigBossBullet>().Any());
         Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<PreludeBigBossBullet>());
+        stepUntil(() => state(boss, "mBossState") == "Gone");
+        Assert.Equal(-5f, pillarObj.GetComponent<Rigidbody2D>().velocity.x);
+        GameObject ground = new GameObject("Rails");
+        ground.layer = LayerMask.NameToLayer("Ground");
+        pillarObj.SendMessage("OnTriggerEnter2D", ground.AddComponent<BoxCollider2D>());
         stepUntil(() => loaded != null);
-        Assert.Equal("Gone", state(boss, "mBossState"));
         Assert.Equal("level_01", loaded);
         Assert.Equal(0, BankManager.getInstance().getAvailableCoins());   // the prelude's coins are not kept
         Assert.Equal("level_01", SaveManager.getInstance().getString("saved_last_levelname", ""));
         noExceptions();
+    }
+
+    static TexturedMesh texturedMesh(GameObject go)
+    {
+        go.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("materials/TexturedMesh");
+        go.AddComponent<MeshFilter>();
+        return go.AddComponent<TexturedMesh>();
     }
 
     [Fact]
@@ -809,9 +907,7 @@ public class BossTests : GameTest
         spikes.transform.position = new Vector3(0, 12, 0);
         spikes._spikePrefab = enemy<SpikeEnemy>("SpikeEnemy", Vector3.zero, (e, go) => { }, mPrefabs).gameObject;
         spikes._spikeconfigs = new[] { new BossElevatorSpikeController.SpikeConfig { spikeConfig = 5, time = 0.2f } };
-        TexturedMesh wallMesh = new GameObject("Wall").AddComponent<TexturedMesh>();
-        wallMesh.gameObject.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("materials/TexturedMesh");
-        wallMesh.gameObject.AddComponent<MeshFilter>();
+        TexturedMesh wallMesh = texturedMesh(new GameObject("Wall"));
         Rigidbody2D mover = new GameObject("BodyMover").AddComponent<Rigidbody2D>();
         BossElevator boss = enemy<BossElevator>("BossElevator", new Vector3(0, -4, 0), (b, go) =>
         {
@@ -825,7 +921,7 @@ public class BossTests : GameTest
         });
         step(2);
         wake(boss.gameObject, "wakeUp");
-        skel(boss).state.Event(skel(boss).state, 0, new Spine.Event(new Spine.EventData("boss_step_left")) { Int = 1 });   // a step raises dust at leg 1
+        legStep(skel(boss), "boss_step_left", 1);   // a step raises dust at leg 1
         stepUntil(() => state(boss, "mBossState") == "Climbing");
         Assert.True(mover.position.y > 0, "the body climbs");
         stepUntil(() => UnityEngine.Object.FindObjectsOfType<SpikeEnemy>().Length >= 2, 300);
@@ -837,15 +933,18 @@ public class BossTests : GameTest
         noExceptions();
     }
 
+    static void legStep(SkeletonAnimation sa, string name, int leg)
+    {
+        sa.state.Event(sa.state, 0, new Spine.Event(new Spine.EventData(name)) { Int = leg });
+    }
+
     [Fact]
     public void cavesBossWakesClimbsScrollsTheCaveAndIsHurtOnlyWithItsEyeOpen()
     {
         level();
         GameObject steam = prefab("steam");
         steam.AddComponent<ParticlesController>()._particleSystems = new[] { steam.AddComponent<ParticleSystem>() };
-        TexturedMesh caveMesh = new GameObject("Cave").AddComponent<TexturedMesh>();
-        caveMesh.gameObject.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("materials/TexturedMesh");
-        caveMesh.gameObject.AddComponent<MeshFilter>();
+        TexturedMesh caveMesh = texturedMesh(new GameObject("Cave"));
         Rigidbody2D mover = new GameObject("BodyMover").AddComponent<Rigidbody2D>();
         BossCaves boss = enemy<BossCaves>("BossCaves", new Vector3(0, -4, 0), (b, go) =>
         {
@@ -869,6 +968,7 @@ public class BossTests : GameTest
         Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<ParticlesController>().Count(p => p.name.StartsWith("steam")));
         wake(boss.gameObject, "wakeUp");
         stepUntil(() => state(boss, "mBossState") == "StartClimbing");
+        legStep(skel(boss), "boss_step_right", 2);
         step(10);
         Assert.True(mover.position.y > 0, "the body climbs while it speeds up");
         stepUntil(() => state(boss, "mBossState") == "Attacking");

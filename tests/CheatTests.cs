@@ -162,11 +162,11 @@ public class CheatTests : GameTest
         try
         {
             level();
-            // The scene's screenshot object, and a second copy as a reloaded scene would bring: it removes itself.
-            new GameObject("Screenshots").AddComponent<ScreenshotManager>();
+            // The scene's screenshot object, and a second copy as a scene loaded again would bring: it removes itself.
+            ScreenshotManager scene = Object.FindObjectOfType<ScreenshotManager>();
             new GameObject("Screenshots").AddComponent<ScreenshotManager>();
             step();
-            Assert.Single(Object.FindObjectsOfType<ScreenshotManager>());
+            Assert.Equal(new[] { scene }, Object.FindObjectsOfType<ScreenshotManager>());
 
             for (int i = 0; i < 2; i++)
             {

@@ -413,6 +413,8 @@ public class EnemyTests : GameTest
             e.MoveForce = 10;
             e._canAttachModifier = true;
         });
+        FieldInfo nf = typeof(PlatformWalkerChaser).GetField("mNormalIgnoreGroundCheck", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.True((bool)nf.GetValue(chaser), "after creation rb=" + (chaser.getRigidbody() != null) + " active=" + chaser.gameObject.activeInHierarchy + " life=" + chaser.getLifeLeft() + " nx=" + typeof(PlatformWalkerChaser).GetField("mNormalXVelocity", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + string.Join("|", mLog));
         Modifier slime = new GameObject("slime").AddComponent<Modifier>();
         slime._damageTakenMultiplier = 2;
         step(3);
@@ -420,7 +422,7 @@ public class EnemyTests : GameTest
         shoot(chaser, 10);
         Assert.Equal(10, chaser.getLifeLeft());
         step(10);
-        Assert.True(chaser._renderObject.transform.localScale.x > 0, "still heading over the ledge " + chaser._renderObject.transform.localScale + " " + typeof(PlatformEnemy).GetField("mIgnoreGroundCheck", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformWalkerChaser).GetField("mChaserState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformEnemy).GetField("mSide", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformWalkerChaser).GetField("mNormalIgnoreGroundCheck", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + chaser.IgnoreGroundCheck);
+        Assert.True(chaser._renderObject.transform.localScale.x > 0, "still heading over the ledge " + chaser._renderObject.transform.localScale + " " + typeof(PlatformEnemy).GetField("mIgnoreGroundCheck", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformWalkerChaser).GetField("mChaserState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformEnemy).GetField("mSide", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformWalkerChaser).GetField("mNormalIgnoreGroundCheck", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + chaser.IgnoreGroundCheck + mLog.FirstOrDefault(l => l.StartsWith("[exception]")));
 
         chaser.GetComponent<Modifier>().markForRemoval();
         step(3);
