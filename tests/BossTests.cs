@@ -15,28 +15,14 @@ public class BossTests : GameTest
     PlayerController mPlayer;
     GameObject mPrefabs;   // inactive holder: templates under it never wake, as prefab assets
 
+    // The level as its scene starts (host/Scenes.cs): cameras, GameController, spawn points; the
+    // player spawned by SpawnManager.
     void level()
     {
         Engine.Log = s => mLog.Add(s);
         mPrefabs = new GameObject("Prefabs");
         mPrefabs.SetActive(false);
-        GameObject parallax = new GameObject("ParallaxCamera");
-        parallax.AddComponent<Camera>();
-        GameObject cam = new GameObject("GameCamera");
-        cam.tag = "MainCamera";
-        cam.AddComponent<Camera>().orthographic = true;
-        cam.AddComponent<tk2dCamera>();
-        cam.AddComponent<CameraFollow>()._parallaxCamera = parallax.AddComponent<tk2dCamera>();
-        GameObject ui = new GameObject("UICamera");
-        ui.layer = LayerMask.NameToLayer("UI Layer");
-        ui.AddComponent<Camera>().cullingMask = 1 << ui.layer;
-        ui.AddComponent<tk2dCamera>();
-        new GameObject("spawn").AddComponent<PlayerSpawn>()._spawnId = "start";
-        new GameObject("SimpleAnimationController").AddComponent<SimpleAnimationController>()._animationPrefabs = new[] { "scream_fx", "player_jump", "enemy_muzzle" }
-            .Select(n => { GameObject fx = prefab(n); fx.AddComponent<SkeletonAnimation>(); return fx; }).ToArray();
-        GameController c = new GameObject("GameController").AddComponent<GameController>();
-        c._gameCamera = cam.GetComponent<Camera>();
-        c._UICamera = ui.GetComponent<Camera>();
+        Scenes.buildLevel();
         step(2);
         mPlayer = PlayerManager.getInstance().getMainPlayer();
     }
@@ -279,6 +265,17 @@ public class BossTests : GameTest
             t._pukeObject.gameObject.AddComponent<MeshFilter>();
             t._tiledPuke = child(go, "Tiled").AddComponent<tk2dTiledSprite>();
         }, puke.gameObject);
+        // The spiders it calls in phase 3: a wave spawner whose end tells the king.
+        Wave spiderWave = prefab("spider_wave").AddComponent<Wave>();
+        spiderWave._enemyPrefabs = new[] { enemy<DummyEnemy>("DummyEnemy", Vector3.zero, (e, go) => { }, mPrefabs).gameObject };
+        spiderWave._totalCount = 1;
+        spiderWave._maxLiveEnemiesCount = -1;
+        GameObject spidersObj = new GameObject("Spiders");
+        spidersObj.SetActive(false);
+        WaveSpawner spiders = spidersObj.AddComponent<WaveSpawner>();
+        spiders._waves = new WaveSpawnerWave[] { spiderWave };
+        spiders._spawnArea = spidersObj.AddComponent<BoxCollider2D>();
+        spidersObj.SetActive(true);
         BossSwampKing.PhaseParameters phase = new BossSwampKing.PhaseParameters
         {
             minJumpVelocity = 8, maxJumpVelocity = 14, minMoveSpeed = 8, maxMoveSpeed = 8, minFlushMoveSpeed = 8, maxFlushMoveSpeed = 8,
@@ -300,7 +297,7 @@ public class BossTests : GameTest
             b._bulletWaveDash = waveParameter(go, "Dash", bullet);
             b._phase1MinArcAttackCount = 2; b._phase1MaxArcAttackCount = 3;   // always 2
             b._phase3MinArcAttackCount = 7; b._phase3MaxArcAttackCount = 8;
-            b._phase3WavesSpawners = new WaveSpawner[0];
+            b._phase3WavesSpawners = new[] { spiders };
             b._onFinishTrigger = finish;
         });
         step(2);
@@ -322,10 +319,17 @@ public class BossTests : GameTest
         step();
         Assert.False(puke.isIdle());
 
+        // Below 50 %: phase 3 calls the spiders and goes on once they are dead.
         hit(king, 400);
+        Assert.Equal("Phase3", state(king, "mPhaseState"));
+        spiders._onFinishTrigger = sender(king.gameObject, "onCalledEnemiesKilled");
         stepUntil(() => state(king, "mCallEnemiesAttackState") == "CallingEnemies");
         sendEvent(skel(king), "call");
-        king.SendMessage("onCalledEnemiesKilled");   // the waves' trigger once its spiders die
+        stepUntil(() => UnityEngine.Object.FindObjectsOfType<DummyEnemy>().Any(d => d.gameObject.activeInHierarchy));
+        DummyEnemy spider = UnityEngine.Object.FindObjectsOfType<DummyEnemy>().Single(d => d.gameObject.activeInHierarchy);
+        Assert.Equal("CallEnemies", state(king, "mAttackType"));
+        spider.kill(DamageReceiver.KillReason.Normal);
+        stepUntil(() => state(king, "mAttackType") != "CallEnemies");
         Assert.Equal("CallPuke", state(king, "mAttackType"));
         hit(king, 400);
         Assert.Equal("Phase4", state(king, "mPhaseState"));
@@ -739,6 +743,8 @@ public class BossTests : GameTest
         Assert.True(missile._thrust.totalForce.y > 0);
         missileObj.SendMessage("onAnimationFinished");
         step();
+        Assert.True(free(), "players released when the cutscene ends");
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<DialogueBox>(), box => (string)get(box, "mDialogueId") == "test_2");
         Assert.Equal(1, SaveManager.getInstance().getInt("persistent_store_landed", 0));
 
         // A camera flash fades its object in, holds, fades out and hides.

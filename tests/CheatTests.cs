@@ -105,9 +105,11 @@ public class CheatTests : GameTest
         Assert.Equal(0, spawn.getPartialHealthTokensCount());
         Assert.Equal(life + spawn.getLifePerFullToken(), p.getTotalLife());
 
-        type("maim");
         ItemsManager items = ItemsManager.getInstance();
-        Assert.All(ConfigManager.getInstance().WeaponsSpreadSheet.dataArray, w => Assert.True(items.isItemBought(w)));
+        SpreadsheetWeaponsData[] weapons = ConfigManager.getInstance().WeaponsSpreadSheet.dataArray;
+        Assert.Contains(weapons, w => !items.isItemBought(w));
+        type("maim");
+        Assert.All(weapons, w => Assert.True(items.isItemBought(w)));
 
         EnemyTurretOpen seen = turret(new Vector3(2f, 1f, 0f)), away = turret(new Vector3(60f, 1f, 0f));
         step(2);
@@ -243,7 +245,7 @@ public class CheatTests : GameTest
     [Fact]
     public void connectedGamepadGoesToItsPlayerAndSwapsCrosshairAndHints()
     {
-        PlayerController p = level();
+        level();
         // A tutorial sign of the level: the keyboard hint or the gamepad hint.
         GameObject sign = new GameObject("JumpHint");
         sign.SetActive(false);

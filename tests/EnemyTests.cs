@@ -113,10 +113,13 @@ public class EnemyTests : GameTest
         obj.SendMessage("OnCollisionEnter2D", new Collision2D(body, new ContactPoint2D(e.transform.position, Vector2.up)));
     }
 
-    static int coinTotal()
+    // The player runs over every dropped coin: the coins it gains.
+    int coinTotal()
     {
-        FieldInfo value = typeof(Coin).GetField("mValue", BindingFlags.NonPublic | BindingFlags.Instance);
-        return UnityEngine.Object.FindObjectsOfType<Coin>().Sum(c => (int)value.GetValue(c));
+        int before = mPlayer.getCoinAmount();
+        foreach (CoinTrigger coin in UnityEngine.Object.FindObjectsOfType<CoinTrigger>())
+            coin.SendMessage("OnTriggerEnter2D", mPlayer.GetComponent<Collider2D>());
+        return mPlayer.getCoinAmount() - before;
     }
 
     static List<Bullet> bulletsOf(GameObject owner)
@@ -413,8 +416,6 @@ public class EnemyTests : GameTest
             e.MoveForce = 10;
             e._canAttachModifier = true;
         });
-        FieldInfo nf = typeof(PlatformWalkerChaser).GetField("mNormalIgnoreGroundCheck", BindingFlags.NonPublic | BindingFlags.Instance);
-        Assert.True((bool)nf.GetValue(chaser), "after creation rb=" + (chaser.getRigidbody() != null) + " active=" + chaser.gameObject.activeInHierarchy + " life=" + chaser.getLifeLeft() + " nx=" + typeof(PlatformWalkerChaser).GetField("mNormalXVelocity", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + string.Join("|", mLog));
         Modifier slime = new GameObject("slime").AddComponent<Modifier>();
         slime._damageTakenMultiplier = 2;
         step(3);
@@ -422,7 +423,7 @@ public class EnemyTests : GameTest
         shoot(chaser, 10);
         Assert.Equal(10, chaser.getLifeLeft());
         step(10);
-        Assert.True(chaser._renderObject.transform.localScale.x > 0, "still heading over the ledge " + chaser._renderObject.transform.localScale + " " + typeof(PlatformEnemy).GetField("mIgnoreGroundCheck", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformWalkerChaser).GetField("mChaserState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformEnemy).GetField("mSide", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + typeof(PlatformWalkerChaser).GetField("mNormalIgnoreGroundCheck", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chaser) + chaser.IgnoreGroundCheck + mLog.FirstOrDefault(l => l.StartsWith("[exception]")));
+        Assert.True(chaser._renderObject.transform.localScale.x > 0, "still heading over the ledge");
 
         chaser.GetComponent<Modifier>().markForRemoval();
         step(3);

@@ -104,7 +104,7 @@ public class StoreMissileLanding : MonoBehaviour
         // Requires showCutscene to have run first, since mCinematicBars is otherwise null.
         mCinematicBars.disappear();
         mCinematicBars = null;
-        PlayerManager.getInstance().setPlayersMovement(false, true);
+        PlayerManager.getInstance().setPlayersMovement(true, true);
         DialogueManager.getInstance().createDialogue(DialogueId);
         CameraFollow cameraFollow = GameController.getInstance()._gameCameraFollow;
         cameraFollow.setTargetZoom(cameraFollow.originalZoomFactor);
