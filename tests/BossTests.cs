@@ -274,7 +274,7 @@ public class BossTests : GameTest
         spidersObj.SetActive(false);
         WaveSpawner spiders = spidersObj.AddComponent<WaveSpawner>();
         spiders._waves = new WaveSpawnerWave[] { spiderWave };
-        spiders._spawnArea = spidersObj.AddComponent<BoxCollider2D>();
+        spiders._spawnArea = child(spidersObj, "SpawnArea", new Vector3(5, 1, 0)).AddComponent<BoxCollider2D>();
         spidersObj.SetActive(true);
         BossSwampKing.PhaseParameters phase = new BossSwampKing.PhaseParameters
         {

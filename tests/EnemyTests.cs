@@ -462,14 +462,24 @@ public class EnemyTests : GameTest
             if (t == typeof(PlayerDetect)) f.SetValue(e, area(go, f.Name, new Vector2(10, 6)));
             else if (t == typeof(Transform)) f.SetValue(e, child(go, f.Name, new Vector3(0, 0.5f, 0)).transform);
             else if (t == typeof(Pathway)) f.SetValue(e, pathway(new Vector2(e.transform.position.x, 3), new Vector2(e.transform.position.x + 1, 3)));
+            else if (t == typeof(GameObject) && f.Name.ToLower().Contains("explosion")) f.SetValue(e, explosion(go));
             else if (t == typeof(GameObject)) f.SetValue(e, f.Name.ToLower().Contains("bullet") ? bullet : child(go, f.Name));
             else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract) f.SetValue(e, child(go, f.Name).AddComponent(t));
             else if (t.IsArray && f.GetValue(e) == null) f.SetValue(e, Array.CreateInstance(t.GetElementType(), 0));
         }
     }
 
-    // Each enemy class of jobs 22-25 that a scene places with plain parts (the spawners, bombs, beam, puke, vine and
-    // spear need prefabs and meshes of their own): it runs in the level, a player bullet takes life unless it is
+    // A bomb's explosion prefab (kept inactive, as a prefab would not run: its blast rests on ray casts).
+    static GameObject explosion(GameObject parent)
+    {
+        GameObject go = child(parent, "Explosion");
+        go.SetActive(false);
+        go.AddComponent<Explosion>();
+        return go;
+    }
+
+    // Each enemy class of jobs 22-25 that a scene places with plain parts (the spawners, beam, puke, vine and spear
+    // need prefabs and meshes of their own): it runs in the level, a player bullet takes life unless it is
     // bullet-proof (then spikes kill it), and its death drops the coins of the enemies sheet.
     [Theory]
     [InlineData(typeof(PlatformEnemy))]
@@ -498,6 +508,10 @@ public class EnemyTests : GameTest
     [InlineData(typeof(EnemyTurretBulletWave))]
     [InlineData(typeof(TurretContinuous), true, true)]
     [InlineData(typeof(VineTumorStatic))]
+    [InlineData(typeof(VineTumor), true)]
+    [InlineData(typeof(FlyBomb))]
+    [InlineData(typeof(FloaterFollowerBomb))]
+    [InlineData(typeof(SpitterFloaterBomb))]
     public void everyEnemyOfTheLevelsLivesIsHitAndDiesWithItsCoins(Type type, bool circle = false, bool bulletProof = false)
     {
         tileMap();

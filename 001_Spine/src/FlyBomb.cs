@@ -56,7 +56,8 @@ public class FlyBomb : FlyAngle
 			GameObject gameObject = Object.Instantiate(_explosionPrefab, center, Quaternion.identity) as GameObject;
 			Explosion component = gameObject.GetComponent<Explosion>();
 			component.Owner = base.gameObject;
-			die();
+			// Killed by damage it is already dying (die() led here): dying again would drop its coins twice.
+			if (mLifeState == LifeState.Living) die();
 		}
 	}
 }
