@@ -462,24 +462,26 @@ public class EnemyTests : GameTest
             if (t == typeof(PlayerDetect)) f.SetValue(e, area(go, f.Name, new Vector2(10, 6)));
             else if (t == typeof(Transform)) f.SetValue(e, child(go, f.Name, new Vector3(0, 0.5f, 0)).transform);
             else if (t == typeof(Pathway)) f.SetValue(e, pathway(new Vector2(e.transform.position.x, 3), new Vector2(e.transform.position.x + 1, 3)));
-            else if (t == typeof(GameObject) && f.Name.ToLower().Contains("explosion")) f.SetValue(e, explosion(go));
+            else if (t == typeof(GameObject) && f.Name.ToLower().Contains("explosion")) f.SetValue(e, prefab<Explosion>(go));
+            else if (t == typeof(GameObject) && f.Name == "_flyPrefab") f.SetValue(e, prefab<FlyDart>(go));
             else if (t == typeof(GameObject)) f.SetValue(e, f.Name.ToLower().Contains("bullet") ? bullet : child(go, f.Name));
             else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract) f.SetValue(e, child(go, f.Name).AddComponent(t));
             else if (t.IsArray && f.GetValue(e) == null) f.SetValue(e, Array.CreateInstance(t.GetElementType(), 0));
         }
     }
 
-    // A bomb's explosion prefab (kept inactive, as a prefab would not run: its blast rests on ray casts).
-    static GameObject explosion(GameObject parent)
+    // A prefab the enemy instantiates: a bomb's explosion (its blast rests on ray casts), a spawner's fly. Kept
+    // inactive, as a prefab does not run.
+    static GameObject prefab<T>(GameObject parent) where T : Component
     {
-        GameObject go = child(parent, "Explosion");
+        GameObject go = child(parent, typeof(T).Name);
         go.SetActive(false);
-        go.AddComponent<Explosion>();
+        go.AddComponent<T>();
         return go;
     }
 
-    // Each enemy class of jobs 22-25 that a scene places with plain parts (the spawners, beam, puke, vine and spear
-    // need prefabs and meshes of their own): it runs in the level, a player bullet takes life unless it is
+    // Each enemy class of jobs 22-25 that a scene places with plain parts (the beam, puke, vine and spear need meshes
+    // and bodies of their own): it runs in the level, a player bullet takes life unless it is
     // bullet-proof (then spikes kill it), and its death drops the coins of the enemies sheet.
     [Theory]
     [InlineData(typeof(PlatformEnemy))]
@@ -495,6 +497,9 @@ public class EnemyTests : GameTest
     [InlineData(typeof(SpitterPlatformArc))]
     [InlineData(typeof(SpitterPlatformBulletWave))]
     [InlineData(typeof(FlyDart))]
+    [InlineData(typeof(FlySpawner), false, true)]
+    [InlineData(typeof(FlySpawnerHeart))]
+    [InlineData(typeof(SwarmSpitter), false, true)]
     [InlineData(typeof(FloaterFollowerMelee))]
     [InlineData(typeof(FloaterFollowerSpitter))]
     [InlineData(typeof(SpitterFloaterEnemy))]

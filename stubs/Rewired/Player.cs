@@ -8,7 +8,7 @@ namespace Rewired {
 	public class Player {
 		internal const int SystemPlayerId = 9999999;
 
-		class ButtonState { public bool held; public int downFrame = -1, upFrame = -1; }
+		class ButtonState { public bool held; public int downFrame = -1; }
 
 		readonly Dictionary<int, ButtonState> buttons = new Dictionary<int, ButtonState>();
 		readonly Dictionary<int, float> axes = new Dictionary<int, float>();
@@ -25,18 +25,17 @@ namespace Rewired {
 
 		public bool GetButton(int actionId) { ButtonState b; return buttons.TryGetValue(actionId, out b) && b.held; }
 		public bool GetButtonDown(int actionId) { ButtonState b; return buttons.TryGetValue(actionId, out b) && b.downFrame == Time.frameCount; }
-		public bool GetButtonUp(int actionId) { ButtonState b; return buttons.TryGetValue(actionId, out b) && b.upFrame == Time.frameCount; }
 		public float GetAxis(int actionId) { float v; return axes.TryGetValue(actionId, out v) ? v : 0f; }
 		public float GetAxisRaw(int actionId) { return GetAxis(actionId); }
 
-		// Host/test hook: press or release a ButtonType action; Down/Up hold for the next engine step.
+		// Host/test hook: press or release a ButtonType action; Down holds for the next engine step.
 		public void SetButton(string action, bool down) {
 			int actionId = (int)Enum.Parse(typeof(ButtonType), action);
 			ButtonState b;
 			if (!buttons.TryGetValue(actionId, out b)) buttons[actionId] = b = new ButtonState();
 			if (b.held == down) return;
 			b.held = down;
-			if (down) b.downFrame = Time.frameCount + 1; else b.upFrame = Time.frameCount + 1;
+			if (down) b.downFrame = Time.frameCount + 1;
 		}
 
 		// Host/test hook: set an AxisType action's value (-1..1); it stays until set again.

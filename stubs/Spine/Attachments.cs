@@ -9,25 +9,17 @@ namespace Spine {
 	public abstract class Attachment {
 		internal string name;
 
-		protected Attachment (string name) {
-			if (name == null) throw new ArgumentNullException("name");
-			this.name = name;
-		}
-
 		public string Name { get { return name; } }
 	}
 
 	public class RegionAttachment : Attachment {
 		internal float x, y, rotation, scaleX = 1, scaleY = 1, width, height;
 
-		public RegionAttachment (string name) : base(name) { }
-
 		public float X { get { return x; } set { x = value; } }
 		public float Y { get { return y; } set { y = value; } }
 		public float Rotation { get { return rotation; } set { rotation = value; } }
 		public float ScaleX { get { return scaleX; } set { scaleX = value; } }
 		public float ScaleY { get { return scaleY; } set { scaleY = value; } }
-		public float Width { get { return width; } set { width = value; } }
 		public float Height { get { return height; } set { height = value; } }
 
 		// The four corners (x,y pairs) of the image placed on the bone, in skeleton space.
@@ -45,8 +37,6 @@ namespace Spine {
 	}
 
 	public class BoundingBoxAttachment : Attachment {
-		public BoundingBoxAttachment (string name) : base(name) { }
-
 		// Polygon in the bone's space, as x,y pairs.
 		public float[] Vertices { get; set; }
 
@@ -61,11 +51,9 @@ namespace Spine {
 	}
 
 	public class MeshAttachment : Attachment {
-		public MeshAttachment (string name) : base(name) { }
 	}
 
 	public class SkinnedMeshAttachment : Attachment {
-		public SkinnedMeshAttachment (string name) : base(name) { }
 	}
 
 	public class SkeletonBounds {

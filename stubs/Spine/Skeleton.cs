@@ -122,14 +122,12 @@ namespace Spine {
 
 	public class Bone {
 		internal BoneData data;
-		internal Skeleton skeleton;
 		internal Bone parent;
 		internal float x, y, rotation, scaleX, scaleY;
 		internal float m00, m01, m10, m11, worldX, worldY, worldRotation, worldScaleX, worldScaleY;
 
 		public Bone (BoneData data, Skeleton skeleton, Bone parent) {
 			this.data = data;
-			this.skeleton = skeleton;
 			this.parent = parent;
 			SetToSetupPose();
 			UpdateWorldTransform();
@@ -177,7 +175,7 @@ namespace Spine {
 	public class Slot {
 		internal SlotData data;
 		internal Bone bone;
-		internal float r, g, b, a;
+		internal float a;
 		internal Attachment attachment;
 
 		public Slot (SlotData data, Bone bone) {
@@ -190,10 +188,10 @@ namespace Spine {
 		public float A { get { return a; } set { a = value; } }
 		public Attachment Attachment { get { return attachment; } set { attachment = value; } }
 
-		// The placeholder data's setup colour is white and it names no setup attachment: whatever
+		// The placeholder data's setup alpha is 1 and it names no setup attachment: whatever
 		// was put on the slot (nothing, or what a test attached) stands for it and is kept.
 		public void SetToSetupPose () {
-			r = g = b = a = 1;
+			a = 1;
 		}
 	}
 }

@@ -41,12 +41,6 @@ public class tk2dUIItem : MonoBehaviour
         Raise(OnRelease, SendMessageOnReleaseMethodName);
     }
 
-    // The pointer comes over the item (host/test hook).
-    public void HoverOver()
-    {
-        if (isActiveAndEnabled && OnHoverOver != null) OnHoverOver();
-    }
-
     void Raise(Action e, string method)
     {
         if (!isActiveAndEnabled) return;

@@ -17,8 +17,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> sObjects = new List<GameObject>();
         internal static readonly List<Component> sComponents = new List<Component>();
         static readonly List<Coroutine> sCoroutines = new List<Coroutine>();
-        internal class Invocation { public MonoBehaviour owner; public string method; public float due, rate; }
-        internal static readonly List<Invocation> sInvokes = new List<Invocation>();
         static readonly List<Component> sToStart = new List<Component>();
         static readonly List<KeyValuePair<Object, float>> sToDestroy = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<string, Action> sScenes = new Dictionary<string, Action>();
@@ -53,7 +51,6 @@ namespace UnityEngine
             RunStarts();
             Broadcast("Update");
             RunCoroutines(false);
-            RunInvokes();
             RunStarts();
             Broadcast("LateUpdate");
             Broadcast("OnGUI");
@@ -65,7 +62,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var go in sObjects.ToArray()) if (go.m_Transform.m_Parent is null) DestroyNow(go);
-            sObjects.Clear(); sComponents.Clear(); sCoroutines.Clear(); sInvokes.Clear(); sToStart.Clear(); sToDestroy.Clear();
+            sObjects.Clear(); sComponents.Clear(); sCoroutines.Clear(); sToStart.Clear(); sToDestroy.Clear();
             sPendingLoad = null; sFixedAccum = 0f; QuitRequested = false; LastOpenedURL = null;
             Time.ResetAll(); Input.ResetAll(); Screen.SetResolution(1280, 720, false);
             Application.loadedLevelName = "";
@@ -271,22 +268,6 @@ namespace UnityEngine
             }
         }
 
-        // ---- Invoke ----
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float rate)
-        {
-            sInvokes.Add(new Invocation { owner = owner, method = method, due = Time.time + time, rate = rate });
-        }
-        static void RunInvokes()
-        {
-            foreach (var inv in sInvokes.ToArray())
-            {
-                if (inv.owner.m_Destroyed) { sInvokes.Remove(inv); continue; }
-                if (!sInvokes.Contains(inv) || Time.time < inv.due) continue;
-                if (inv.rate < 0f) sInvokes.Remove(inv); else inv.due += Math.Max(inv.rate, 1e-4f);
-                if (inv.owner.m_GameObject.activeInHierarchy) Call(inv.owner, inv.method);
-            }
-        }
-
         // ---- destroy ----
         internal static void ScheduleDestroy(Object obj, float t) { sToDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t)); }
         static void RunDestroys()
@@ -329,7 +310,6 @@ namespace UnityEngine
             c.m_GameObject.m_Components.Remove(c);
             sComponents.Remove(c);
             StopWhere(co => ReferenceEquals(co.m_Owner, c));
-            sInvokes.RemoveAll(i => ReferenceEquals(i.owner, c));
         }
 
         internal static Object[] TypedArray(List<Object> list, Type type)

@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public static partial class Engine
     {
-        internal static Object Clone(Object original, Transform parent, bool placed, Vector3 pos, Quaternion rot)
+        internal static Object Clone(Object original, bool placed, Vector3 pos, Quaternion rot)
         {
             if (Object.IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             var srcGo = original as GameObject ?? (original as Component)?.m_GameObject;
@@ -34,7 +34,6 @@ namespace UnityEngine
             }
             root.m_Name = srcGo.m_Name + "(Clone)";
             var rt = root.m_Transform;
-            if (!(parent is null)) rt.SetParent(parent, false);
             if (placed) { rt.position = pos; rt.rotation = rot; }
             MakeLive(root);
             Refresh(root);

@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         internal byte[] m_Bytes = new byte[0];
         public string text { get { return new StreamReader(new MemoryStream(m_Bytes), true).ReadToEnd(); } }
-        public byte[] bytes { get { return m_Bytes; } }
     }
 
     public class ScriptableObject : Object { }
@@ -22,7 +21,6 @@ namespace UnityEngine
     {
         int m_Mask;
         public int value { get { return m_Mask; } set { m_Mask = value; } }
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
 
         static string[] sNames;
@@ -45,7 +43,6 @@ namespace UnityEngine
             int i = Array.IndexOf(Names, layerName);
             return i < 32 ? i : -1;
         }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < Names.Length ? Names[layer] : ""; }
         public static int GetMask(params string[] layerNames)
         {
             int m = 0;

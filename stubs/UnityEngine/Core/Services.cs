@@ -99,14 +99,9 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Engine.Log(message == null ? "Null" : message.ToString()); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Engine.Log("[warning] " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Engine.Log("[error] " + message); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Engine.Log("[exception] " + exception); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) { }
     }
 
     public static class Random
@@ -127,33 +122,27 @@ namespace UnityEngine
         public static int Range(int min, int max) { return max <= min ? min : min + (int)(Next() % (uint)(max - min)); }
     }
 
-    public enum KeyCode { None = 0, Escape = 27, I = 105, O = 111 }
+    public enum KeyCode { Escape = 27, I = 105, O = 111 }
 
     public static class Input
     {
         class State { public bool held; public int downFrame = -1, upFrame = -1; }
         static readonly Dictionary<KeyCode, State> sKeys = new Dictionary<KeyCode, State>();
-        static readonly Dictionary<int, State> sButtons = new Dictionary<int, State>();
         static string sTyped = ""; static int sTypedFrame = -1;
 
         public static Vector3 mousePosition { get; private set; }
         public static string inputString { get { return Time.frameCount == sTypedFrame ? sTyped : ""; } }
-        public static bool GetKey(KeyCode key) { return Get(sKeys, key).held; }
         public static bool GetKeyDown(KeyCode key) { return Get(sKeys, key).downFrame == Time.frameCount; }
         public static bool GetKeyUp(KeyCode key) { return Get(sKeys, key).upFrame == Time.frameCount; }
-        public static bool GetMouseButton(int button) { return Get(sButtons, button).held; }
-        public static bool GetMouseButtonDown(int button) { return Get(sButtons, button).downFrame == Time.frameCount; }
-        public static bool GetMouseButtonUp(int button) { return Get(sButtons, button).upFrame == Time.frameCount; }
         // Devices for host and tests (stand-in hooks): what is pressed between steps counts in the next step.
         public static void SetKey(KeyCode key, bool down) { Set(Get(sKeys, key), down); }
-        public static void SetMouseButton(int button, bool down) { Set(Get(sButtons, button), down); }
         public static void SetMousePosition(Vector3 position) { mousePosition = position; }
         public static void TypeText(string text)
         {
             if (sTypedFrame != Time.frameCount + 1) sTyped = "";
             sTyped += text; sTypedFrame = Time.frameCount + 1;
         }
-        internal static void ResetAll() { sKeys.Clear(); sButtons.Clear(); sTyped = ""; sTypedFrame = -1; mousePosition = Vector3.zero; }
+        internal static void ResetAll() { sKeys.Clear(); sTyped = ""; sTypedFrame = -1; mousePosition = Vector3.zero; }
 
         static State Get<K>(Dictionary<K, State> d, K k) { State s; if (!d.TryGetValue(k, out s)) d[k] = s = new State(); return s; }
         static void Set(State s, bool down)

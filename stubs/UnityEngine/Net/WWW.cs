@@ -31,7 +31,6 @@ namespace UnityEngine
     // yields it goes on in the next frame), so isDone is true at once.
     public class WWW : CustomYieldInstruction
     {
-        public WWW(string url) : this(url, null, (Dictionary<string, string>)null) { }
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {

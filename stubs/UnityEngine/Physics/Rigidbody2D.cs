@@ -5,9 +5,9 @@ using System;
 namespace UnityEngine
 {
     [Flags]
-    public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezePosition = 3, FreezeRotation = 4, FreezeAll = 7 }
-    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
-    public enum CollisionDetectionMode2D { Discrete = 0, Continuous = 1 }
+    public enum RigidbodyConstraints2D { FreezeRotation = 4 }
+    public enum RigidbodyInterpolation2D { Interpolate = 1 }
+    public enum CollisionDetectionMode2D { Continuous = 1 }
     public enum ForceMode2D { Force = 0, Impulse = 1 }
 
     public class Rigidbody2D : Component

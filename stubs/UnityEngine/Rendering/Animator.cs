@@ -16,14 +16,13 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         [SerializeField] RuntimeAnimatorController m_Controller;
-        [SerializeField] string m_StateName;
 
         public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
 
         [System.NonSerialized] System.Collections.Generic.Dictionary<string, bool> mBools;
 
-        // The state last asked for and the parameters set are kept (stand-in: nothing is animated).
-        public void Play(string stateName) { m_StateName = stateName; }
+        // The parameters set are kept (stand-in: nothing is animated).
+        public void Play(string stateName) { }
         public void SetBool(string name, bool value) { (mBools ?? (mBools = new System.Collections.Generic.Dictionary<string, bool>()))[name] = value; }
         public bool GetBool(string name) { bool v; return mBools != null && mBools.TryGetValue(name, out v) && v; }
     }
