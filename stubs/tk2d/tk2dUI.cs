@@ -1,6 +1,6 @@
 // Replaces 2D Toolkit: UI items, item controls, scrollbar, scrollable area, text input, drop-down
 // menu and tk2dUITime. Nothing is drawn and there is no pointer hit test: the host and tests
-// press items with tk2dUIItem.SimulateClick() (and HoverOver()).
+// press items with tk2dUIItem.SimulateClick().
 using System;
 using System.Collections.Generic;
 using UnityEngine;
