@@ -35,17 +35,15 @@ public class BankManager {
 	}
 
 	/// <summary>
-	/// Nothing is spent when the coins are short (or the amount is negative).
+	/// Nothing is spent when the coins are short.
 	/// </summary>
 	public bool spendCoins(int amount) {
 		int available = getAvailableCoins();
-		if(amount < 0 || amount > available) {
+		if(amount > available) {
 			return false;
 		}
 
-		if(amount > 0) {
-			setCoins(available - amount);
-		}
+		setCoins(available - amount);
 		return true;
 	}
 
