@@ -11,7 +11,6 @@ using Xunit;
 /// </summary>
 public class BossTests : GameTest
 {
-    readonly List<string> mLog = new List<string>();
     PlayerController mPlayer;
     GameObject mPrefabs;   // inactive holder: templates under it never wake, as prefab assets
 
@@ -19,7 +18,6 @@ public class BossTests : GameTest
     // player spawned by SpawnManager.
     void level()
     {
-        Engine.Log = s => mLog.Add(s);
         mPrefabs = new GameObject("Prefabs");
         mPrefabs.SetActive(false);
         Scenes.buildLevel();

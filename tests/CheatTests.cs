@@ -11,21 +11,7 @@ using Xunit;
 /// </summary>
 public class CheatTests : GameTest
 {
-    readonly List<string> mLog = new List<string>();
-
-    public CheatTests()
-    {
-        Engine.Log = s => mLog.Add(s);
-        Scenes.register();
-    }
-
     string log { get { return string.Join("\n", mLog); } }
-
-    public override void Dispose()
-    {
-        Engine.OpenURLHandler = null;
-        base.Dispose();
-    }
 
     void noExceptions()
     {

@@ -11,13 +11,11 @@ using Xunit;
 /// </summary>
 public class EnemyTests : GameTest
 {
-    readonly List<string> mLog = new List<string>();
     PlayerController mPlayer;
 
     // The first level as its scene starts (host/Scenes.cs): GameController spawns the player and drives UpdateManager.
     void level()
     {
-        Engine.Log = s => mLog.Add(s);
         Scenes.buildLevel();
         step(2);
         mPlayer = PlayerManager.getInstance().getMainPlayer();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -12,6 +13,8 @@ using UnityEngine;
 public abstract class GameTest : IDisposable
 {
     protected readonly string mSaveFolder;
+    /// <summary>What the game logged (Debug.Log and the engine's exception lines).</summary>
+    protected readonly List<string> mLog = new List<string>();
 
     protected GameTest()
     {
@@ -21,6 +24,8 @@ public abstract class GameTest : IDisposable
         Engine.Reset();
         Rewired.ReInput.Reset();
         resetSingletons();
+        Engine.Log = mLog.Add;
+        Scenes.register();
     }
 
     /// <summary>Clears every static `mInstance` of the game, as a restart of the process would.</summary>

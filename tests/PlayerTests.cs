@@ -11,17 +11,14 @@ using Xunit;
 /// </summary>
 public class PlayerTests : GameTest
 {
-    readonly List<string> mLog = new List<string>();
     readonly List<string> mPlayed = new List<string>(); // animations started on the player's track 0
 
-    public PlayerTests() { Engine.Log = s => mLog.Add(s); }
 
     // The first level loaded as the game loads it (host/Scenes.cs, plus what a test adds to the scene);
     // returns its main player, standing on the ground.
     PlayerController startLevel(params PlayerManager.AbilityType[] abilities)
     {
         foreach (var a in abilities) PlayerManager.getInstance().unlockAbility(a);
-        Scenes.register();
         Engine.RegisterScene(Scenes.FirstLevel, () =>
         {
             Scenes.buildLevel("start");
@@ -103,7 +100,6 @@ public class PlayerTests : GameTest
     [Fact]
     public void optionsSaveVolumesAndControllerAssignment()
     {
-        Scenes.register();
         ReInput.ConnectJoystick();
         Application.LoadLevel(Scenes.MainMenu);
         step(60);
@@ -193,7 +189,6 @@ public class PlayerTests : GameTest
     [Fact]
     public void levelSelectOpensTheStoreAndLoadsTheLevelAtTheChosenSpawn()
     {
-        Scenes.register();
         Engine.RegisterScene(Scenes.SecondLevel, () =>
         {
             Scenes.buildLevel("entrance");

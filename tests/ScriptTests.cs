@@ -10,13 +10,10 @@ using Xunit;
 /// </summary>
 public class ScriptTests : GameTest
 {
-    readonly List<string> mLog = new List<string>();
-    public ScriptTests() { Engine.Log = mLog.Add; }
     string log { get { return string.Join("\n", mLog); } }
 
     PlayerController startLevel(string level = Scenes.FirstLevel)
     {
-        Scenes.register();
         LevelManager.getInstance().loadLevel(level);
         step(3);
         PlayerController player = PlayerManager.getInstance().getMainPlayer();

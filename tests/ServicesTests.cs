@@ -58,9 +58,8 @@ public sealed class ServicesFixture : IDisposable
 public class ServicesTests : GameTest, IClassFixture<ServicesFixture>
 {
     readonly ServicesFixture mServices;
-    readonly List<string> mLog = new List<string>();
 
-    public ServicesTests(ServicesFixture services) { mServices = services; Engine.Log = s => mLog.Add(s); }
+    public ServicesTests(ServicesFixture services) { mServices = services; }
 
     string errors() { return string.Join("\n", mLog.Where(l => l.Contains("exception") || l.Contains("[error]"))); }
 

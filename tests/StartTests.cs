@@ -10,15 +10,6 @@ using Xunit;
 /// </summary>
 public class StartTests : GameTest
 {
-    readonly List<string> mLog = new List<string>();
-
-    public StartTests()
-    {
-        Scenes.register();
-        Engine.Log = s => mLog.Add(s);
-    }
-
-    // The run ends as the process would: OnApplicationQuit closes what is open (LogManager's gglog.txt).
     static Player pad { get { return ReInput.players.GetPlayer(0); } }
 
     static void press(string action)
@@ -50,7 +41,7 @@ public class StartTests : GameTest
     static PlayerController mainPlayer { get { return PlayerManager.getInstance().getMainPlayer(); } }
 
     [Fact]
-    public void NewGameOverASaveAsksThenStartsKateInTheFirstLevel()
+    public void newGameOverASaveAsksThenStartsKateInTheFirstLevel()
     {
         SaveManager save = SaveManager.getInstance();
         save.setString("saved_last_levelname", Scenes.SecondLevel);
@@ -80,7 +71,7 @@ public class StartTests : GameTest
     }
 
     [Fact]
-    public void KickstarterOpensTheLinkExitAsksThenQuitsResumeLoadsTheSavedSpawn()
+    public void kickstarterOpensTheLinkExitAsksThenQuitsResumeLoadsTheSavedSpawn()
     {
         string opened = null;
         Engine.OpenURLHandler = url => opened = url;
@@ -110,7 +101,7 @@ public class StartTests : GameTest
     }
 
     [Fact]
-    public void MenuPausesTimeAndSoundsThenResumesOrGoesBackToTheMainMenu()
+    public void menuPausesTimeAndSoundsThenResumesOrGoesBackToTheMainMenu()
     {
         load(Scenes.FirstLevel);
         AudioSource loop = AudioManager.createLoopedSource(Resources.Load<AudioClip>("sounds/loop"));
@@ -152,7 +143,7 @@ public class StartTests : GameTest
     }
 
     [Fact]
-    public void LevelStartSpawnsThePlayerBuildsTheHudsAndTicksTheManagers()
+    public void levelStartSpawnsThePlayerBuildsTheHudsAndTicksTheManagers()
     {
         load(Scenes.FirstLevel);
         Probe probe = new GameObject("probe").AddComponent<Probe>();

@@ -9,14 +9,6 @@ using Xunit;
 /// </summary>
 public class WorldTests : GameTest
 {
-    readonly List<string> mLog = new List<string>();
-
-    public WorldTests()
-    {
-        Engine.Log = s => mLog.Add(s);
-        Scenes.register();
-    }
-
     string log { get { return string.Join("\n", mLog); } }
 
     // No message of the game may have failed on the way (the engine logs and goes on, as Unity).
